@@ -1,0 +1,27 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class OpponentBar : MonoBehaviour {
+	public Image imageBarLife;
+	public Text textLevel;
+	public Text textLife;
+
+	protected Player player;
+
+	public void Init(Player player) {
+		this.player = player;
+
+		Refresh();
+	}
+
+	public void Refresh() {
+		// The division runs before the float cast, so the fill depends on the operand types of
+		// currentLife and maxLife.
+		imageBarLife.fillAmount = (float)(player.currentLife / player.maxLife);
+        if (player.currentLife.IsPositive())
+            textLife.text = player.currentLife.ToString();
+        else
+            textLife.text = "0";
+        textLevel.text = player.monster.attributes.level.ToString();
+	}
+}
