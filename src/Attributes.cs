@@ -181,7 +181,7 @@ public class Attributes
 
     public void Affect(Equipment equipment, float bonus=1)
     {
-        if(equipment.type >= Equipment.TYPE.WEAPON_AURA_FIRE)
+        if(equipment.IsUnique())
         {
             _strength *= equipment.attributes._strength;
             _mana *= equipment.attributes._mana;

@@ -59,7 +59,7 @@ public class DYM_Dialog : MonoBehaviour {
 	/// <summary>
 	/// Queues a dialog to be built on a later Update; only one queued dialog is shown per frame.
 	/// </summary>
-	public static void SendLater(string message, TYPE type, DelegateButton delegateYes = null, DelegateButton delegateNo = null) {
+	public static void SendLater(string message, TYPE type = TYPE.MESSAGE, DelegateButton delegateYes = null, DelegateButton delegateNo = null) {
 		Msg msg = new Msg() { message = message, type = type, delegateYes = delegateYes, delegateNo = delegateNo };
 		queue.Enqueue(msg);
 	}
@@ -75,7 +75,7 @@ public class DYM_Dialog : MonoBehaviour {
 	/// Builds and shows a dialog at once; returns null on empty message, unknown type or missing
 	/// prefab buttons.
 	/// </summary>
-	public static DialogUI Send(string message, TYPE type, DelegateButton delegateYes = null, DelegateButton delegateNo = null) {
+	public static DialogUI Send(string message, TYPE type = TYPE.MESSAGE, DelegateButton delegateYes = null, DelegateButton delegateNo = null) {
 		if (string.IsNullOrEmpty(message)) {
 			Debug.LogError("Send Dialog : No message on dialog");
 			return null;

@@ -19,7 +19,7 @@ public class Equipment : Item
 		LEGS
 	}
 
-	public MEMBERS_TYPE member;
+	public global::MEMBERS_TYPE member;
 
 	/// <summary>
 	/// GetRandom grants one stat per BRUTE, MAGICIAN, PROTECTOR or FARMER flag a chosen type
@@ -112,7 +112,7 @@ public class Equipment : Item
 		{
 			equipment.category = category;
 		}
-		equipment.member = (MEMBERS_TYPE)UnityEngine.Random.Range(0, 4); 
+		equipment.member = (global::MEMBERS_TYPE)UnityEngine.Random.Range(0, 4); 
 		EQUIPMENT_TYPE objectArray = (EQUIPMENT_TYPE)0;
 
 		// For a category with no case below, the type stays 0, no flag is set and every stat is 0.
@@ -261,95 +261,95 @@ public class Equipment : Item
 		{
 		case EQUIPMENT_TYPE.UNIQUE_ACHILLE:
 			this.attributes.Set(1.1f, 1.1f, 1.1f, 1.1f);
-			this.member = MEMBERS_TYPE.BODY;
+			this.member = global::MEMBERS_TYPE.BODY;
 			break;
 		case EQUIPMENT_TYPE.UNIQUE_AZOTH:
 			this.attributes.Set(2.2f, 1.2f, 1.0f, 1.0f);
-			this.member = MEMBERS_TYPE.ARMS;
+			this.member = global::MEMBERS_TYPE.ARMS;
 			break;
 		case EQUIPMENT_TYPE.UNIQUE_BALMUNG:
 			this.attributes.Set(1.0f, 3.0f, 1.2f, 1.0f);
-			this.member = MEMBERS_TYPE.ARMS;
+			this.member = global::MEMBERS_TYPE.ARMS;
 			break;
 		case EQUIPMENT_TYPE.UNIQUE_BLUTGANG:
 			this.attributes.Set(1.7f, 1.2f, 1.0f, 1.0f);
-			this.member = MEMBERS_TYPE.ARMS;
+			this.member = global::MEMBERS_TYPE.ARMS;
 			break;
 		case EQUIPMENT_TYPE.UNIQUE_DURANDAL:
 			this.attributes.Set(1.2f, 1.0f, 1.0f, 5.0f);
-			this.member = MEMBERS_TYPE.ARMS;
+			this.member = global::MEMBERS_TYPE.ARMS;
 			break;
 		case EQUIPMENT_TYPE.UNIQUE_EXCALIBUR:
 			this.attributes.Set(3.3f, 1.1f, 2.2f, 1.8f);
-			this.member = MEMBERS_TYPE.ARMS;
+			this.member = global::MEMBERS_TYPE.ARMS;
 			break;
 		
 		case EQUIPMENT_TYPE.UNIQUE_GALAAD:
 			this.attributes.Set(1.0f, 10.0f, 1.0f, 1.1f);
-			this.member = MEMBERS_TYPE.ARMS;
+			this.member = global::MEMBERS_TYPE.ARMS;
 			break;
 		case EQUIPMENT_TYPE.UNIQUE_GUNGNIR:
 			this.attributes.Set(1.1f, 2.0f, 1.0f, 1.0f);
-			this.member = MEMBERS_TYPE.ARMS;
+			this.member = global::MEMBERS_TYPE.ARMS;
 			break;
 		case EQUIPMENT_TYPE.UNIQUE_HERMES:
 			this.attributes.Set(1.4f, 1.0f, 3.2f, 2.4f);
-			this.member = MEMBERS_TYPE.LEGS;
+			this.member = global::MEMBERS_TYPE.LEGS;
 			break;
 		
 		case EQUIPMENT_TYPE.UNIQUE_KAVACHA:
 			this.attributes.Set(1.0f, 1.0f, 5.2f, 2.1f);
-			this.member = MEMBERS_TYPE.BODY;
+			this.member = global::MEMBERS_TYPE.BODY;
 			break;
 		
 		case EQUIPMENT_TYPE.UNIQUE_KUNEE:
 			this.attributes.Set(2.6f, 1.0f, 1.0f, 2.2f);
-			this.member = MEMBERS_TYPE.HEAD;
+			this.member = global::MEMBERS_TYPE.HEAD;
 			break;
 		
 		case EQUIPMENT_TYPE.UNIQUE_MASAMUNE:
 			this.attributes.Set(3.0f, 1.0f, 2.2f, 1.0f);
-			this.member = MEMBERS_TYPE.ARMS;
+			this.member = global::MEMBERS_TYPE.ARMS;
 			break;
 		
 		case EQUIPMENT_TYPE.UNIQUE_MJOLLNIR:
 			this.attributes.Set(2.8f, 1.0f, 2.2f, 1.0f);
-			this.member = MEMBERS_TYPE.ARMS;
+			this.member = global::MEMBERS_TYPE.ARMS;
 			break;
 		
 		case EQUIPMENT_TYPE.UNIQUE_OMPHALOS:
 			this.attributes.Set(1.1f, 1.0f, 1.1f, 3.6f);
-			this.member = MEMBERS_TYPE.BODY;
+			this.member = global::MEMBERS_TYPE.BODY;
 			break;
 		
 		case EQUIPMENT_TYPE.UNIQUE_PARASHU:
 			this.attributes.Set(2.6f, 1.0f, 1.0f, 2.1f);
-			this.member = MEMBERS_TYPE.ARMS;
+			this.member = global::MEMBERS_TYPE.ARMS;
 			break;
 		
 		case EQUIPMENT_TYPE.UNIQUE_ROSTAM:
 			this.attributes.Set(2.3f, 1.1f, 1.1f, 1.8f);
-			this.member = MEMBERS_TYPE.HEAD;
+			this.member = global::MEMBERS_TYPE.HEAD;
 			break;
 		
 		case EQUIPMENT_TYPE.UNIQUE_ASCALON:
 			this.attributes.Set(1.2f, 1.0f, 1.2f, 1.0f);
-			this.member = MEMBERS_TYPE.ARMS;
+			this.member = global::MEMBERS_TYPE.ARMS;
 			break;
 		
 		case EQUIPMENT_TYPE.UNIQUE_THYRSE:
 			this.attributes.Set(2.1f, 1.0f, 1.0f, 2.2f);
-			this.member = MEMBERS_TYPE.ARMS;
+			this.member = global::MEMBERS_TYPE.ARMS;
 			break;
 		
 		case EQUIPMENT_TYPE.UNIQUE_VIDAR:
 			this.attributes.Set(2.0f, 2.0f, 1.0f, 1.0f);
-			this.member = MEMBERS_TYPE.LEGS;
+			this.member = global::MEMBERS_TYPE.LEGS;
 			break;
 		
 		case EQUIPMENT_TYPE.UNIQUE_ANGURVADEL:
 			this.attributes.Set(1.0f, 5.0f, 1.2f, 1.2f);
-			this.member = MEMBERS_TYPE.ARMS;
+			this.member = global::MEMBERS_TYPE.ARMS;
 			break;
 		}
 	}

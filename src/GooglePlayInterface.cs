@@ -73,9 +73,9 @@ public class GooglePlayInterface : MonoBehaviour
 					if (dialogUIWait != null) {
 						// A failure message is shown only when a wait dialog was passed, so the
 						// silent sign-in from Start fails with a log line only.
-						BELLATIX_Dialog.SendLater( 
+						DYM_Dialog.SendLater( 
 							"Sign in into Play Games Servcies but failed to get the auth code",
-							BELLATIX_Dialog.TYPE.MESSAGE
+							DYM_Dialog.TYPE.MESSAGE
 						);
 						dialogUIWait?.Close();			
 					}
@@ -90,9 +90,9 @@ public class GooglePlayInterface : MonoBehaviour
 					if (task.IsCanceled) {
 						Debug.LogError("SignInWithCredentialAsync was canceled.");
 						
-						BELLATIX_Dialog.SendLater( 
+						DYM_Dialog.SendLater( 
 							"Sign in cancelled",
-							BELLATIX_Dialog.TYPE.MESSAGE
+							DYM_Dialog.TYPE.MESSAGE
 						);
 						dialogUIWait?.Close();			
 						return;
@@ -100,9 +100,9 @@ public class GooglePlayInterface : MonoBehaviour
 					if (task.IsFaulted) {
 						Debug.LogError("SignInWithCredentialAsync encountered an error: " + task.Exception);
 						
-						BELLATIX_Dialog.SendLater( 
+						DYM_Dialog.SendLater( 
 							"Failed to sign in",
-							BELLATIX_Dialog.TYPE.MESSAGE
+							DYM_Dialog.TYPE.MESSAGE
 						);
 						dialogUIWait?.Close();			
 						return;
@@ -128,9 +128,9 @@ public class GooglePlayInterface : MonoBehaviour
 				Debug.LogError("Failed to sign in into Play Games Servcies.");
 				
 				if (dialogUIWait != null) {
-					BELLATIX_Dialog.SendLater( 
+					DYM_Dialog.SendLater( 
 						"Failed to sign in into Play Games Servcies.",
-						BELLATIX_Dialog.TYPE.MESSAGE
+						DYM_Dialog.TYPE.MESSAGE
 					);
 					dialogUIWait?.Close();			
 				}
@@ -200,8 +200,8 @@ public class GooglePlayInterface : MonoBehaviour
 					Destroy(dialogUI.gameObject);
 
 					// Nothing else to do, print error
-					BELLATIX_Dialog.Send("AuthenticateUser() failed " + message,
-						BELLATIX_Dialog.TYPE.MESSAGE);
+					DYM_Dialog.Send("AuthenticateUser() failed " + message,
+						DYM_Dialog.TYPE.MESSAGE);
 				}
 			}
 		});

@@ -32,7 +32,7 @@ public class BELLATIX_MonsterList
   /// <summary>
   /// JsonUtility cannot read a top-level array, so the list sits under a "list" key.
   /// </summary>
-  public System.Collections.Generic.List<BELLATIX_Monster> list; 
+  public System.Collections.Generic.List<DYM_Monster> list; 
 }
 //　最もシンプルなクラス　JSONデータのリストのみを扱うクラス
 [Serializable]

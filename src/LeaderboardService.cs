@@ -256,7 +256,7 @@ public class LeaderboardService : MonoBehaviour
                 fbScore.maxZone = score.maxZone;
             }
         }
-        JSON_Score myScore = FindUserScore(Data.user.idFB);
+        myScore = FindUserScore(Data.user.idFB);
         if (myScore == null)
         {
             Debug.Log("My score isn't in the list? Add it now");

@@ -37,8 +37,8 @@ public class ScoreCell : MonoBehaviour {
 
 		if (textRank) {
 			int rank = LeaderboardService.instance.GetRank(userScore);
-			// -1 means the rank is unknown.
-			textRank.text = (rank == -1 ? "?" : rank.ToString());
+			// -1 (no scores) and 0 (not in the list) mean the rank is unknown.
+			textRank.text = (rank <= 0 ? "?" : rank.ToString());
 			// Top three ranks are highlighted; other colors are left from the prefab.
 			switch (rank) {
 			case 1:

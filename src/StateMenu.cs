@@ -233,7 +233,7 @@ public class StateMenu : StateProcess
 		}
 		this.facebookButtonDeco.SetActive(!FacebookInterface.instance.IsInitialized);
 		this.facebookButton.SetActive(!FacebookInterface.instance.LoggedIn);
-		if (LeaderboardService.instance.userScores.scores.Count == 0)
+		if (LeaderboardService.instance.userScores == null || LeaderboardService.instance.userScores.scores.Count == 0)
 		{
 			Debug.Log("RefreshFB() => No Scores :'(");
 			LeaderboardUI.instance.ActivateScroll(false);

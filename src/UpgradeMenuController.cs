@@ -21,7 +21,7 @@ public class UpgradeMenuController : MonoBehaviour {
     public StatSection statSection;
 
     public UpgradeMenuType currentMenu;
-    BELLATIX_Monster monster;
+    DYM_Monster monster;
 
     public Player player;
 

@@ -23,7 +23,7 @@ public class UpgradeMenuEquipment : UpgradeMenu
 
     public MEMBERS_TYPE memberType;
 
-    BELLATIX_Monster monster;
+    DYM_Monster monster;
 
     private int[] tabNumbers = new int[4];
 
@@ -65,7 +65,7 @@ public class UpgradeMenuEquipment : UpgradeMenu
         }
 
         // ----     Variables locales    ----
-        BELLATIX_Monster monster = player.monster;
+        DYM_Monster monster = player.monster;
 
         // ----     On place les nouveaux equipements passés    ----
         foreach (Equipment equipment in monster.equipmentDeck)
@@ -135,7 +135,7 @@ public class UpgradeMenuEquipment : UpgradeMenu
             tabNumbers[mt] = 0;
         }
 
-        BELLATIX_Monster monster = player.monster;
+        DYM_Monster monster = player.monster;
         foreach (Equipment equipment in monster.equipmentDeck)
         {
             if (equipment.active >= 0)
@@ -279,7 +279,7 @@ public class UpgradeMenuEquipment : UpgradeMenu
     {
         if (InputInterface.ClicDown())
         {
-            if (BELLATIX_Dialog.NbOpenDialogs > 0)
+            if (DYM_Dialog.NbOpenDialogs > 0)
             {
                 return;
             }
@@ -407,7 +407,7 @@ public class UpgradeMenuEquipment : UpgradeMenu
                         // under 10 give no gems.
                         int winGems = movingCard.equipment.GetPrice() / 10;
 
-                        BELLATIX_Dialog.Send(Local.Get("SELL_RARE", winGems.ToString()), BELLATIX_Dialog.TYPE.YES_NO,
+                        DYM_Dialog.Send(Local.Get("SELL_RARE", winGems.ToString()), DYM_Dialog.TYPE.YES_NO,
                             () =>
                             {
                                 player.monster.Remove(tmp);
@@ -477,7 +477,7 @@ public class UpgradeMenuEquipment : UpgradeMenu
         if (tutoCheck && GetComponent<iTween>() == null)
         {
             tutoCheck = false;
-            if ((BELLATIX_Dialog.NbOpenDialogs <= 0) && (HandMoveTo.IsReady()) && (Tutorial.instance.IsAvailable(Tutorial.TUTORIAL_TYPE.EQUIPMENT_ACTIVATE)))
+            if ((DYM_Dialog.NbOpenDialogs <= 0) && (HandMoveTo.IsReady()) && (Tutorial.instance.IsAvailable(Tutorial.TUTORIAL_TYPE.EQUIPMENT_ACTIVATE)))
             {
                 Equipment availableEquipment = null;
                 foreach (Equipment equipment in monster.equipmentDeck)
@@ -592,7 +592,7 @@ public class UpgradeMenuEquipment : UpgradeMenu
             // lower step.
             int price = (int)(10.0f * Mathf.Pow(1.5f, (((player.monster.maxEquipments - 15) / 5) - 1)));
 
-            BELLATIX_Dialog.Send(Local.Get("ADD5SLOTS", price.ToString()), BELLATIX_Dialog.TYPE.YES_NO,
+            DYM_Dialog.Send(Local.Get("ADD5SLOTS", price.ToString()), DYM_Dialog.TYPE.YES_NO,
                 () =>
                 {
                     if (Data.user.Consume(price))
@@ -605,7 +605,7 @@ public class UpgradeMenuEquipment : UpgradeMenu
                     }
                     else
                     {
-                        BELLATIX_Dialog.Send("You don't have enough gems.", BELLATIX_Dialog.TYPE.MESSAGE);
+                        DYM_Dialog.Send("You don't have enough gems.", DYM_Dialog.TYPE.MESSAGE);
                     }
                 });
         }
@@ -627,7 +627,7 @@ public class UpgradeMenuEquipment : UpgradeMenu
                 winGem += item.GetPrice() / 10;
             }
         }
-        BELLATIX_Dialog.Send(Local.Get("SELL_NORMAL", winGem.ToString()), BELLATIX_Dialog.TYPE.YES_NO, OnClickDeleteYes);
+        DYM_Dialog.Send(Local.Get("SELL_NORMAL", winGem.ToString()), DYM_Dialog.TYPE.YES_NO, OnClickDeleteYes);
     }
 
     public void OnClickDeleteYes()

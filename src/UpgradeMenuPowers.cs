@@ -48,7 +48,7 @@ public class UpgradeMenuPowers : UpgradeMenu
 
     private bool refreshRequest;
 
-    private BELLATIX_Monster monster;
+    private DYM_Monster monster;
 
     private SORT_POWER sortType;
 
@@ -221,7 +221,7 @@ public class UpgradeMenuPowers : UpgradeMenu
     {
         int price = UnlockedPowerprice(player.monster.unlockedPowers);
 
-        BELLATIX_Dialog.Send(Local.Get("ADDACTIVESLOTS", price.ToString()), BELLATIX_Dialog.TYPE.YES_NO,
+        DYM_Dialog.Send(Local.Get("ADDACTIVESLOTS", price.ToString()), DYM_Dialog.TYPE.YES_NO,
             delegate ()
             {
                 if (Data.user.Consume(price))
@@ -234,7 +234,7 @@ public class UpgradeMenuPowers : UpgradeMenu
                 }
                 else
                 {
-                    BELLATIX_Dialog.Send("You don't have enough gems.", BELLATIX_Dialog.TYPE.MESSAGE);
+                    DYM_Dialog.Send("You don't have enough gems.", DYM_Dialog.TYPE.MESSAGE);
                 }
             });
     }
@@ -312,7 +312,7 @@ public class UpgradeMenuPowers : UpgradeMenu
         if (InputInterface.ClicDown())
         {
             // Presses are ignored while a dialog is open, so no drag can start behind it.
-            if (BELLATIX_Dialog.NbOpenDialogs > 0) return;
+            if (DYM_Dialog.NbOpenDialogs > 0) return;
 
             if (Game.instance.rewardScreen.background.activeInHierarchy)
             { // tutorial skip
@@ -440,7 +440,7 @@ public class UpgradeMenuPowers : UpgradeMenu
                             Power tmp = movingCard.power;
 
                             int winGems = movingCard.power.GetPrice() / 10;
-                            BELLATIX_Dialog.Send(Local.Get("SELL_RARE", winGems.ToString()), BELLATIX_Dialog.TYPE.YES_NO,
+                            DYM_Dialog.Send(Local.Get("SELL_RARE", winGems.ToString()), DYM_Dialog.TYPE.YES_NO,
                                 delegate () {
                                     player.monster.Remove(tmp);
                                     Data.user.Earn(winGems);
@@ -604,7 +604,7 @@ public class UpgradeMenuPowers : UpgradeMenu
         {
             tutoCheck = false;
 
-            if (BELLATIX_Dialog.NbOpenDialogs <= 0 && HandMoveTo.IsReady())
+            if (DYM_Dialog.NbOpenDialogs <= 0 && HandMoveTo.IsReady())
             {
                 if (Tutorial.instance.IsAvailable(Tutorial.TUTORIAL_TYPE.POWER_ACTIVATE))
                 {
@@ -672,7 +672,7 @@ public class UpgradeMenuPowers : UpgradeMenu
 
     public void OnClickMergeAll()
     {
-        BELLATIX_Dialog.Send(MERGE_ALL_MESSAGE, BELLATIX_Dialog.TYPE.YES_NO, OnClickMergeAllYes);
+        DYM_Dialog.Send(MERGE_ALL_MESSAGE, DYM_Dialog.TYPE.YES_NO, OnClickMergeAllYes);
     }
 
     public void OnClickMergeAllYes()
@@ -694,7 +694,7 @@ public class UpgradeMenuPowers : UpgradeMenu
             }
         }
 
-        BELLATIX_Dialog.Send(Local.Get("SELL_NORMAL", g.ToString()), BELLATIX_Dialog.TYPE.YES_NO, OnClickDeleteYes);
+        DYM_Dialog.Send(Local.Get("SELL_NORMAL", g.ToString()), DYM_Dialog.TYPE.YES_NO, OnClickDeleteYes);
     }
 
     public void OnClickDeleteYes()
@@ -765,7 +765,7 @@ public class UpgradeMenuPowers : UpgradeMenu
         int number = (player.monster.maxPowers-15) / 5;
         int price = (int)(10f * Mathf.Pow(1.4f, (number - 1) ));
 
-        BELLATIX_Dialog.Send(Local.Get("ADD5SLOTS", price.ToString()), BELLATIX_Dialog.TYPE.YES_NO,
+        DYM_Dialog.Send(Local.Get("ADD5SLOTS", price.ToString()), DYM_Dialog.TYPE.YES_NO,
             delegate ()
             {
                 if (Data.user.Consume(price))
@@ -778,7 +778,7 @@ public class UpgradeMenuPowers : UpgradeMenu
                 }
                 else
                 {
-                    BELLATIX_Dialog.Send("You don't have enough gems.", BELLATIX_Dialog.TYPE.MESSAGE);
+                    DYM_Dialog.Send("You don't have enough gems.", DYM_Dialog.TYPE.MESSAGE);
                 }
             });
     }

@@ -22,7 +22,7 @@ public class UpgradeMenuPrestige : UpgradeMenu {
    public RectTransform rectTransform_card;
    [HideInInspector]
    public MEMBERS_TYPE memberType;
-   BELLATIX_Monster monster;
+   DYM_Monster monster;
    public RectTransform rectTransformParentEquipmentZone;
    public RectTransform rectTransformFrontCanvas;
    public EquipmentCard movingCard, movingCardHidden, forgingCard, forgingCardHidden;
@@ -264,9 +264,9 @@ public class UpgradeMenuPrestige : UpgradeMenu {
       // Below this zone only a message is shown; the revive confirmation is not offered.
       const int PRESTIGE_LOCK_ZONE = 301;
       if (player.monster.currentZone < PRESTIGE_LOCK_ZONE) {
-         BELLATIX_Dialog.Send(Local.Get("Zone " + PRESTIGE_LOCK_ZONE + " requiered"), BELLATIX_Dialog.TYPE.MESSAGE);
+         DYM_Dialog.Send(Local.Get("Zone " + PRESTIGE_LOCK_ZONE + " requiered"), DYM_Dialog.TYPE.MESSAGE);
       } else {
-         BELLATIX_Dialog.Send("Revive and gain " + monster.GetPrestigeWin().ToString() + " pts?", BELLATIX_Dialog.TYPE.YES_NO, new BELLATIX_Dialog.DelegateButton(OnClickPrestige));
+         DYM_Dialog.Send("Revive and gain " + monster.GetPrestigeWin().ToString() + " pts?", DYM_Dialog.TYPE.YES_NO, new DYM_Dialog.DelegateButton(OnClickPrestige));
       }
    }
 

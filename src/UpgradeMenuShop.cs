@@ -85,11 +85,11 @@ public class UpgradeMenuShop : UpgradeMenu {
         }
        int offerPrice = item.GetPrice();
 
-        BELLATIX_Dialog.Send("Do you want to buy this item for " + offerPrice + " gems ?", BELLATIX_Dialog.TYPE.YES_NO, () => {
+        DYM_Dialog.Send("Do you want to buy this item for " + offerPrice + " gems ?", DYM_Dialog.TYPE.YES_NO, () => {
             // The dialog price is captured here, so gems charged match the price shown.
             bool result = Data.user.Consume(offerPrice);
             if (result == false) {
-                BELLATIX_Dialog.Send("You don't have enough gems to buy this item.", BELLATIX_Dialog.TYPE.MESSAGE);
+                DYM_Dialog.Send("You don't have enough gems to buy this item.", DYM_Dialog.TYPE.MESSAGE);
                 return;
             }
 
@@ -108,7 +108,7 @@ public class UpgradeMenuShop : UpgradeMenu {
         timeBeforeRefresh = shop.GetRemainingTime();
         // Paid refresh costs 10 gems only while the timer runs; after expiry it is free.
         if (timeBeforeRefresh > 0) {
-            BELLATIX_Dialog.Send("Refresh Shop offers for 10 gems ?", BELLATIX_Dialog.TYPE.YES_NO, () => {
+            DYM_Dialog.Send("Refresh Shop offers for 10 gems ?", DYM_Dialog.TYPE.YES_NO, () => {
                 bool result = Data.user.Consume(10);
                 if (result == true) {
                     GenerateDailyOffers(true);

@@ -1,0 +1,99 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// The start: builds the scene, then reads the player's hand and eyes from standard input, one line
+/// a command, and runs frames. Prints the log and each change of screen.
+/// </summary>
+public static class Program
+{
+    public static int Main(string[] args)
+    {
+        // The log shows where an exception was thrown, as the engine's console does.
+        Application.logMessageReceived += (message, stackTrace, type) =>
+        {
+            if (type == LogType.Exception) Console.WriteLine(stackTrace);
+        };
+        Scene.Build();
+        Scene.Frames(1);
+        string line;
+        while (!EngineLoop.quitRequested && (line = Console.ReadLine()) != null)
+        {
+            if (!Execute(line.Trim())) break;
+        }
+        EngineLoop.Quit();
+        return 0;
+    }
+
+    /// <summary>Runs one command; false when the player quits.</summary>
+    public static bool Execute(string line)
+    {
+        string[] words = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length == 0 || words[0].StartsWith("#")) return true;
+        Console.WriteLine("> " + line);
+        switch (words[0])
+        {
+            case "click": Click(words[1], words.Length > 2 ? words[2] : null); break;
+            case "touch": Input.SetTouch(float.Parse(words[1]), float.Parse(words[2])); break;
+            case "release": Input.Release(); break;
+            case "key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1])); break;
+            case "wait": Scene.Frames(Mathf.CeilToInt(float.Parse(words[1]) / Scene.FrameTime)); return true;
+            case "screen": PrintScreen(); return true;
+            case "quit": return false;
+            default: Console.WriteLine("unknown command " + words[0]); return true;
+        }
+        Scene.Frames(1);
+        return true;
+    }
+
+    /// <summary>What a Button's onClick does: calls the method on the active object holding that component.</summary>
+    static void Click(string target, string arg)
+    {
+        int dot = target.LastIndexOf('.');
+        Type type = typeof(StateMachine).Assembly.GetType(target.Substring(0, dot));
+        MonoBehaviour component = type == null ? null : UnityEngine.Object.FindObjectsOfType<MonoBehaviour>()
+            .FirstOrDefault(c => type.IsInstanceOfType(c) && c.gameObject.activeInHierarchy);
+        if (component == null)
+        {
+            Console.WriteLine("no active " + target.Substring(0, dot));
+            return;
+        }
+        string name = target.Substring(dot + 1);
+        int count = arg == null ? 0 : 1;
+        MethodInfo method = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+            .FirstOrDefault(m => m.Name == name && m.GetParameters().Length == count);
+        if (method == null)
+        {
+            Console.WriteLine("no method " + target);
+            return;
+        }
+        object[] values = count == 0 ? null : new[] { Convert(arg, method.GetParameters()[0].ParameterType) };
+        try
+        {
+            method.Invoke(component, values);
+        }
+        catch (TargetInvocationException e)
+        {
+            Debug.LogException(e.InnerException);
+        }
+    }
+
+    static object Convert(string value, Type type)
+    {
+        if (type.IsEnum) return Enum.Parse(type, value);
+        return System.Convert.ChangeType(value, type, System.Globalization.CultureInfo.InvariantCulture);
+    }
+
+    /// <summary>The texts of the active UI, in the order of the scene.</summary>
+    static void PrintScreen()
+    {
+        foreach (Text text in UnityEngine.Object.FindObjectsOfType<Text>())
+        {
+            if (text.gameObject.activeInHierarchy && !string.IsNullOrEmpty(text.text))
+                Console.WriteLine("  [" + text.gameObject.name + "] " + text.text);
+        }
+    }
+}

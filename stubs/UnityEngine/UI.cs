@@ -1,0 +1,96 @@
+// Stand-in for UnityEngine.UI: Graphic, MaskableGraphic, Text, Image, RawImage, Selectable, Button, Slider,
+// InputField, ScrollRect and ContentSizeFitter as plain components holding their fields; nothing is drawn
+// and no layout is computed.
+using System;
+using UnityEngine.Events;
+
+namespace UnityEngine.UI
+{
+    public class Graphic : MonoBehaviour
+    {
+        public Color color = Color.white;
+
+        public RectTransform rectTransform { get { return transform as RectTransform; } }
+    }
+
+    public class MaskableGraphic : Graphic
+    {
+    }
+
+    public class Text : MaskableGraphic
+    {
+        [SerializeField] string m_Text = "";
+
+        public string text { get { return m_Text; } set { m_Text = value ?? ""; } }
+    }
+
+    public class Image : MaskableGraphic
+    {
+        public Sprite sprite;
+
+        [SerializeField] float m_FillAmount = 1f;
+
+        public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
+    }
+
+    public class RawImage : MaskableGraphic
+    {
+        public Texture texture;
+    }
+
+    public class Selectable : MonoBehaviour
+    {
+        public bool interactable = true;
+    }
+
+    public class Button : Selectable
+    {
+        [Serializable]
+        public class ButtonClickedEvent : UnityEvent { }
+
+        public ButtonClickedEvent onClick = new ButtonClickedEvent();
+    }
+
+    public class Slider : Selectable
+    {
+        [Serializable]
+        public class SliderEvent : UnityEvent<float> { }
+
+        [SerializeField] float m_MinValue = 0f;
+        [SerializeField] float m_MaxValue = 1f;
+        [SerializeField] float m_Value;
+
+        public SliderEvent onValueChanged = new SliderEvent();
+
+        public float minValue { get { return m_MinValue; } set { m_MinValue = value; Set(m_Value); } }
+        public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; Set(m_Value); } }
+
+        // Clamped to [minValue, maxValue]; a change is sent to onValueChanged.
+        public float value { get { return m_Value; } set { Set(value); } }
+
+        void Set(float input)
+        {
+            float v = Mathf.Clamp(input, m_MinValue, m_MaxValue);
+            if (v == m_Value) return;
+            m_Value = v;
+            onValueChanged.Invoke(v);
+        }
+    }
+
+    public class InputField : Selectable
+    {
+        [SerializeField] string m_Text = "";
+
+        public string text { get { return m_Text; } set { m_Text = value ?? ""; } }
+    }
+
+    public class ScrollRect : MonoBehaviour
+    {
+        public bool vertical = true;
+        public Vector2 velocity;
+    }
+
+    public class ContentSizeFitter : MonoBehaviour
+    {
+    }
+}
