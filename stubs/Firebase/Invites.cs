@@ -2,7 +2,7 @@
 // generated invitation id (no contact picker, one recipient). A received invite comes from DeliverInvite
 // (a stand-in method for the host and tests): one delivered before the game subscribes is raised as the
 // start-up invite on a later frame, otherwise InviteNotReceived is raised once at start-up; an invite
-// delivered later is raised at once. A link that is not an absolute URI raises ErrorReceived.
+// delivered later is raised at once. After start-up, a link that is not an absolute URI raises ErrorReceived.
 using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
