@@ -6,47 +6,57 @@ public static partial class Scene
     /// <summary>The inspector values of the creation screens: drawing, photo, crop, mask.</summary>
     static void WireCreation()
     {
-        StateDraw draw = Find<StateDraw>();
-        FillScreen(draw.transform);
-        // The toolbar along the bottom of the screen, where strokes do not paint.
-        draw.gameObjects_exclude = new[] { Rect(draw.transform, "toolbar", new Vector2(0, -810), new Vector2(1080, 300)) };
+        // The canvas is drawn through the game's camera, which sees the screens centred on it.
+        Game game = Find<Game>();
+        game.canvas.renderMode = RenderMode.ScreenSpaceCamera;
+        game.canvas.worldCamera = game.myCamera;
+        // The finger's motion between frames, which the crop, mask and drawing screens read.
+        game.gameObject.AddComponent<InputInterface>();
 
+        // The drawing screen covers the screen; strokes do not paint on its toolbar along the bottom.
+        StateDraw draw = Find<StateDraw>();
+        ((RectTransform)draw.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
+        draw.sizeSlider.minValue = 1f;
+        draw.sizeSlider.maxValue = 20f;
+        draw.sizeSlider.onValueChanged.AddListener(value => draw.OnSliderChangeStrokeSize());
+        draw.gameObjects_exclude = new[] { CreationRect(draw.transform, "toolbar", new Vector2(0, -810), new Vector2(1080, 300)) };
+
+        // A browse button shows its picture.
+        StateTakePhoto take = Find<StateTakePhoto>();
+        CreationRect(take.browseButtonPrefab.transform, "picture", Vector2.zero, new Vector2(200, 200)).gameObject.AddComponent<RawImage>();
+
+        // The crop frame's eight handles (corners even, edge middles odd) and four lines; the buttons
+        // in the screen's corners.
         StateCropPhoto crop = Find<StateCropPhoto>();
-        FillScreen(crop.transform);
+        Replace(ref crop.mainCamera, game.myCamera);
         crop.dots = new RectTransform[8];
         for (int i = 0; i < crop.dots.Length; i++)
         {
-            crop.dots[i] = Rect(crop.transform, "dot_" + i, Vector2.zero, new Vector2(60, 60));
+            crop.dots[i] = CreationRect(crop.transform, "dot_" + i, Vector2.zero, new Vector2(60, 60));
             crop.dots[i].gameObject.AddComponent<Image>();
         }
         crop.lines = new RectTransform[4];
         for (int i = 0; i < crop.lines.Length; i++)
         {
-            crop.lines[i] = Rect(crop.transform, "line_" + i, Vector2.zero, Vector2.one);
+            crop.lines[i] = CreationRect(crop.transform, "line_" + i, Vector2.zero, Vector2.one);
         }
         crop.buttonLeft.anchoredPosition = new Vector2(-400, -850);
         crop.buttonRight.anchoredPosition = new Vector2(400, -850);
         crop.buttonBack.anchoredPosition = new Vector2(-400, 850);
         crop.buttonOK.anchoredPosition = new Vector2(400, 850);
 
+        // The mask: the picture over the painted area; the zoom slider from 1 to 2.
         StateMaskPhoto mask = Find<StateMaskPhoto>();
-        FillScreen(mask.transform);
         mask.imageMask.sizeDelta = mask.imageMove.sizeDelta = new Vector2(1024, 1024);
         mask.imageMask.anchoredPosition = mask.imageMove.anchoredPosition = new Vector2(0, 100);
         mask.sliderZoom.minValue = 1f;
         mask.sliderZoom.maxValue = 2f;
-        mask.sliderZoom.value = 1f;
+        mask.sliderZoom.onValueChanged.AddListener(value => mask.OnZoomChange());
+        mask.sliderBrightness.onValueChanged.AddListener(value => mask.OnSliderChangeBrightness());
     }
 
-    /// <summary>A screen covers the whole canvas: its centre is the screen's centre.</summary>
-    static void FillScreen(Transform screen)
-    {
-        RectTransform rect = (RectTransform)screen;
-        rect.sizeDelta = new Vector2(Screen.width, Screen.height);
-        rect.position = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
-    }
-
-    static RectTransform Rect(Transform parent, string name, Vector2 position, Vector2 size)
+    /// <summary>A new child of parent at that position and size.</summary>
+    static RectTransform CreationRect(Transform parent, string name, Vector2 position, Vector2 size)
     {
         RectTransform rect = (RectTransform)new GameObject(name).transform;
         rect.SetParent(parent, false);

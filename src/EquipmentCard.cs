@@ -33,10 +33,10 @@ public class EquipmentCard : ItemCard {
 			return;
 
 		// Text children are looked up here, so Refresh does nothing useful before a first Set.
-		textStrenght = gameObjectStrenght.GetComponentInChildren<Text>();
-		textDefense = gameObjectDefense.GetComponentInChildren<Text>();
-		textMana = gameObjectMana.GetComponentInChildren<Text>();
-		textLife = gameObjectLife.GetComponentInChildren<Text>();
+		textStrenght = gameObjectStrenght.GetComponentInChildren<Text>(true);
+		textDefense = gameObjectDefense.GetComponentInChildren<Text>(true);
+		textMana = gameObjectMana.GetComponentInChildren<Text>(true);
+		textLife = gameObjectLife.GetComponentInChildren<Text>(true);
 
 		this.equipment = equipment;
 		// Sprite path follows the enum name; a missing resource gives a null sprite.

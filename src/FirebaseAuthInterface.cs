@@ -1,5 +1,6 @@
 using UnityEngine;
 using Firebase.Auth;
+using Firebase.Extensions;
 
 /// <summary>
 /// Signs the player in to Firebase with a mail and password (the menu's mail dialog), as
@@ -18,7 +19,8 @@ public class FirebaseAuthInterface
 	{
 		FirebaseAuth auth = FirebaseAuth.DefaultInstance;
 
-		auth.SignInWithEmailAndPasswordAsync(mail, password).ContinueWith(async task => {
+		// The continuations touch the engine (the user, the dialog), so they run on its thread.
+		auth.SignInWithEmailAndPasswordAsync(mail, password).ContinueWithOnMainThread(task => {
 			if (task.IsCanceled) {
 				Debug.LogError("SignInWithEmailAndPasswordAsync was canceled.");
 				DYM_Dialog.SendLater("Sign in cancelled", DYM_Dialog.TYPE.MESSAGE);
@@ -35,10 +37,12 @@ public class FirebaseAuthInterface
 			Debug.LogFormat("User signed in successfully: {0} ({1})", newUser.DisplayName, newUser.UserId);
 
 			Data.user.SetGoogleID(newUser.UserId);
-			googleAccessToken = await newUser.TokenAsync(false);
-			Debug.Log("User token received");
+			newUser.TokenAsync(false).ContinueWithOnMainThread(tokenTask => {
+				googleAccessToken = tokenTask.Result;
+				Debug.Log("User token received");
 
-			dialogUIWait?.Close();
+				dialogUIWait?.Close();
+			});
 		});
 	}
 }

@@ -56,7 +56,7 @@ public class GoogleCloudInterface
     }
 
     /// <summary>
-    /// Fills the monster from its record on the server (its body files are downloaded apart).
+    /// Fills the monster from its record on the server and keeps it in the cache (its body files are downloaded apart).
     /// forceNewID is handed back to the callback as is.
     /// </summary>
     public IEnumerator GetMonster(DYM_Monster monster, bool forceNewID, Action<bool, DYM_Monster, bool> callback)
@@ -79,6 +79,9 @@ public class GoogleCloudInterface
                 yield break;
             }
             JsonUtility.FromJsonOverwrite(www.text, monster);
+            // Kept in the cache and read back from it, which links the body's members to their monster.
+            monster.Save();
+            monster.Load();
             // The record is here; the body's download has not started.
             monster.downloadProgress = 0f;
             callback(true, monster, forceNewID);

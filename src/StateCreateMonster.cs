@@ -36,14 +36,14 @@ public class StateCreateMonster : StateProcess
 	}
 
 	/// <summary>
-	/// The monster of the creation flow; a new one, with a new id and an empty body, when the
-	/// flow has none yet.
+	/// The monster of the creation flow; a new one, with a new 16-character id (the length an
+	/// invite link carries) and an empty body, when the flow has none yet.
 	/// </summary>
 	public static DYM_Monster GetScenarioMonster()
 	{
 		if (Scenario.instance.monster == null)
 		{
-			Scenario.instance.monster = new DYM_Monster(System.Guid.NewGuid().ToString("N"));
+			Scenario.instance.monster = new DYM_Monster(System.Guid.NewGuid().ToString("N").Substring(0, 16));
 		}
 		if (Scenario.instance.monster.body == null)
 		{
@@ -67,6 +67,10 @@ public class StateCreateMonster : StateProcess
 			monster.name = "Monster " + (Data.user.GetNumberOfMonsters() + 1);
 		}
 		monster.avatar = null;
+		if (Data.user.FindMonsterIndex(monster.id) < 0)
+		{
+			AchievementService.instance.Increment(Achievement.TYPE.NB_CREATED_MONSTERS);
+		}
 		Data.user.AddMonster(monster);
 		monster.Save(true);
 		StateMachine.SetState(typeof(StateDetailMonster), monster);

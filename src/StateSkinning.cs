@@ -56,10 +56,11 @@ public class StateSkinning : StateProcess
 		this.monsterObject = new GameObject("Skinning" + this.monster.id);
 		this.monsterObject.transform.SetParent(this.monsterPosition, false);
 		Animate animate = this.monsterObject.AddComponent<Animate>();
-		this.generated = member.Generate(animate, this);
+		// A mask that kept nothing gives no mesh: there is no monster in the picture.
+		this.generated = member.Generate(animate, this) && member.mesh.subMeshList.Count > 0;
 		if (!this.generated)
 		{
-			DYM_Dialog.Send(Local.Get("Cannot make a monster of this picture."), DYM_Dialog.TYPE.MESSAGE, new DYM_Dialog.DelegateButton(this.OnClickBack), null);
+			DYM_Dialog.Send(Local.Get("Cannot make a monster of this picture."), DYM_Dialog.TYPE.MESSAGE, null, null);
 		}
 	}
 

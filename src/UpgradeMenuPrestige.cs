@@ -83,7 +83,7 @@ public class UpgradeMenuPrestige : UpgradeMenu {
       // at least four entries.
       for (MEMBERS_TYPE i = MEMBERS_TYPE.BODY; (int) i < 4; ++i) {
          imageMemberButton[(int) i].color = (i == memberType) ? Color.white : new Color(0.7f, 0.7f, 0.7f);
-         imageMemberButton[(int) i].GetComponentInChildren<Text>().text = Local.Get(i.ToString());
+         imageMemberButton[(int) i].GetComponentInChildren<Text>(true).text = Local.Get(i.ToString());
       }
 
       RefreshMovingCards();

@@ -2,7 +2,8 @@
 // generated invitation id (no contact picker, one recipient). A received invite comes from DeliverInvite
 // (a stand-in method for the host and tests): one delivered before the game subscribes is raised as the
 // start-up invite on a later frame, otherwise InviteNotReceived is raised once at start-up; an invite
-// delivered later is raised at once. After start-up, a link that is not an absolute URI raises ErrorReceived.
+// delivered later is raised at once. The setting GAME_INVITE is a deep link the game was opened with: it is
+// delivered when the game subscribes (so raised as the start-up invite). After start-up, a link that is not an absolute URI raises ErrorReceived.
 using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
@@ -105,6 +106,9 @@ namespace Firebase.Invites
         {
             if (startupScheduled) return;
             startupScheduled = true;
+            string link = Environment.GetEnvironmentVariable("GAME_INVITE");
+            if (!string.IsNullOrEmpty(link))
+                DeliverInvite(link);
             StandInRunner.Later(() => {
                 started = true;
                 if (startupInvite != null)

@@ -1,7 +1,8 @@
 // Stand-in for Firebase Cloud Messaging (Firebase.Messaging): the device's registration token is
 // generated once and kept in <persistentDataPath>/firebase_messaging_token.txt; it is raised to each
 // TokenReceived subscriber on a later frame. Push messages come from DeliverMessage (a stand-in method
-// for the host and tests), which raises MessageReceived.
+// for the host and tests), which raises MessageReceived. The setting GAME_PUSH ("title|body") is a message
+// that arrives once while the game runs: a few frames after the game subscribes to MessageReceived.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -54,7 +55,16 @@ namespace Firebase.Messaging
 
         public static event EventHandler<MessageReceivedEventArgs> MessageReceived
         {
-            add { messageReceived += value; }
+            add
+            {
+                string push = Environment.GetEnvironmentVariable("GAME_PUSH");
+                if (messageReceived == null && !string.IsNullOrEmpty(push))
+                {
+                    string[] parts = push.Split(new[] { '|' }, 2);
+                    StandInRunner.Later(() => DeliverMessage(parts[0], parts.Length > 1 ? parts[1] : null), 5);
+                }
+                messageReceived += value;
+            }
             remove { messageReceived -= value; }
         }
 

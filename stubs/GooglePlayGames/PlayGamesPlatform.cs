@@ -1,13 +1,14 @@
 // Stand-in for the Google Play Games plugin (GooglePlayGames, GooglePlayGames.BasicApi): the signed-in
-// player is the one in <persistentDataPath>/playgames.json ({"id", "name"}, created with a generated id
-// if missing). Sign-in succeeds on a later frame; server auth codes are single-use and redeemed by the
+// player is the one in <persistentDataPath>/playgames.json ({"id", "name"}). The first sign-in of a run is
+// the automatic one at launch: it succeeds only for a player who signed in on this device before (the file
+// exists); a later sign-in (the player's own) creates the file with a generated id if missing. Sign-in
+// answers on a later frame; server auth codes are single-use and redeemed by the
 // Firebase Auth stand-in; achievement steps are kept in <persistentDataPath>/playgames_achievements.json;
-// scores are POSTed to the game's server stand-in (GoogleCloudInterface.baseUrl + "leaderboard/<board>");
+// scores are POSTed (through WWW) to the game's server stand-in (GoogleCloudInterface.baseUrl + "leaderboard/<board>");
 // the leaderboard screen (the scores read back from there) and the achievements screen are written to the log.
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net.Http;
 using System.Security.Cryptography;
 using System.Text;
 using Newtonsoft.Json;
@@ -52,8 +53,16 @@ namespace GooglePlayGames
 
         public void Authenticate(Action<bool, string> callback)
         {
+            bool automatic = !PlayGamesPlatform.signInAsked;
+            PlayGamesPlatform.signInAsked = true;
             StandInRunner.Later(() => {
                 string path = Path.Combine(Application.persistentDataPath, "playgames.json");
+                if (!File.Exists(path) && automatic)
+                {
+                    if (PlayGamesPlatform.DebugLogEnabled) Debug.Log("Play Games: no player signed in on this device yet");
+                    if (callback != null) callback(false, "Sign-in required");
+                    return;
+                }
                 if (!File.Exists(path))
                 {
                     Directory.CreateDirectory(Path.GetDirectoryName(path));
@@ -75,9 +84,9 @@ namespace GooglePlayGames
     {
         static PlayGamesPlatform instance;
         static readonly Dictionary<string, string[]> authCodes = new Dictionary<string, string[]>();
-        static readonly HttpClient http = new HttpClient();
 
         public static bool DebugLogEnabled { get; set; }
+        internal static bool signInAsked;
 
         readonly PlayGamesClientConfiguration config;
         readonly PlayGamesLocalUser user = new PlayGamesLocalUser();
@@ -152,7 +161,6 @@ namespace GooglePlayGames
 
         public void ReportScore(long score, string board, Action<bool> callback)
         {
-            StandInRunner.Ensure();
             if (!user.authenticated)
             {
                 StandInRunner.Later(() => { if (callback != null) callback(false); });
@@ -160,23 +168,21 @@ namespace GooglePlayGames
             }
             string body = JsonConvert.SerializeObject(new Dictionary<string, object> {
                 { "playerId", user.playerId }, { "name", user.playerName }, { "score", score } });
-            string url = GoogleCloudInterface.baseUrl + "leaderboard/" + Uri.EscapeDataString(board);
-            http.PostAsync(url, new StringContent(body, Encoding.UTF8, "application/json")).ContinueWith(task => {
-                bool success = !task.IsFaulted && !task.IsCanceled && task.Result.IsSuccessStatusCode;
-                StandInRunner.Post(() => {
-                    if (DebugLogEnabled) Debug.Log("Play Games: score " + score + " to " + board + (success ? " posted" : " failed"));
-                    if (callback != null) callback(success);
-                });
+            WWW www = new WWW(GoogleCloudInterface.baseUrl + "leaderboard/" + Uri.EscapeDataString(board), Encoding.UTF8.GetBytes(body));
+            StandInRunner.When(() => www.isDone, () => {
+                bool success = www.error == null;
+                if (DebugLogEnabled) Debug.Log("Play Games: score " + score + " to " + board + (success ? " posted" : " failed"));
+                if (callback != null) callback(success);
             });
         }
 
         /// <summary>Logs the scores the server stand-in holds for that board, as the screen would list them.</summary>
         public void ShowLeaderboardUI(string leaderboardId)
         {
-            StandInRunner.Ensure();
-            http.GetStringAsync(GoogleCloudInterface.baseUrl + "leaderboard/" + Uri.EscapeDataString(leaderboardId)).ContinueWith(task => {
-                string scores = task.IsFaulted || task.IsCanceled ? "(none)" : task.Result.TrimEnd();
-                StandInRunner.Post(() => Debug.Log("Play Games: leaderboard screen " + leaderboardId + " for " + user.userName + "\n" + scores));
+            WWW www = new WWW(GoogleCloudInterface.baseUrl + "leaderboard/" + Uri.EscapeDataString(leaderboardId));
+            StandInRunner.When(() => www.isDone, () => {
+                string scores = www.error != null ? "(none)" : www.text.TrimEnd();
+                Debug.Log("Play Games: leaderboard screen " + leaderboardId + " for " + user.userName + "\n" + scores);
             });
         }
 
@@ -200,6 +206,7 @@ namespace GooglePlayGames
         internal static void ResetStandIn()
         {
             instance = null;
+            signInAsked = false;
             Social.Active = null;
             lock (authCodes) authCodes.Clear();
         }

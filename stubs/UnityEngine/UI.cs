@@ -49,6 +49,9 @@ namespace UnityEngine.UI
         public class ButtonClickedEvent : UnityEvent { }
 
         public ButtonClickedEvent onClick = new ButtonClickedEvent();
+
+        /// <summary>Stand-in feed: the player presses the button (the host's click on a listener-wired button).</summary>
+        public void Press() { if (interactable) onClick.Invoke(); }
     }
 
     public class Slider : Selectable

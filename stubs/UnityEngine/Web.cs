@@ -22,8 +22,13 @@ namespace UnityEngine
         /// <summary>Posts postData (as application/x-www-form-urlencoded, the engine's default) when it is not null.</summary>
         public WWW(string url, byte[] postData)
         {
-            Task.Run(() => Run(url, postData));
+            running = Task.Run(() => Run(url, postData));
+            startFrame = Time.frameCount;
         }
+
+        /// <summary>The request in flight; a later frame that asks isDone of it waits for it up to one frame's time, as frames take real time.</summary>
+        readonly Task running;
+        readonly int startFrame;
 
         async Task Run(string address, byte[] postData)
         {
@@ -60,7 +65,7 @@ namespace UnityEngine
             return null;
         }
 
-        public bool isDone { get { return done; } }
+        public bool isDone { get { if (Time.frameCount == startFrame) return false; if (!done) running.Wait(TimeSpan.FromSeconds(EngineLoop.FrameTime)); return done; } }
         public float progress { get { return done ? 1f : 0f; } }
         public string error { get { return done ? errorText : null; } }
         public byte[] bytes { get { return done ? data : new byte[0]; } }

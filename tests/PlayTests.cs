@@ -1,0 +1,214 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using Xunit;
+
+/// <summary>
+/// The fight and its menus, played from the start: a monster is made in the menu, then fought with.
+/// Some set-ups change the monster's save between runs, as a player who got that far would have it.
+/// </summary>
+public class PlayTests
+{
+    static readonly string[] make = { "click StateMenu.OnClick_AddMonster", "click StateSelectCreationMethod.OnClick_InApp", "click StateCreateMonster.OnClick_Save" };
+    static readonly string[] play = { "click StateMenu.OnClick_Play", "click StateDetailMonster.OnClick_Play", "wait 0.5" };
+
+    /// <summary>The server with one boss (preset shapes) in its boss list.</summary>
+    static void StartServerWithBoss(GameRun run)
+    {
+        string folder = run.StartServer();
+        File.WriteAllText(Path.Combine(folder, "bosses.json"), "[\"b0\"]");
+        // The boss, and the chest that the game asks for at its start.
+        foreach (string id in new[] { "b0", "3333333333333333" })
+        {
+            Directory.CreateDirectory(Path.Combine(folder, "monsters", id));
+            File.WriteAllText(Path.Combine(folder, "monsters", id, "monster.json"), "{\"id\":\"" + id + "\",\"name\":\"Boss\",\"body\":{\"members\":[" +
+                "{\"_type\":0,\"assetFilename\":\"shapes/BODY/0\"},{\"_type\":1,\"assetFilename\":\"shapes/HEAD/0\"}," +
+                "{\"_type\":2,\"assetFilename\":\"shapes/ARMS/0\"},{\"_type\":3,\"assetFilename\":\"shapes/LEGS/0\"}]}}");
+        }
+    }
+
+    /// <summary>Makes a monster in the menu; returns the path of its save.</summary>
+    static string MakeMonster(GameRun run)
+    {
+        run.Play(make);
+        string user = File.ReadAllText(Path.Combine(run.settings["GAME_DATA"], "user.json"));
+        string id = JsonNode.Parse(user)["monstersId"][0].GetValue<string>();
+        return Path.Combine(run.settings["GAME_DATA"], id, "monster.json");
+    }
+
+    static void Edit(string path, Action<JsonNode> edit)
+    {
+        JsonNode monster = JsonNode.Parse(File.ReadAllText(path));
+        edit(monster);
+        File.WriteAllText(path, monster.ToJsonString());
+    }
+
+    static JsonNode Power(string type, int level = 1, int active = -1)
+    {
+        return JsonNode.Parse("{\"category\":0,\"active\":" + active + ",\"_typeStr\":\"" + type + "\",\"_level\":" + level + "}");
+    }
+
+    static JsonNode Equipment(int type, int member)
+    {
+        return JsonNode.Parse("{\"category\":0,\"active\":-1,\"_type\":" + type + ",\"member\":" + member +
+            ",\"attributes\":{\"_strength\":0.0,\"_mana\":0.0,\"_defense\":3.0,\"_life\":0.0}}");
+    }
+
+    static string[] Taps(int count)
+    {
+        return Enumerable.Range(0, count).SelectMany(i => new[] { "touch 540 960", "release", "wait 0.04" }).ToArray();
+    }
+
+    static string[] Drag(int x0, int y0, int x1, int y1)
+    {
+        return new[] { "touch " + x0 + " " + y0, "touch " + (x0 + x1) / 2 + " " + (y0 + y1) / 2, "touch " + x1 + " " + y1, "wait 0.1", "release", "wait 0.2" };
+    }
+
+    static string[] Script(params object[] parts)
+    {
+        return parts.SelectMany(p => p as string[] ?? (p as string[][])?.SelectMany(s => s) ?? new[] { (string)p }).ToArray();
+    }
+
+    [Fact]
+    public void TapsKillOpponentsThroughZonesAndBossesAndALossGoesBack()
+    {
+        using (var run = new GameRun())
+        {
+            StartServerWithBoss(run);
+            string save = MakeMonster(run);
+            string output = run.Play(Script(play, Enumerable.Range(0, 15).Select(i => Script(Taps(10), "screen")).ToArray()));
+            Assert.Contains("KO(True)", output);
+            Assert.Contains("Increment Achievement CgkIhJz4m6sIEAIQAQ / NB_KILL_MONSTERS", output);
+            Assert.Contains("[textTitle] Monsters killed", output);
+            Assert.DoesNotContain("Exception", output);
+            JsonNode monster = JsonNode.Parse(File.ReadAllText(save));
+            Assert.True(monster["maxZone"].GetValue<int>() > 6, output);
+            Assert.True(monster["attributes"]["_level"].GetValue<int>() > 1);
+
+            // On a boss zone, a monster that does not tap loses and goes back four zones.
+            Edit(save, m => { m["_currentZone"] = 25; m["maxZone"] = 25; });
+            output = run.Play(Script(play, "screen", "wait 6", "screen"));
+            Assert.Contains("[text_nameOpponent] Boss", output);
+            Assert.Contains("KO(False)", output);
+            Assert.Contains("[text_zone] Zone 21", output);
+            Assert.Contains("[text_previousBossFight] 1", output);
+        }
+    }
+
+    [Fact]
+    public void AutoTapKillsAndAnActivePowerSpendsMana()
+    {
+        using (var run = new GameRun())
+        {
+            StartServerWithBoss(run);
+            string save = MakeMonster(run);
+            Edit(save, m =>
+            {
+                m["maxZone"] = 20;
+                m["unlockedPowers"] = 2;
+                m["powerDeck"] = new JsonArray(Power("P_AUTOTAP", 6, 0), Power("A_DAMAGES", 1, 1));
+            });
+            string output = run.Play(Script(play, "screen", "click StatePlay.OnClickActivePower 1", "screen", "wait 3", "screen"));
+            Assert.Contains("[textMana] 20/20", output);
+            Assert.Contains("[textMana] 10/20", output);
+            Assert.Contains("KO(True)", output);
+            Assert.DoesNotContain("Exception", output);
+        }
+    }
+
+    [Fact]
+    public void UpgradeMenusSpendAttributesWearSellSortEquipmentAndBuySlots()
+    {
+        using (var run = new GameRun())
+        {
+            StartServerWithBoss(run);
+            string save = MakeMonster(run);
+            Edit(save, m =>
+            {
+                m["maxZone"] = 60;
+                m["attributes"]["pointsToDistribute"] = 3;
+                m["equipmentDeck"] = new JsonArray(Equipment(4, 1), Equipment(4, 1), Equipment(6, 0));
+                m["powerDeck"] = new JsonArray(Power("P_DAMAGES"), Power("P_DAMAGES"), Power("P_DAMAGES"), Power("P_LIFE"), Power("P_LIFE"), Power("P_DEFENSE", 2));
+            });
+            string output = run.Play(Script(play,
+                "click PurchaseService.OnClickPurchase gems_1000",
+                "click UpgradeMenuController.OnClickUpgradeMenu 2", "wait 1",
+                "click UpgradeMenuAttributes.OnClickUpgrade 0", "screen",
+                "click UpgradeMenuController.OnClickUpgradeMenu 3", "wait 1",
+                "click UpgradeMenuEquipment.OnClickMember 1", "wait 0.1",
+                Drag(540, 460, 90, 1260), "screen",
+                Drag(540, 460, 990, 1260),
+                "click UpgradeMenuEquipment.OnClickSort",
+                "click UpgradeMenuEquipment.OnClickAddStorage", "click DialogUI.OnClick_Yes", "wait 0.1", "screen",
+                "click UpgradeMenuController.OnClickUpgradeMenu 4", "wait 1",
+                Drag(540, 460, 90, 1260), "screen",
+                Drag(540, 460, 540, 460),
+                "click UpgradeMenuPowers.OnClickMergeAll", "click DialogUI.OnClick_Yes", "wait 0.1",
+                "click UpgradeMenuPowers.OnClickAddPowerActiveSlot", "click DialogUI.OnClick_Yes", "wait 0.1",
+                "screen", "click StatePlay.OnClickClose"));
+            Assert.Contains("[textTitle2] Attributes (2)", output);
+            Assert.Contains("[textNumberOfSlots] 2/25", output);
+            Assert.DoesNotContain("Exception", output);
+            JsonNode monster = JsonNode.Parse(File.ReadAllText(save));
+            Assert.Equal(2f, monster["attributes"]["_strength"].GetValue<float>());
+            Assert.Equal(25, monster["maxEquipments"].GetValue<int>());
+            Assert.Equal(2, monster["unlockedPowers"].GetValue<int>());
+            Assert.Equal(1, monster["equipmentDeck"].AsArray().Count(e => e["active"].GetValue<int>() == 0));
+            Assert.Equal(2, monster["equipmentDeck"].AsArray().Count);
+            // Merges: two damages (level 2 after a drop on the deck), two lives by merge-all.
+            Assert.Equal(4, monster["powerDeck"].AsArray().Count);
+            Assert.Equal(1, monster["powerDeck"].AsArray().Count(p => p["active"].GetValue<int>() == 0));
+        }
+    }
+
+    [Fact]
+    public void ShopPrestigeForgeDailyRewardAndGemsSurviveARestart()
+    {
+        using (var run = new GameRun())
+        {
+            StartServerWithBoss(run);
+            string save = MakeMonster(run);
+            Edit(save, m =>
+            {
+                m["maxZone"] = 300;
+                m["_currentZone"] = 300;
+                m["prestigePoints"] = 100;
+                m["equipmentDeck"] = new JsonArray(Equipment(6, 0));
+            });
+            string output = run.Play(Script(play,
+                "click StatePlay.OnClickReward", "wait 0.1", "click CellDailyReward.OnClick_Claim", "wait 0.1",
+                "click PurchaseService.OnClickPurchase gems_100", "wait 0.1", "screen",
+                "click UpgradeMenuController.OnClickUpgradeMenu 0", "wait 1", "screen",
+                "click DailySpecialOfferUI.OnClick_Buy", "click DialogUI.OnClick_Yes", "wait 0.1",
+                "click UpgradeMenuShop.OnClick_RefreshDSO", "click DialogUI.OnClick_Yes", "wait 0.6", "screen",
+                Taps(1), "wait 0.1", Taps(1),
+                "click UpgradeMenuController.OnClickUpgradeMenu 1", "wait 1",
+                "click UpgradeMenuPrestige.OnClickOpenPrestigeWindow", "wait 0.1", "screen", "click DialogUI.OnClick_OK",
+                Drag(540, 460, 540, 1260),
+                "click UpgradeMenuPrestige.OnClickAddDefense", "screen"));
+            Assert.Contains("[text_userGemsValue] 101", output);
+            Assert.Contains("[message] Reach zone 301 first", output);
+            Assert.Contains("ADD 1 DEFENSE", output);
+            Assert.DoesNotContain("Exception", output);
+            JsonNode user = JsonNode.Parse(File.ReadAllText(Path.Combine(run.settings["GAME_DATA"], "user.json")));
+            // One offer bought and a refresh for 10 gems.
+            int gems = user["gems"].GetValue<int>();
+            Assert.True(gems < 91, "gems " + gems);
+            string shop = File.ReadAllText(Directory.GetFiles(run.settings["GAME_DATA"], "shop_*.json").Single());
+            JsonNode monster = JsonNode.Parse(File.ReadAllText(save));
+            Assert.Equal(4f, monster["equipmentDeck"][0]["attributes"]["_defense"].GetValue<float>());
+            Assert.True(monster["prestigePoints"].GetValue<int>() < 100);
+
+            // After a restart: the same gems, offers and monster; from zone 301 the monster revives.
+            Edit(save, m => m["_currentZone"] = 301);
+            output = run.Play(Script(play, "screen", "click UpgradeMenuController.OnClickUpgradeMenu 0", "wait 1", "screen",
+                "click UpgradeMenuController.OnClickUpgradeMenu 1", "wait 1",
+                "click UpgradeMenuPrestige.OnClickOpenPrestigeWindow", "click DialogUI.OnClick_Yes", "wait 1.5", "screen"));
+            Assert.Contains("[text_userGemsValue] " + gems, output);
+            Assert.Equal(shop, File.ReadAllText(Directory.GetFiles(run.settings["GAME_DATA"], "shop_*.json").Single()));
+            Assert.Contains("[text_zone] Zone 1", output);
+            Assert.Equal(1, JsonNode.Parse(File.ReadAllText(save))["_currentZone"].GetValue<int>());
+        }
+    }
+}
