@@ -203,7 +203,7 @@ public class CreationTests
                 "click StateMenu.OnClick_Settings", "click StateSettings.OnClick_Music", "click StateSettings.OnClick_DamagesOpponent", "click StateSettings.OnClick_Back",
                 "click StateMenu.OnClick_AddMonster", "click StateSelectCreationMethod.OnClick_InApp", "click StateCreateMonster.OnClick_Save",
                 "click StateDetailMonster.OnClick_Back", "click StateMenu.OnClick_Success", "click StateSuccess.OnClick_Claim 3", "screen");
-            Assert.Contains("[textCredits] A game where you draw your monster", output);
+            Assert.Contains("[textCredits] A game where you make a monster", output);
             Assert.Contains("Monsters created : 1 / 2", output);
             Assert.Contains("[textGems] 2", output);
 
