@@ -3,7 +3,8 @@ using UnityEngine.UI;
 
 /// <summary>
 /// Detail of one monster, given as extra: its name, zones and attributes. Play goes through
-/// StateLoad to StatePlay, edit enters the creation flow on this monster, back returns to the menu.
+/// StateLoad to StatePlay, edit enters the creation flow on this monster, invite sends a friend its
+/// link, back returns to the menu.
 /// </summary>
 public class StateDetailMonster : StateProcess
 {
@@ -83,6 +84,11 @@ public class StateDetailMonster : StateProcess
 		Scenario.instance.Clear();
 		Scenario.instance.monster = this.monster;
 		StateMachine.SetState(typeof(StateSelectCreationMethod));
+	}
+
+	public void OnClick_Invite()
+	{
+		PushInterface.instance.SendInvite(this.monster);
 	}
 
 	public void OnClick_Back()

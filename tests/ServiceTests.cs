@@ -191,20 +191,23 @@ public class ServiceTests
     }
 
     [Fact]
-    public void InviteAddsThatMonsterDownloadedInTheMenu()
+    public void InviteAddsThatMonsterDownloadedInTheMenuAndItsDetailSendsItsLink()
     {
         using (var run = new GameRun())
         {
             string server = run.StartServer();
             PutMonster(server, MonsterId, "Grumpy");
             run.settings["GAME_INVITE"] = "https://invite.example/" + MonsterId;
-            string output = run.Play("wait 1", "click StateMenu.OnClick_NextMonster", "click StateMenu.OnClick_PreviousMonster", "screen", "wait 2", "screen");
+            string output = run.Play("wait 1", "click StateMenu.OnClick_NextMonster", "click StateMenu.OnClick_PreviousMonster", "screen", "wait 2", "screen",
+                "click StateMenu.OnClick_Play", "click StateDetailMonster.OnClick_Invite", "wait 1");
             Assert.Contains("Log: Adding Monster " + MonsterId, output);
             Assert.Contains("Log: Conversion completed successfully!", output);
             Assert.Matches("\\[textMonsterName\\] [0-9]+%", output);
             Assert.Contains("[textMonsterName] Grumpy\nZone 1", output);
             foreach (string file in new[] { "monster.json", "BODY.png", "BODY.json", "HEAD.png", "HEAD.json" })
                 Assert.True(File.Exists(Path.Combine(run.settings["GAME_DATA"], MonsterId, file)), file);
+            Assert.Matches("Firebase Invites: sent .*\"Grumpy\".*https://invite.example/" + MonsterId, output);
+            Assert.Contains("SendInvite: Invite code: ", output);
         }
     }
 
@@ -270,18 +273,6 @@ public class ServiceTests
         for (int i = 0; i < 300 && !done(); i++)
             EngineLoop.RunFrame();
         Assert.True(done());
-    }
-
-    [Fact]
-    public void SendInviteSendsTheMonstersLink()
-    {
-        using (var run = new GameRun())
-        {
-            List<string> log = StartScene(run.settings["GAME_DATA"], run.settings["GAME_SERVER"]);
-            PushInterface.instance.SendInvite(new DYM_Monster(MonsterId) { name = "Grumpy" });
-            FramesUntil(() => { lock (log) return log.Exists(l => l.StartsWith("SendInvite: Invite code: ")); });
-            Assert.Contains(log, l => l.StartsWith("Firebase Invites: sent") && l.Contains("\"Grumpy\"") && l.Contains("https://invite.example/" + MonsterId));
-        }
     }
 
     [Fact]

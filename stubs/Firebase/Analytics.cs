@@ -26,11 +26,6 @@ namespace Firebase.Analytics
             Write(name, parameterName, parameterValue.ToString());
         }
 
-        public static void LogEvent(string name, string parameterName, double parameterValue)
-        {
-            Write(name, parameterName, parameterValue.ToString(System.Globalization.CultureInfo.InvariantCulture));
-        }
-
         public static void SetUserProperty(string name, string property)
         {
             Debug.Log("Analytics: user property " + name + " = \"" + property + "\"");

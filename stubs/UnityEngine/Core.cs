@@ -37,16 +37,11 @@ namespace UnityEngine
         public static implicit operator bool(Object o) { return !IsNull(o); }
 
         // ---- Instantiate ----
-        public static Object Instantiate(Object original) { return Clone(original, null, false, null); }
-        public static Object Instantiate(Object original, Transform parent) { return Clone(original, parent, false, null); }
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Clone(original, null, false, (position, rotation)); }
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) { return Clone(original, parent, false, (position, rotation)); }
-        public static T Instantiate<T>(T original) where T : Object { return (T)Clone(original, null, false, null); }
-        public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Clone(original, parent, false, null); }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Clone(original, null, false, (position, rotation)); }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Clone(original, parent, false, (position, rotation)); }
+        public static T Instantiate<T>(T original) where T : Object { return (T)Clone(original, null, null); }
+        public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Clone(original, parent, null); }
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Clone(original, parent, (position, rotation)); }
 
-        static Object Clone(Object original, Transform parent, bool worldStays, (Vector3, Quaternion)? placement)
+        static Object Clone(Object original, Transform parent, (Vector3, Quaternion)? placement)
         {
             if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
             GameObject source = original as GameObject ?? (original as Component)?.gameObject;
@@ -66,7 +61,7 @@ namespace UnityEngine
             foreach (var pair in map.ToList())
                 if (pair.Key is Component c && !(c is Transform))
                     CopyFields(c, pair.Value, typeof(Component), map);
-            if (parent != null) root.transform.SetParent(parent, worldStays);
+            if (parent != null) root.transform.SetParent(parent, false);
             if (placement.HasValue) { root.transform.position = placement.Value.Item1; root.transform.rotation = placement.Value.Item2; }
             root.Activate();
             return original is Component oc ? (Object)map[oc] : root;
@@ -327,9 +322,7 @@ namespace UnityEngine
         internal override void SetName(string value) { if (gameObjectField != null) gameObjectField.name = value; else base.SetName(value); }
 
         public T GetComponent<T>() { return gameObjectField.GetComponent<T>(); }
-        public T[] GetComponents<T>() { return gameObjectField.GetComponents<T>(); }
         public T GetComponentInChildren<T>(bool includeInactive = false) { return gameObjectField.GetComponentInChildren<T>(includeInactive); }
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return gameObjectField.GetComponentsInChildren<T>(includeInactive); }
     }
 
     public class Behaviour : Component

@@ -121,19 +121,12 @@ namespace UnityEngine
 
     public class YieldInstruction { }
 
-    public sealed class WaitForSeconds : YieldInstruction
-    {
-        internal readonly float seconds;
-        public WaitForSeconds(float seconds) { this.seconds = seconds; }
-    }
-
     public sealed class Coroutine : YieldInstruction
     {
         readonly MonoBehaviour owner;
         readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal bool done;
         object waitingFor;
-        float resumeTime;
         int yieldFrame;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; stack.Push(routine); }
@@ -143,7 +136,6 @@ namespace UnityEngine
             if (Time.frameCount <= yieldFrame) return false;
             switch (waitingFor)
             {
-                case WaitForSeconds _: return Time.time >= resumeTime;
                 case Coroutine c: return c.done;
                 case WWW w: return w.isDone;
                 default: return true;
@@ -165,7 +157,6 @@ namespace UnityEngine
                 if (y is IEnumerator inner) { stack.Push(inner); continue; }
                 waitingFor = y;
                 yieldFrame = Time.frameCount;
-                if (y is WaitForSeconds w) resumeTime = Time.time + w.seconds;
                 return;
             }
         }

@@ -14,8 +14,6 @@ namespace UnityEngine
 
     public abstract class Texture : Object
     {
-        public abstract int width { get; }
-        public abstract int height { get; }
     }
 
     // Pixels are kept as 8-bit RGBA, row by row from the bottom row up: (0, 0) is the bottom-left pixel.
@@ -38,8 +36,8 @@ namespace UnityEngine
             pixels = new Color32[width * height];
         }
 
-        public override int width { get { return w; } }
-        public override int height { get { return h; } }
+        public int width { get { return w; } }
+        public int height { get { return h; } }
 
         public Color GetPixel(int x, int y)
         {
@@ -156,12 +154,9 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
-            return new Sprite { texture = texture, rect = rect };
+            return new Sprite();
         }
     }
 
@@ -196,7 +191,6 @@ namespace UnityEngine
 
     public struct WebCamDevice
     {
-        public string name { get; internal set; }
     }
 
     // A camera device: its frames come from the image file named by GAME_CAMERA_IMAGE, a blank frame
@@ -210,7 +204,7 @@ namespace UnityEngine
 
         public static WebCamDevice[] devices
         {
-            get { return new WebCamDevice[] { new WebCamDevice { name = "Camera 0" } }; }
+            get { return new WebCamDevice[] { new WebCamDevice() }; }
         }
 
         public WebCamTexture(int requestedWidth, int requestedHeight)
@@ -223,8 +217,8 @@ namespace UnityEngine
 
         public bool isPlaying { get; private set; }
 
-        public override int width { get { return frameWidth; } }
-        public override int height { get { return frameHeight; } }
+        public int width { get { return frameWidth; } }
+        public int height { get { return frameHeight; } }
 
         public void Play()
         {

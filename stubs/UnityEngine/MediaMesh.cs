@@ -8,12 +8,8 @@ namespace UnityEngine
     {
         public int boneIndex0 { get; set; }
         public int boneIndex1 { get; set; }
-        public int boneIndex2 { get; set; }
-        public int boneIndex3 { get; set; }
         public float weight0 { get; set; }
         public float weight1 { get; set; }
-        public float weight2 { get; set; }
-        public float weight3 { get; set; }
     }
 
     public class Mesh : Object
@@ -57,17 +53,10 @@ namespace UnityEngine
         Color startColor = Color.white;
 
         public MainModule main { get { return new MainModule { system = this }; } }
-        public bool isPlaying { get; private set; }
         public float time { get; set; }
 
-        public void Play() { Play(true); }
-        public void Play(bool withChildren)
-        {
-            isPlaying = true;
-            if (withChildren)
-                foreach (ParticleSystem child in GetComponentsInChildren<ParticleSystem>())
-                    if (child != this) child.isPlaying = true;
-        }
+        public void Play() { }
+        public void Play(bool withChildren) { }
     }
 
     public class AudioClip : Object
@@ -80,29 +69,18 @@ namespace UnityEngine
         }
     }
 
-    // Plays nothing: it keeps the clip and, from the frame clock, whether it would still be playing.
+    // Plays nothing: it keeps the clip.
     public class AudioSource : Behaviour
     {
         public AudioClip clip { get; set; }
         public bool loop { get; set; }
 
-        bool playing;
-        float startTime;
-
-        public bool isPlaying
-        {
-            get { return playing && clip != null && (loop || Time.time - startTime < clip.length); }
-        }
-
         public void Play()
         {
-            playing = true;
-            startTime = Time.time;
         }
 
         public void Stop()
         {
-            playing = false;
         }
     }
 }

@@ -16,7 +16,6 @@ namespace UnityEngine
     public struct Touch
     {
         public Vector2 position;
-        public Vector2 deltaPosition;
         public TouchPhase phase;
     }
 
@@ -49,7 +48,7 @@ namespace UnityEngine
                 Vector2 delta = began ? new Vector2(0f, 0f) : new Vector2(fedPosition.x - last.x, fedPosition.y - last.y);
                 current = new Touch
                 {
-                    position = fedPosition, deltaPosition = delta,
+                    position = fedPosition,
                     phase = began ? TouchPhase.Began : (delta.x != 0f || delta.y != 0f ? TouchPhase.Moved : TouchPhase.Stationary)
                 };
                 hasTouch = true;
@@ -58,7 +57,7 @@ namespace UnityEngine
             }
             else if (fedRelease && hasTouch && current.phase != TouchPhase.Ended)
             {
-                current.phase = TouchPhase.Ended; current.deltaPosition = new Vector2(0f, 0f);
+                current.phase = TouchPhase.Ended;
                 fedRelease = false;
             }
             else { hasTouch = false; fedRelease = false; }
@@ -189,12 +188,9 @@ namespace UnityEngine
         }
         static string Text(object message) { return message == null ? "Null" : message.ToString(); }
         public static void Log(object message) { Write(LogType.Log, "Log: ", Text(message), ""); }
-        public static void Log(object message, Object context) { Log(message); }
         public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
         public static void LogWarning(object message) { Write(LogType.Warning, "Warning: ", Text(message), ""); }
-        public static void LogWarning(object message, Object context) { LogWarning(message); }
         public static void LogError(object message) { Write(LogType.Error, "Error: ", Text(message), Environment.StackTrace); }
-        public static void LogError(object message, Object context) { LogError(message); }
         public static void LogException(Exception exception) { Write(LogType.Exception, "Exception: ", exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? ""); }
         public static void LogException(Exception exception, Object context) { LogException(exception); }
     }
@@ -238,8 +234,6 @@ namespace UnityEngine
         readonly byte[] data;
         internal TextAsset(byte[] bytes) { data = bytes; }
         public string text { get { return Encoding.UTF8.GetString(data); } }
-        public byte[] bytes { get { return data; } }
-        public override string ToString() { return text; }
     }
 
     // Loads <program folder>/Resources/<path>.<ext>: png/jpg as Texture2D or Sprite, txt/json/bytes as TextAsset.
@@ -281,5 +275,5 @@ namespace UnityEngine
     public sealed class HideInInspector : Attribute { }
 
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-    public class HeaderAttribute : Attribute { public readonly string header; public HeaderAttribute(string header) { this.header = header; } }
+    public class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
 }

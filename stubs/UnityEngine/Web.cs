@@ -4,19 +4,16 @@ using System;
 using System.IO;
 using System.Net.Http;
 using System.Text;
-using System.Threading;
 using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-    public class WWW : IDisposable
+    public class WWW
     {
         static readonly HttpClient client = new HttpClient();
-        readonly CancellationTokenSource cancel = new CancellationTokenSource();
         volatile bool done;
         byte[] data = new byte[0];
         string errorText;
-        Texture2D textureField;
 
         public WWW(string url) : this(url, null) { }
         /// <summary>Posts postData (as application/x-www-form-urlencoded, the engine's default) when it is not null.</summary>
@@ -44,7 +41,7 @@ namespace UnityEngine
                     request.Content = new ByteArrayContent(postData);
                     request.Content.Headers.TryAddWithoutValidation("Content-Type", "application/x-www-form-urlencoded");
                 }
-                using (var response = await client.SendAsync(request, cancel.Token))
+                using (var response = await client.SendAsync(request))
                 {
                     data = await response.Content.ReadAsByteArrayAsync();
                     if (!response.IsSuccessStatusCode) errorText = (int)response.StatusCode + " " + response.ReasonPhrase;
@@ -70,18 +67,5 @@ namespace UnityEngine
         public string error { get { return done ? errorText : null; } }
         public byte[] bytes { get { return done ? data : new byte[0]; } }
         public string text { get { return done ? Encoding.UTF8.GetString(data) : ""; } }
-        public Texture2D texture
-        {
-            get
-            {
-                if (textureField == null && done)
-                {
-                    textureField = new Texture2D(2, 2);
-                    textureField.LoadImage(data);
-                }
-                return textureField;
-            }
-        }
-        public void Dispose() { if (!done) cancel.Cancel(); }
     }
 }
