@@ -5,6 +5,7 @@ using System.Text.Json.Nodes;
 using StbImageSharp;
 using StbImageWriteSharp;
 using Xunit;
+using static GameRun;
 
 /// <summary>
 /// Making a monster, played from the start: drawn part by part in StateDraw, or made from a photo
@@ -26,11 +27,6 @@ public class CreationTests
     {
         string tap = "click StateDraw.OnClickColor " + slot;
         return (otherSlot ? new[] { tap } : new string[0]).Concat(new[] { tap, "click DialogColorPicker.OnClick_Palette " + palette, tap }).ToArray();
-    }
-
-    static string[] Script(params object[] parts)
-    {
-        return parts.SelectMany(p => p is string s ? new[] { s } : (string[])p).ToArray();
     }
 
     static ImageResult Image(string path)

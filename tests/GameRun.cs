@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -78,6 +79,12 @@ public sealed class GameRun : IDisposable
         };
         foreach (var setting in settings) info.Environment[setting.Key] = setting.Value;
         return Process.Start(info);
+    }
+
+    /// <summary>One script of commands from commands and scripts, nested at will.</summary>
+    public static string[] Script(params object[] parts)
+    {
+        return parts.SelectMany(p => p as string[] ?? (p is string s ? new[] { s } : Script(((System.Collections.IEnumerable)p).Cast<object>().ToArray()))).ToArray();
     }
 
     static int FreePort()

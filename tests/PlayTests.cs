@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using Xunit;
+using static GameRun;
 
 /// <summary>
 /// The fight and its menus, played from the start: a monster is made in the menu, then fought with.
@@ -63,11 +64,6 @@ public class PlayTests
     static string[] Drag(int x0, int y0, int x1, int y1)
     {
         return new[] { "touch " + x0 + " " + y0, "touch " + (x0 + x1) / 2 + " " + (y0 + y1) / 2, "touch " + x1 + " " + y1, "wait 0.1", "release", "wait 0.2" };
-    }
-
-    static string[] Script(params object[] parts)
-    {
-        return parts.SelectMany(p => p as string[] ?? (p as string[][])?.SelectMany(s => s) ?? new[] { (string)p }).ToArray();
     }
 
     [Fact]

@@ -4,6 +4,7 @@ using System.IO;
 using System.Threading;
 using UnityEngine;
 using Xunit;
+using static GameRun;
 
 /// <summary>
 /// The outside services and the game's server: each job played from the start with the server stand-in,
@@ -69,14 +70,6 @@ public class ServiceTests
 
     static readonly string[] NewMonsterAndFight = { "click StateMenu.OnClick_AddMonster", "click StateSelectCreationMethod.OnClick_InApp",
         "click StateCreateMonster.OnClick_Save", "wait 1", "click StateDetailMonster.OnClick_Play", "wait 2" };
-
-    static string[] Script(params object[] parts)
-    {
-        List<string> lines = new List<string>();
-        foreach (object part in parts)
-            lines.AddRange(part as string[] ?? new[] { (string)part });
-        return lines.ToArray();
-    }
 
     [Fact]
     public void PlayGamesSignInFromTheMenuThenFacebookLoginAndLogout()
