@@ -14,21 +14,6 @@ public class PlayTests
     static readonly string[] make = { "click StateMenu.OnClick_AddMonster", "click StateSelectCreationMethod.OnClick_InApp", "click StateCreateMonster.OnClick_Save" };
     static readonly string[] play = { "click StateMenu.OnClick_Play", "click StateDetailMonster.OnClick_Play", "wait 0.5" };
 
-    /// <summary>The server with one boss (preset shapes) in its boss list.</summary>
-    static void StartServerWithBoss(GameRun run)
-    {
-        string folder = run.StartServer();
-        File.WriteAllText(Path.Combine(folder, "bosses.json"), "[\"b0\"]");
-        // The boss, and the chest that the game asks for at its start.
-        foreach (string id in new[] { "b0", "3333333333333333" })
-        {
-            Directory.CreateDirectory(Path.Combine(folder, "monsters", id));
-            File.WriteAllText(Path.Combine(folder, "monsters", id, "monster.json"), "{\"id\":\"" + id + "\",\"name\":\"Boss\",\"body\":{\"members\":[" +
-                "{\"_type\":0,\"assetFilename\":\"shapes/BODY/0\"},{\"_type\":1,\"assetFilename\":\"shapes/HEAD/0\"}," +
-                "{\"_type\":2,\"assetFilename\":\"shapes/ARMS/0\"},{\"_type\":3,\"assetFilename\":\"shapes/LEGS/0\"}]}}");
-        }
-    }
-
     /// <summary>Makes a monster in the menu; returns the path of its save.</summary>
     static string MakeMonster(GameRun run)
     {
@@ -71,7 +56,7 @@ public class PlayTests
     {
         using (var run = new GameRun())
         {
-            StartServerWithBoss(run);
+            run.StartServer();
             string save = MakeMonster(run);
             string output = run.Play(Script(play, Enumerable.Range(0, 15).Select(i => Script(Taps(10), "screen")).ToArray()));
             Assert.Contains("KO(True)", output);
@@ -97,7 +82,7 @@ public class PlayTests
     {
         using (var run = new GameRun())
         {
-            StartServerWithBoss(run);
+            run.StartServer();
             string save = MakeMonster(run);
             Edit(save, m =>
             {
@@ -118,7 +103,7 @@ public class PlayTests
     {
         using (var run = new GameRun())
         {
-            StartServerWithBoss(run);
+            run.StartServer();
             string save = MakeMonster(run);
             Edit(save, m =>
             {
@@ -163,7 +148,7 @@ public class PlayTests
     {
         using (var run = new GameRun())
         {
-            StartServerWithBoss(run);
+            run.StartServer();
             string save = MakeMonster(run);
             Edit(save, m =>
             {

@@ -6,8 +6,9 @@
 //   POST /users                    body: the user JSON; stored as users/<idGoogle, else idFB>.json (400 with neither)
 //   POST /scores                   body: {"list":[Facebook ids]} (the player and friends); answers
 //                                  {"scores":[{"idFB","name","maxZone"}]} from the stored users with those idFB
-//   GET  /bosses                   {"list":[monster.json, ...]} for the ids in bosses.json (a JSON array of ids),
-//                                  or for every stored monster when that file is missing
+//   GET  /bosses                   {"list":[monster.json, ...]} for the ids in bosses.json (a JSON array of ids)
+// A new folder gets the data of seed/ beside the program: the boss list, one boss and the chest, made of
+// the game's preset shapes.
 //   GET  /samples/                 an HTML page listing samples/*.png as <a href="x.png">x.png</a>
 //   GET  /samples/<name>           the file from samples/
 //   POST /leaderboard/<board>      appends the body as one line to leaderboard/<board>.txt; GET answers that file
@@ -28,6 +29,16 @@ class Program
         string port = args.Length > 0 ? args[0] : Environment.GetEnvironmentVariable("GAME_SERVER_PORT") ?? "8099";
         root = Path.GetFullPath(args.Length > 1 ? args[1] : Environment.GetEnvironmentVariable("GAME_SERVER_DATA") ?? "serverdata");
         Directory.CreateDirectory(root);
+        if (!File.Exists(Path.Combine(root, "bosses.json")))
+        {
+            string seed = Path.Combine(AppContext.BaseDirectory, "seed");
+            foreach (string file in Directory.GetFiles(seed, "*", SearchOption.AllDirectories))
+            {
+                string target = Path.Combine(root, Path.GetRelativePath(seed, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                if (!File.Exists(target)) File.Copy(file, target);
+            }
+        }
         HttpListener listener = new HttpListener();
         listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
         listener.Start();
@@ -118,9 +129,7 @@ class Program
         {
             string monsters = Path.Combine(root, "monsters");
             string bossesFile = Path.Combine(root, "bosses.json");
-            IEnumerable<string> ids = File.Exists(bossesFile)
-                ? JsonDocument.Parse(File.ReadAllText(bossesFile)).RootElement.EnumerateArray().Select(e => e.GetString())
-                : Directory.Exists(monsters) ? Directory.GetDirectories(monsters).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal) : new string[0];
+            IEnumerable<string> ids = JsonDocument.Parse(File.ReadAllText(bossesFile)).RootElement.EnumerateArray().Select(e => e.GetString());
             List<string> list = new List<string>();
             foreach (string id in ids)
             {
