@@ -87,13 +87,22 @@ public static class Program
         return System.Convert.ChangeType(value, type, System.Globalization.CultureInfo.InvariantCulture);
     }
 
-    /// <summary>The texts of the active UI, in the order of the scene.</summary>
+    /// <summary>The texts of the active UI, in the order of the scene; then the pictures shown and the music played.</summary>
     static void PrintScreen()
     {
         foreach (Text text in UnityEngine.Object.FindObjectsOfType<Text>())
         {
             if (text.gameObject.activeInHierarchy && !string.IsNullOrEmpty(text.text))
                 Console.WriteLine("  [" + text.gameObject.name + "] " + text.text);
+        }
+        foreach (Image image in UnityEngine.Object.FindObjectsOfType<Image>())
+        {
+            if (image.gameObject.activeInHierarchy && image.enabled && image.sprite != null && !string.IsNullOrEmpty(image.sprite.name))
+                Console.WriteLine("  [" + image.gameObject.name + "] picture " + image.sprite.name);
+        }
+        foreach (AudioSource source in UnityEngine.Object.FindObjectsOfType<AudioSource>())
+        {
+            if (source.isPlaying) Console.WriteLine("  [" + source.gameObject.name + "] plays " + source.clip.name);
         }
     }
 }

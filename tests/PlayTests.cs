@@ -98,6 +98,32 @@ public class PlayTests
         }
     }
 
+    /// <summary>
+    /// 25 zones a background, 20 backgrounds round: zone 526 shows the three layers of background 1.
+    /// A fight plays a theme unless the music is off; a language with no strings file reads English.
+    /// </summary>
+    [Fact]
+    public void AZoneShowsItsBackgroundAFightPlaysAThemeAndTextsFallBackToEnglish()
+    {
+        using (var run = new GameRun())
+        {
+            run.StartServer();
+            run.settings["GAME_LANGUAGE"] = "French";
+            string save = MakeMonster(run);
+            Edit(save, m => { m["_currentZone"] = 526; m["maxZone"] = 526; });
+            string output = run.Play(Script("click StateMenu.OnClick_Play", "screen", "click StateDetailMonster.OnClick_Play", "wait 0.5", "screen"));
+            Assert.Contains("[textZone] Zone 526 (best 526)", output);
+            string fight = output.Substring(output.LastIndexOf("> screen"));
+            foreach (string layer in new[] { "[imageBackground] picture B01-0", "[imageMiddleground] picture B01-1", "[imageForeground] picture B01-2" })
+                Assert.Contains(layer, fight);
+            Assert.Contains("[audioSourceTheme] plays theme", fight);
+
+            output = run.Play(Script("click StateMenu.OnClick_Settings", "click StateSettings.OnClick_Music", "click StateSettings.OnClick_Back", play, "screen"));
+            Assert.Contains("screen: StatePlay", output);
+            Assert.DoesNotContain("plays", output);
+        }
+    }
+
     [Fact]
     public void UpgradeMenusSpendAttributesWearSellSortEquipmentAndBuySlots()
     {

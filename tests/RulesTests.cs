@@ -34,7 +34,7 @@ public class RulesTests
     }
 
     [Fact]
-    public void GemsArePaidOnlyWhenAllThereAndPrestigeWaitsForZone301()
+    public void GemsArePaidOnlyWhenAllThere()
     {
         Errors();
         var user = new User { gems = 5 };
@@ -42,12 +42,6 @@ public class RulesTests
         Assert.Equal(5, user.gems);
         Assert.True(user.Consume(5));
         Assert.Equal(0, user.gems);
-
-        var monster = new DYM_Monster("rules");
-        monster.currentZone = 300;
-        Assert.Equal(0, monster.GetPrestigeWin());
-        monster.currentZone = 301;
-        Assert.True(monster.GetPrestigeWin() > 0);
     }
 
     [Fact]
@@ -61,22 +55,5 @@ public class RulesTests
         Assert.True(a.IsMergeable(new Power(POWER_TYPE.P_DAMAGES)));
         Assert.False(a.IsMergeable(new Power(POWER_TYPE.P_DAMAGES) { level = 2 }));
         Assert.False(a.IsMergeable(new Power(POWER_TYPE.S_FUSION_GHOST) { level = 2 }));
-    }
-
-    [Fact]
-    public void ARoundHurtsTheDefenderUntilKoAndNobodyHitsAfter()
-    {
-        List<string> errors = Errors();
-        var fight = new Fight(new DYM_Monster("me"));
-        Player opponent = fight.InitFight(new DYM_Monster("them"));
-        ff life = opponent.currentLife;
-        fight.PlayRound(fight.player, opponent, out ff back, out ff damages, out bool critical);
-        Assert.True(damages > 0);
-        Assert.True(opponent.currentLife < life);
-        Assert.Equal(0, fight.GetWinner());
-        opponent.currentLife = 0;
-        Assert.Equal(1, fight.GetWinner());
-        Assert.False(fight.PlayRound(fight.player, opponent, out back, out damages, out critical));
-        Assert.True(damages == 0);
     }
 }

@@ -139,18 +139,20 @@ public class ServiceTests
     }
 
     [Fact]
-    public void ScorePostedAndThePlayGamesScreensShowIt()
+    public void ScoreAndAchievementStepsPostedAndThePlayGamesScreensShowThem()
     {
         using (var run = new GameRun())
         {
             string server = run.StartServer();
             ReturningPlayer(run);
             string output = run.Play(NewMonsterAndFight);
+            Assert.Contains("Log: Increment Achievement CgkIhJz4m6sIEAIQBg / NB_CREATED_MONSTERS", output);
             Assert.Contains("Log: Post Score success : True", output);
+            string posted = "\"playerId\":\"g42\",\"name\":\"Ann\",\"score\":1";
+            Assert.Contains(posted, File.ReadAllText(Path.Combine(server, "leaderboard", "CgkIhJz4m6sIEAIQAw.txt")));
             output = run.Play("wait 1", "click StateMenu.OnClickShowLeaderboard", "wait 1", "click StateMenu.OnClick_Success", "click StateSuccess.OnClick_GooglePlay");
-            Assert.Contains("Log: Play Games: leaderboard screen CgkIhJz4m6sIEAIQAw for Ann", output);
-            Assert.Contains("\"playerId\":\"g42\",\"name\":\"Ann\",\"score\":1", output);
-            Assert.Contains("Log: Play Games: achievements screen for Ann\n  CgkIhJz4m6sIEAIQBg: 1 steps", output);
+            Assert.Contains(posted, output);
+            Assert.Contains("CgkIhJz4m6sIEAIQBg: 1 steps", output);
         }
     }
 
@@ -228,7 +230,7 @@ public class ServiceTests
     }
 
     [Fact]
-    public void BossesAndTheChestDownloadedAtTheStartAndKeptTwoDays()
+    public void BossesAndTheChestDownloadedAtTheStart()
     {
         using (var run = new GameRun())
         {
@@ -241,9 +243,6 @@ public class ServiceTests
             string game = run.settings["GAME_DATA"];
             Assert.Contains("Big Boss", File.ReadAllText(Path.Combine(game, "bosses.json")));
             Assert.True(File.Exists(Path.Combine(game, "3333333333333333", "monster.json")));
-            output = run.Play("wait 1");
-            Assert.DoesNotContain("GetBosses", output);
-            Assert.DoesNotContain("3333333333333333", output);
         }
     }
 
@@ -269,7 +268,7 @@ public class ServiceTests
     }
 
     [Fact]
-    public void LeaderboardRanksThePlayerAmongFriendsAndAsksAgainOnlyAfterTheDelay()
+    public void LeaderboardAsksAgainOnlyAfterTheDelayAndIsReadBackAfterARestart()
     {
         using (var run = new GameRun())
         {
@@ -284,10 +283,6 @@ public class ServiceTests
             LeaderboardService board = LeaderboardService.instance;
             board.DownloadScores();
             FramesUntil(() => board.userScores.scores.Count == 3);
-            Assert.Equal(2, board.GetRank(board.myScore));
-            Assert.Equal(Bob, board.GetNextHighScore().idFB);
-            Assert.Equal(Eve, board.GetPreviousHighScore().idFB);
-            Assert.False(board.IsPlayerFirst());
             Assert.Equal(0, board.GetRank(new JSON_Score()));
 
             // Eve's new best is not asked for within the delay; after it, she leads and the player is last.

@@ -69,18 +69,21 @@ namespace UnityEngine
         }
     }
 
-    // Plays nothing: it keeps the clip.
+    // Plays nothing: it keeps the clip and whether it is playing.
     public class AudioSource : Behaviour
     {
         public AudioClip clip { get; set; }
         public bool loop { get; set; }
+        public bool isPlaying { get; private set; }
 
         public void Play()
         {
+            isPlaying = clip != null;
         }
 
         public void Stop()
         {
+            isPlaying = false;
         }
     }
 }
