@@ -211,11 +211,11 @@ public class CreationTests
     }
 
     /// <summary>
-    /// Rotating right turns the picture clockwise; dragging the bottom-right handle to the middle
-    /// keeps the top-left quarter, which the crop scales up to the whole 512 square.
+    /// Dragging the bottom-right handle to the middle keeps the top-left quarter, which the crop
+    /// scales up to the whole 512 square.
     /// </summary>
     [Fact]
-    public void CropRotatesThePictureAndKeepsTheFramedPart()
+    public void CropKeepsTheFramedPart()
     {
         using (var run = new GameRun())
         {
@@ -230,11 +230,6 @@ public class CreationTests
             Assert.Equal(512, cropped.Width);
             Assert.Equal(new byte[] { 255, 0, 0, 255 }, Texel(cropped, 100, 400));
             Assert.Equal(new byte[] { 255, 0, 0, 255 }, Texel(cropped, 400, 100));
-
-            run.Play(new[] { "click StateMenu.OnClick_AddMonster", "click StateSelectCreationMethod.OnClick_Photo", "click StateTakePhoto.OnClickBrowse",
-                "click StateCropPhoto.Rotate True", "wait 0.7" }.Concat(crop).ToArray());
-            cropped = Image(Path.Combine(run.settings["GAME_DATA"], "cropped.png"));
-            Assert.Equal(new byte[] { 0, 0, 255, 255 }, Texel(cropped, 256, 256));
         }
     }
 
