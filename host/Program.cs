@@ -49,13 +49,21 @@ public static class Program
         return true;
     }
 
-    /// <summary>What a Button's onClick does: calls the method on the active object holding that component.</summary>
+    /// <summary>
+    /// What a Button's onClick does: calls the method on an active object holding that component.
+    /// [name[:n]/]Type.Method names the object (n: the n-th of several of that name); else, and among
+    /// several of one name, the top one is pressed: the last in the scene's order (of dialogs, the newest).
+    /// </summary>
     static void Click(string target, string arg)
     {
+        int slash = target.IndexOf('/');
+        string[] named = slash < 0 ? new[] { "" } : target.Substring(0, slash).Split(':');
+        target = target.Substring(slash + 1);
         int dot = target.LastIndexOf('.');
         Type type = typeof(StateMachine).Assembly.GetType(target.Substring(0, dot));
-        MonoBehaviour component = type == null ? null : UnityEngine.Object.FindObjectsOfType<MonoBehaviour>()
-            .FirstOrDefault(c => type.IsInstanceOfType(c) && c.gameObject.activeInHierarchy);
+        MonoBehaviour[] found = type == null ? new MonoBehaviour[0] : UnityEngine.Object.FindObjectsOfType<MonoBehaviour>()
+            .Where(c => type.IsInstanceOfType(c) && c.gameObject.activeInHierarchy && (slash < 0 || c.gameObject.name == named[0])).ToArray();
+        MonoBehaviour component = named.Length > 1 ? found.ElementAtOrDefault(int.Parse(named[1]) - 1) : found.LastOrDefault();
         if (component == null)
         {
             Console.WriteLine("no active " + target.Substring(0, dot));

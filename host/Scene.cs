@@ -51,7 +51,6 @@ public static partial class Scene
         WireMenu();
         WirePlay();
         WireCreation();
-        WireServices();
         foreach (GameObject root in roots)
         {
             root.SetActive(true);

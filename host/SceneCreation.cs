@@ -19,7 +19,15 @@ public static partial class Scene
         draw.sizeSlider.minValue = 1f;
         draw.sizeSlider.maxValue = 20f;
         draw.sizeSlider.onValueChanged.AddListener(value => draw.OnSliderChangeStrokeSize());
+        // The colour picker's red, green and blue sliders make its colour.
+        DialogColorPicker picker = draw.dialogColorPicker;
+        foreach (Slider slider in new[] { picker.sliderRed, picker.sliderGreen, picker.sliderBlue })
+            slider.onValueChanged.AddListener(value => picker.OnSliderChange());
         draw.gameObjects_exclude = new[] { CreationRect(draw.transform, "toolbar", new Vector2(0, -810), new Vector2(1080, 300)) };
+
+        // The preset buttons of the body editor show their shapes.
+        StateCreateMonster create = Find<StateCreateMonster>();
+        create.rawImageShapes = Children(create.transform, "rawImageShape", 3, t => t.gameObject.AddComponent<RawImage>());
 
         // A browse button shows its picture.
         StateTakePhoto take = Find<StateTakePhoto>();

@@ -34,6 +34,10 @@ public static partial class Scene
         typeof(UpgradeMenuController).GetField("upgradeMenus", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(controller,
             new List<UpgradeMenu> { play.upgradeMenuShop, play.upgradeMenuPrestige, play.upgradeMenuAttributes, play.upgradeMenuEquipments, play.upgradeMenuPowers });
         controller.textTitle = Children(controller.transform, "textTitle", 5, t => t.gameObject.AddComponent<Text>());
+        // The gems count sits in its frame, and the reward screen's storage counts in theirs.
+        controller.text_userGemsValue.transform.SetParent(controller.rectTransformGems, false);
+        game.rewardScreen.textStorageEquipments.transform.SetParent(game.rewardScreen.gameObjectStorage.transform, false);
+        game.rewardScreen.textStoragePowers.transform.SetParent(game.rewardScreen.gameObjectStorage.transform, false);
         Unify(controller);
         Unify(play);
         Unify(play.upgradeMenuEquipments);
@@ -103,7 +107,7 @@ public static partial class Scene
         for (int i = 0; i < types.Length; i++) daily.rewardList[i] = new DailyReward.Reward { rewardType = types[i], amount = amounts[i] };
     }
 
-    /// <summary>count new children of parent (a scene root when null), each given its component by make.</summary>
+    /// <summary>count new children of parent (when null, a scene root left asleep: the weathers, which a zone wakes), each given its component by make.</summary>
     static T[] Children<T>(Transform parent, string name, int count, Func<Transform, T> make)
     {
         var list = new T[count];
@@ -112,7 +116,6 @@ public static partial class Scene
             GameObject go = new GameObject(name + i);
             go.SetActive(parent != null);
             if (parent != null) go.transform.SetParent(parent, false);
-            else roots.Add(go);
             list[i] = make(go.transform);
         }
         return list;

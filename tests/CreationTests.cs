@@ -135,7 +135,7 @@ public class CreationTests
                 "click StateCropPhoto.Rotate True", "wait 0.7", "click StateCropPhoto.OnClickSquare",
                 "touch 252 1248", "touch 276 1224", "touch 300 1200", "release", "click StateCropPhoto.OnClickSquare",
                 "click StateCropPhoto.OnClickDoCrop", "wait 1",
-                "click UnityEngine.UI.Slider.set_value 0.3", "wait 0.6", "screen",
+                "click sliderBrightness/UnityEngine.UI.Slider.set_value 0.3", "wait 0.6", "screen",
                 "click StateMaskPhoto.OnClickBrushAdd", "touch 88 608", "touch 148 668", "release",
                 "click StateMaskPhoto.OnClickBrushRemove", "touch 540 1060", "touch 560 1080", "release",
                 "click StateMaskPhoto.OnClickBrushRestore", "touch 1000 1500", "touch 1020 1520", "release",

@@ -101,16 +101,15 @@ public class ServiceTests
         using (var run = new GameRun())
         {
             string server = run.StartServer();
-            run.settings["GAME_MAIL"] = "ann@example.org";
-            run.settings["GAME_PASSWORD"] = "secret1";
-            string output = run.Play("wait 1", "click StateMenu.OnClickMail_OK", "screen", "wait 1", "screen");
+            string output = run.Play("wait 1", "click inputFieldMail/UnityEngine.UI.InputField.set_text ann@example.org",
+                "click inputFieldPassword/UnityEngine.UI.InputField.set_text secret1", "click StateMenu.OnClickMail_OK", "screen", "wait 1", "screen");
             Assert.Contains("[message] Authenticate with Google Account.", output);
             Assert.Contains("Log: User token received", output);
             Assert.Single(Directory.GetFiles(Path.Combine(server, "users")));
             Assert.DoesNotContain("[message]", output.Substring(output.LastIndexOf("> screen")));
 
-            run.settings["GAME_PASSWORD"] = "wrong-password";
-            output = run.Play("wait 1", "click StateMenu.OnClickMail_OK", "wait 1", "screen");
+            output = run.Play("wait 1", "click inputFieldMail/UnityEngine.UI.InputField.set_text ann@example.org",
+                "click inputFieldPassword/UnityEngine.UI.InputField.set_text wrong-password", "click StateMenu.OnClickMail_OK", "wait 1", "screen");
             Assert.Contains("[message] Failed to sign in", output);
         }
     }
