@@ -131,7 +131,8 @@ public class CreationTests
                 "click StateTakePhoto.OnClickPhoto", "click StateCropPhoto.OnClickBack",
                 // The first online browse offers the skeleton sample; later ones the site's samples.
                 "click StateTakePhoto.OnClickOnline", "click UnityEngine.UI.Button.Press", "click StateCropPhoto.OnClickBack",
-                "click StateTakePhoto.OnClickOnline", "wait 0.5", "click StateTakePhoto.OnClickBrowse", "screen",
+                "click StateTakePhoto.OnClickOnline", "wait 0.5", "click browseButtonPrefab(Clone):2/UnityEngine.UI.Button.Press", "click StateCropPhoto.OnClickBack",
+                "click StateTakePhoto.OnClickBrowse", "screen",
                 "click StateCropPhoto.Rotate True", "wait 0.7", "click StateCropPhoto.OnClickSquare",
                 "touch 252 1248", "touch 276 1224", "touch 300 1200", "release", "click StateCropPhoto.OnClickSquare",
                 "click StateCropPhoto.OnClickDoCrop", "wait 1",
@@ -140,7 +141,9 @@ public class CreationTests
                 "click StateMaskPhoto.OnClickBrushRemove", "touch 540 1060", "touch 560 1080", "release",
                 "click StateMaskPhoto.OnClickBrushRestore", "touch 1000 1500", "touch 1020 1520", "release",
                 "click StateMaskPhoto.OnClickGO", "screen", "click StateSkinning.OnClickOK", "screen");
-            Assert.Contains("screen: StateCropPhoto", output);
+            // Camera, preset, the site's sample and the picker each open the crop.
+            Assert.Equal(4, output.Split("screen: StateCropPhoto").Length - 1);
+            Assert.DoesNotContain("Cannot load file", output);
             Assert.Contains("[textAriane] New monster > Method > Photo > <b>Crop</b>", output);
             Assert.Contains("[textSliderBrightness] 30%", output);
             Assert.Contains("screen: StateSkinning", output);

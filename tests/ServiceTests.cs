@@ -206,29 +206,6 @@ public class ServiceTests
     }
 
     [Fact]
-    public void ImagePickerAndOnlineSamplesFeedTheCrop()
-    {
-        using (var run = new GameRun())
-        {
-            string server = run.StartServer();
-            Directory.CreateDirectory(Path.Combine(server, "samples"));
-            File.WriteAllBytes(Path.Combine(server, "samples", "cat.png"), Disc(64).EncodeToPNG());
-            File.WriteAllBytes(Path.Combine(run.dataFolder, "picked.png"), Disc(48).EncodeToPNG());
-            run.settings["GAME_PICK_IMAGE"] = Path.Combine(run.dataFolder, "picked.png");
-            run.settings["GAME_HOSTS"] = "www.sample-images.example=" + new Uri(run.settings["GAME_SERVER"]).Authority;
-            string output = run.Play("click StateMenu.OnClick_AddMonster", "click StateSelectCreationMethod.OnClick_Photo", "wait 1",
-                "click StateTakePhoto.OnClickBrowse", "wait 1", "click StateCropPhoto.OnClickBack", "wait 1",
-                // The first online browse offers the preset; the next one lists the server's samples.
-                "click StateTakePhoto.OnClickOnline", "wait 1", "click UnityEngine.UI.Button.Press", "wait 1", "click StateCropPhoto.OnClickBack", "wait 1",
-                "click StateTakePhoto.OnClickOnline", "wait 2", "click UnityEngine.UI.Button.Press", "wait 1");
-            string game = run.settings["GAME_DATA"];
-            Assert.True(File.Exists(Path.Combine(game, "photo.png")));
-            Assert.True(File.Exists(Path.Combine(game, "samples", "cat.png")));
-            Assert.Equal(3, output.Split("screen: StateCropPhoto").Length - 1);
-        }
-    }
-
-    [Fact]
     public void BossesAndTheChestDownloadedAtTheStart()
     {
         using (var run = new GameRun())
