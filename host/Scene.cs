@@ -86,6 +86,10 @@ public static partial class Scene
         Game game = Find<Game>();
         game.matBody = new Material(Shader.Find("Standard"));
         game.matBodyTrans = new Material(Shader.Find("Standard"));
+        // The camera shows 190 screen pixels a world unit, as StateDraw and StateMaskPhoto read it; the
+        // screens stand on a canvas drawn through it, which the engine scales to one canvas unit a pixel.
+        game.myCamera.orthographicSize = Screen.height / 380f;
+        Find<StateMachine>().transform.localScale = Vector3.one * (2f * game.myCamera.orthographicSize / Screen.height);
         BackgroundService background = Find<BackgroundService>();
         background.backgroundMat = new Material(Shader.Find("Standard"));
         background.middlegroundMat = new Material(Shader.Find("Standard"));

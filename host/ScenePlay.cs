@@ -8,7 +8,7 @@ public static partial class Scene
 {
     /// <summary>
     /// The inspector values of the fight: StatePlay's slots and pools, the upgrade drawer and its five
-    /// menus laid out on screen (the camera maps screen (540, 960) to world (0, 0), one unit a pixel),
+    /// menus laid out on screen (in canvas units, one a screen pixel, from the screen's centre (540, 960)),
     /// the reward screen, the daily reward and the achievement and purchase services.
     /// </summary>
     static void WirePlay()
@@ -48,7 +48,7 @@ public static partial class Scene
         // and the sell zone above it.
         UpgradeMenuEquipment equipments = play.upgradeMenuEquipments;
         Place(equipments.viewPort, 0, -500, 1080, 400);
-        Place(equipments.rectTransformParentEquipmentZone, 0, -500, 133, 200);
+        Grid(equipments.rectTransformParentEquipmentZone);
         equipments.activeEquipmentCardsParents = Children(equipments.transform, "slot", 7, t => t.gameObject.AddComponent<Image>());
         for (int i = 0; i < 7; i++) Place(equipments.activeEquipmentCardsParents[i].rectTransform, -450 + 150 * i, 300, 133, 200);
         equipments.textSetBonus = Children(equipments.transform, "textSetBonus", 6, t => t.gameObject.AddComponent<Text>());
@@ -59,7 +59,7 @@ public static partial class Scene
         UpgradeMenuPowers powers = play.upgradeMenuPowers;
         Place(powers.viewPort, 0, -500, 1080, 400);
         RectTransform powerCards = (RectTransform)Private(powers, "powerCardsParent");
-        Place(powerCards, 0, -500, 133, 200);
+        Grid(powerCards);
         Image[] powerSlots = Children(powers.transform, "slot", 6, t => t.gameObject.AddComponent<Image>());
         for (int i = 0; i < 6; i++) Place(powerSlots[i].rectTransform, -450 + 180 * i, 300, 133, 200);
         typeof(UpgradeMenuPowers).GetField("activePowerCardsParents", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(powers, powerSlots);
@@ -69,7 +69,7 @@ public static partial class Scene
         UpgradeMenuPrestige prestige = play.upgradeMenuPrestige;
         prestige.imageMemberButton = Tabs(prestige.transform, "buttonMember", 4);
         Place(prestige.deckZone, 0, -500, 1080, 400);
-        Place(prestige.rectTransformParentEquipmentZone, 0, -500, 133, 200);
+        Grid(prestige.rectTransformParentEquipmentZone);
         Place(prestige.rectTransform_card, 0, 300, 133, 200);
 
         // Each forge upgrade text sits on its own button, which hides when the upgrade is not offered.
@@ -130,8 +130,15 @@ public static partial class Scene
 
     static void Place(RectTransform rect, float x, float y, float width, float height)
     {
-        rect.position = new Vector3(x, y, 0);
+        rect.anchoredPosition = new Vector2(x, y);
         rect.sizeDelta = new Vector2(width, height);
+    }
+
+    /// <summary>A drawer's list over its view: its cards in rows of seven 140 x 200 cells from the top left.</summary>
+    static void Grid(RectTransform content)
+    {
+        Place(content, 0, -500, 1080, 400);
+        content.gameObject.AddComponent<GridLayoutGroup>().cellSize = new Vector2(140, 200);
     }
 
     static void Unset(object target, params string[] fields)

@@ -78,7 +78,10 @@ public class CreationTests
                 "click StateDraw.OnClickSelection", "click StateDraw.OnClickPaste", Sheet(100, 100), Sheet(100, 100), "release",
                 // The pipette takes the rectangle's red for a line at x 110.
                 "click StateDraw.OnClickPipette", Sheet(20, 40), "release", "click StateDraw.OnClickDraw", Sheet(110, 60), Sheet(110, 80), "release",
-                "click StateDraw.OnClickZoom", "click StateDraw.OnClickZoomIn", "touch 500 1100", "touch 400 1000", "release", "click StateDraw.OnClickZoomOut",
+                // Zoomed in 1.21 times (1089 px wide) and panned 200 px right, the sheet stays on the screen's left
+                // edge: a line at screen x 300 lands at texel 300 / 1089 * 128 = 35.
+                "click StateDraw.OnClickZoom", "click StateDraw.OnClickZoomIn", "click StateDraw.OnClickZoomIn", "touch 400 1000", "touch 600 1000", "release",
+                "click StateDraw.OnClickDraw", "touch 300 1350", "touch 300 1380", "release", "click StateDraw.OnClickZoomOut",
                 "wait 0.1", "click StateDraw.OnClickCompute",
                 "click StateCreateMonster.OnClick_Member 1", "click StateCreateMonster.OnClick_Draw", "click StateDraw.OnClickDraw", Sheet(30, 30), Sheet(60, 60), "release", "click StateDraw.OnClickCompute",
                 "click StateCreateMonster.OnClick_Member 2", "click StateCreateMonster.OnClick_Draw", Sheet(30, 30), Sheet(60, 40), "release", "click StateDraw.OnClickCompute",
@@ -105,6 +108,7 @@ public class CreationTests
             Assert.Equal(0, Texel(body, 80, 30)[3]);
             Assert.Equal(blue, Texel(body, 100, 100));
             Assert.Equal(red, Texel(body, 110, 70));
+            Assert.Equal(red, Texel(body, 35, 88));
 
             output = run.Play("click StateMenu.OnClick_Play", "screen");
             Assert.Contains("[textName] Monster 1", output);

@@ -109,7 +109,7 @@ public class PlayTests
             {
                 m["maxZone"] = 60;
                 m["attributes"]["pointsToDistribute"] = 3;
-                m["equipmentDeck"] = new JsonArray(Equipment(4, 1), Equipment(4, 1), Equipment(6, 0));
+                m["equipmentDeck"] = new JsonArray(Equipment(4, 1), Equipment(5, 1), Equipment(6, 0));
                 m["powerDeck"] = new JsonArray(Power("P_DAMAGES"), Power("P_DAMAGES"), Power("P_DAMAGES"), Power("P_LIFE"), Power("P_LIFE"), Power("P_DEFENSE", 2));
             });
             string output = run.Play(Script(play,
@@ -118,13 +118,13 @@ public class PlayTests
                 "click UpgradeMenuAttributes.OnClickUpgrade 0", "screen",
                 "click UpgradeMenuController.OnClickUpgradeMenu 3", "wait 1",
                 "click UpgradeMenuEquipment.OnClickMember 1", "wait 0.1",
-                Drag(540, 460, 90, 1260), "screen",
-                Drag(540, 460, 990, 1260),
+                Drag(210, 560, 90, 1260), "screen",
+                Drag(70, 560, 990, 1260),
                 "click UpgradeMenuEquipment.OnClickSort",
                 "click UpgradeMenuEquipment.OnClickAddStorage", "click DialogUI.OnClick_Yes", "wait 0.1", "screen",
                 "click UpgradeMenuController.OnClickUpgradeMenu 4", "wait 1",
-                Drag(540, 460, 90, 1260), "screen",
-                Drag(540, 460, 540, 460),
+                Drag(70, 560, 90, 1260), "screen",
+                Drag(70, 560, 210, 560),
                 "click UpgradeMenuPowers.OnClickMergeAll", "click DialogUI.OnClick_Yes", "wait 0.1",
                 "click UpgradeMenuPowers.OnClickAddPowerActiveSlot", "click DialogUI.OnClick_Yes", "wait 0.1",
                 "screen", "click StatePlay.OnClickClose"));
@@ -135,7 +135,8 @@ public class PlayTests
             Assert.Equal(2f, monster["attributes"]["_strength"].GetValue<float>());
             Assert.Equal(25, monster["maxEquipments"].GetValue<int>());
             Assert.Equal(2, monster["unlockedPowers"].GetValue<int>());
-            Assert.Equal(1, monster["equipmentDeck"].AsArray().Count(e => e["active"].GetValue<int>() == 0));
+            // The list's second card is worn; the first is sold.
+            Assert.Equal(5, monster["equipmentDeck"].AsArray().Single(e => e["active"].GetValue<int>() == 0)["_type"].GetValue<int>());
             Assert.Equal(2, monster["equipmentDeck"].AsArray().Count);
             // Merges: two damages (level 2 after a drop on the deck), two lives by merge-all.
             Assert.Equal(4, monster["powerDeck"].AsArray().Count);
@@ -166,7 +167,7 @@ public class PlayTests
                 Taps(1), "wait 0.1", Taps(1),
                 "click UpgradeMenuController.OnClickUpgradeMenu 1", "wait 1",
                 "click UpgradeMenuPrestige.OnClickOpenPrestigeWindow", "wait 0.1", "screen", "click DialogUI.OnClick_OK",
-                Drag(540, 460, 540, 1260),
+                Drag(70, 560, 540, 1260),
                 "click UpgradeMenuPrestige.OnClickAddDefense", "screen"));
             Assert.Contains("[text_userGemsValue] 101", output);
             Assert.Contains("[message] Reach zone 301 first", output);

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.UI: Graphic, MaskableGraphic, Text, Image, RawImage, Selectable, Button, Slider,
-// InputField, ScrollRect and ContentSizeFitter as plain components holding their fields; nothing is drawn
-// and no layout is computed.
+// InputField, ScrollRect and ContentSizeFitter as plain components holding their fields; nothing is drawn.
+// GridLayoutGroup is the only layout computed.
 using System;
 using UnityEngine.Events;
 
@@ -95,5 +95,25 @@ namespace UnityEngine.UI
 
     public class ContentSizeFitter : MonoBehaviour
     {
+    }
+
+    // Each frame, before it is drawn, sets its active children to its cell size in rows from its
+    // upper left corner, as many a row as its width holds; children being destroyed are left out.
+    public class GridLayoutGroup : MonoBehaviour
+    {
+        public Vector2 cellSize = new Vector2(100f, 100f);
+
+        void LateUpdate()
+        {
+            Rect area = ((RectTransform)transform).rect;
+            int columns = Math.Max(1, (int)(area.width / cellSize.x)), i = 0;
+            foreach (RectTransform child in transform)
+            {
+                if (!child.gameObject.activeSelf || EngineLoop.pendingDestroys.Contains(child.gameObject)) continue;
+                child.sizeDelta = cellSize;
+                child.localPosition = new Vector3(area.xMin + (i % columns + child.pivot.x) * cellSize.x, area.yMax - (i / columns + 1 - child.pivot.y) * cellSize.y, 0f);
+                i++;
+            }
+        }
     }
 }
