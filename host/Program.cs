@@ -95,7 +95,7 @@ public static class Program
         return System.Convert.ChangeType(value, type, System.Globalization.CultureInfo.InvariantCulture);
     }
 
-    /// <summary>The texts of the active UI, in the order of the scene; then the pictures shown and the music played.</summary>
+    /// <summary>The texts of the active UI, in the order of the scene; then the pictures shown, the music played and the weather.</summary>
     static void PrintScreen()
     {
         foreach (Text text in UnityEngine.Object.FindObjectsOfType<Text>())
@@ -111,6 +111,10 @@ public static class Program
         foreach (AudioSource source in UnityEngine.Object.FindObjectsOfType<AudioSource>())
         {
             if (source.isPlaying) Console.WriteLine("  [" + source.gameObject.name + "] plays " + source.clip.name);
+        }
+        foreach (GameObject weather in BackgroundService.instance.weathers)
+        {
+            if (weather.activeInHierarchy) Console.WriteLine("  [" + weather.name + "] weather");
         }
     }
 }
