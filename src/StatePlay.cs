@@ -221,7 +221,8 @@ public class StatePlay : StateProcess
 
         // About 1% of fights pick another of the user's own monsters. Drawing from maxId-1 values
         // and skipping past currentMonsterId never picks the current one: with 4 monsters and
-        // current 1, draws 0,1,2 map to 0,2,3.
+        // current 1, draws 0,1,2 map to 0,2,3. The opponent is a copy read from that monster's
+        // files, so the user's monster keeps its zones, attributes and decks.
         if (opponentMonster == null && Random.value < 0.01f)
         {
             int maxId = Data.user.GetNumberOfMonsters();
@@ -230,7 +231,8 @@ public class StatePlay : StateProcess
                 int id = Random.Range(0, maxId - 1);
                 if (id >= currentMonsterId)
                     id++;
-                opponentMonster = Data.user.GetMonster(id);
+                opponentMonster = new DYM_Monster(Data.user.GetMonster(id).id);
+                opponentMonster.Load();
                 opponentMonster.equipmentDeck.Clear();
                 opponentMonster.powerDeck.Clear();
             }
@@ -363,7 +365,7 @@ public class StatePlay : StateProcess
 				continue;
 			}
 			buttonActivePowersList[i].gameObject.SetActive(true);
-			PowerCard pc = buttonActivePowersList[i].GetComponentInChildren<PowerCard>();
+			PowerCard pc = buttonActivePowersList[i].GetComponentInChildren<PowerCard>(true);
 			Power power = player.powerDeckActive[i];
 			if (power == null)
 			{
@@ -537,6 +539,9 @@ public class StatePlay : StateProcess
 		if (Data.user.maxZone < player.monster.currentZone)
 		{
 			Data.user.maxZone = player.monster.currentZone;
+			// "Zone reached" holds the user's best zone; Check unlocks its steps (100, 400, ...).
+			AchievementService.instance.Set(Achievement.TYPE.ZONE_ACCESS, Data.user.maxZone);
+			AchievementService.instance.Check(AchievementService.instance.GetAchievement(Achievement.TYPE.ZONE_ACCESS));
 
             // Analytics only log real play, every 5th new max zone, with the user property updated
             // every 25th.

@@ -54,6 +54,11 @@ public class StateSelectCreationMethod : StateProcess
 		{
 			DYM_Dialog.Send((Scenario.instance.previousState != typeof(StateDetailMonster)) ? Local.Get("Cancel your monster?", null, null) : Local.Get("Cancel your edition?", null, null), DYM_Dialog.TYPE.YES_NO, delegate()
 			{
+				if (Scenario.instance.previousState == typeof(StateDetailMonster))
+				{
+					Scenario.instance.monster.body.Reset();
+					Scenario.instance.monster.Load();
+				}
 				StateMachine.SetState(Scenario.instance.previousState);
 				Scenario.instance.Clear();
 			}, null);

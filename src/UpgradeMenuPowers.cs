@@ -461,6 +461,7 @@ public class UpgradeMenuPowers : UpgradeMenu
                             Data.user.Earn(movingCard.power.GetPrice() / 10);
                             upgradeMenuController.RefreshGems(true);
                             player.monster.Remove(movingCard.power);
+                            needRefresh = true;
                         }
                     }
                     else

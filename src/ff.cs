@@ -173,6 +173,12 @@ public struct ff
         if (group < SUFFIXES.Length)
         {
             float value = mantissa * Mathf.Pow(10, exponent - group * 3);
+            // A value that rounds to 1000 takes the next suffix: 999999 reads "1M", not "1000K".
+            if (Mathf.Abs(value) >= 999.5f && group + 1 < SUFFIXES.Length)
+            {
+                value /= 1000;
+                group++;
+            }
             return value.ToString(Mathf.Abs(value) >= 100 ? "0" : Mathf.Abs(value) >= 10 ? "0.#" : "0.##") + SUFFIXES[group];
         }
         return mantissa.ToString("0.##") + "e" + exponent;

@@ -303,4 +303,23 @@ public class CreationTests
             Directory.Delete(folder, true);
         }
     }
+
+    [Fact]
+    public void ACancelledDrawingEditLeavesTheMonsterAsItWasSaved()
+    {
+        using (var run = new GameRun())
+        {
+            run.Play(toDraw.Concat(new[] { "click StateCreateMonster.OnClick_Save" }).ToArray());
+            string save = Path.Combine(MonsterFolder(run, 0), "monster.json");
+            Func<string> head = () => JsonNode.Parse(File.ReadAllText(save))["body"]["members"].AsArray().Single(m => m["_type"].GetValue<int>() == 1)["assetFilename"].GetValue<string>();
+            string saved = head();
+            int other = saved == "shapes/HEAD/2" ? 1 : 2;
+            string output = run.Play("click StateMenu.OnClick_Play", "click StateDetailMonster.OnClick_Edit", "click StateSelectCreationMethod.OnClick_InApp",
+                "click StateCreateMonster.OnClick_Member 1", "click StateCreateMonster.OnClick_Shape " + other, "click StateCreateMonster.OnClick_Back",
+                "click StateSelectCreationMethod.OnClickCancel", "screen", "click DialogUI.OnClick_Yes", "click StateDetailMonster.OnClick_Play", "wait 0.5");
+            Assert.Contains("[message] Cancel your changes?", output);
+            Assert.Contains("screen: StatePlay", output);
+            Assert.Equal(saved, head());
+        }
+    }
 }

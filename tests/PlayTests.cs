@@ -192,4 +192,93 @@ public class PlayTests
             Assert.Equal(1, JsonNode.Parse(File.ReadAllText(save))["_currentZone"].GetValue<int>());
         }
     }
+
+    [Fact]
+    public void APlainPowerSoldOnTheSellZoneIsGoneFromTheDeckList()
+    {
+        using (var run = new GameRun())
+        {
+            run.StartServer();
+            string save = MakeMonster(run);
+            Edit(save, m => { m["maxZone"] = 60; m["powerDeck"] = new JsonArray(Power("P_DAMAGES")); });
+            // The same press after the sale finds no card to sell again.
+            run.Play(Script(play, "click UpgradeMenuController.OnClickUpgradeMenu 4", "wait 1",
+                Drag(540, 460, 990, 1260), Drag(540, 460, 990, 1260), "click StatePlay.OnClickClose"));
+            JsonNode user = JsonNode.Parse(File.ReadAllText(Path.Combine(run.settings["GAME_DATA"], "user.json")));
+            Assert.Equal(4, user["gems"].GetValue<int>());
+            Assert.Empty(JsonNode.Parse(File.ReadAllText(save))["powerDeck"].AsArray());
+        }
+    }
+
+    [Fact]
+    public void PowersSwappedInTheDrawerAreFiredFromTheirNewSlotsInTheSameFight()
+    {
+        using (var run = new GameRun())
+        {
+            run.StartServer();
+            string save = MakeMonster(run);
+            Edit(save, m =>
+            {
+                m["maxZone"] = 20;
+                m["unlockedPowers"] = 2;
+                m["powerDeck"] = new JsonArray(Power("A_DAMAGES", 1, 0), Power("P_LIFE", 1, 1));
+            });
+            string output = run.Play(Script(play, "click UpgradeMenuController.OnClickUpgradeMenu 4", "wait 1",
+                Drag(90, 1260, 270, 1260), "click UpgradeMenuController.OnClickUpgradeMenu 4", "wait 0.5",
+                "click StatePlay.OnClickActivePower 1", "screen"));
+            Assert.Contains("[textMana] 10/20", output);
+            // One card under each of the two slots: none piled up while the drawer hid them.
+            Assert.Equal(2, output.Split("> screen")[1].Split("[textPowerName]").Length - 1);
+        }
+    }
+
+    [Fact]
+    public void AnotherOfTheUsersMonstersIsFoughtAsACopyAndKeepsItsZonesAndDecks()
+    {
+        using (var run = new GameRun())
+        {
+            run.StartServer();
+            string save = MakeMonster(run);
+            run.Play(make);
+            string user = File.ReadAllText(Path.Combine(run.settings["GAME_DATA"], "user.json"));
+            string other = Path.Combine(run.settings["GAME_DATA"], JsonNode.Parse(user)["monstersId"][1].GetValue<string>(), "monster.json");
+            Edit(save, m => { m["maxZone"] = 20; m["attributes"]["_strength"] = 1000; m["powerDeck"] = new JsonArray(Power("P_AUTOTAP", 10, 0)); });
+            Edit(other, m =>
+            {
+                m["name"] = "Sparky";
+                m["_currentZone"] = 7;
+                m["maxZone"] = 9;
+                m["attributes"]["_strength"] = 3;
+                m["equipmentDeck"] = new JsonArray(Equipment(6, 0));
+                m["powerDeck"] = new JsonArray(Power("P_LIFE", 1, 0));
+            });
+            // About one fight in a hundred takes the other monster; a fight lasts about a second.
+            string[] fights = Script(play, Enumerable.Range(0, 300).Select(i => new[] { "wait 1", "screen" }).ToArray());
+            string output = "";
+            for (int i = 0; i < 5 && !output.Contains("[text_nameOpponent] Sparky"); i++)
+                output = run.Play(fights);
+            Assert.Contains("[text_nameOpponent] Sparky", output);
+            output = run.Play("click StateMenu.OnClick_NextMonster", "click StateMenu.OnClick_Play", "screen");
+            Assert.Contains("[textZone] Zone 7 (best 9)", output);
+            Assert.Contains("[textStrength] Strength : 3", output);
+            JsonNode sparky = JsonNode.Parse(File.ReadAllText(other));
+            Assert.Single(sparky["equipmentDeck"].AsArray());
+            Assert.Single(sparky["powerDeck"].AsArray());
+        }
+    }
+
+    [Fact]
+    public void ZoneReachedCountsTheBestZoneAndUnlocksItsFirstStepAtZone100()
+    {
+        using (var run = new GameRun())
+        {
+            run.StartServer();
+            string save = MakeMonster(run);
+            Edit(save, m => { m["_currentZone"] = 99; m["maxZone"] = 99; m["attributes"]["_strength"] = 1000; m["attributes"]["_life"] = 1000; });
+            string output = run.Play(Script(play, Taps(2), "wait 1.5", "click StatePlay.OnClickClose",
+                "click StateDetailMonster.OnClick_Back", "click StateMenu.OnClick_Success", "screen"));
+            Assert.Contains("Increment Achievement CgkIhJz4m6sIEAIQBQ / ZONE_ACCESS", output);
+            Assert.Contains("Zone reached : 100 / 400 Claim 2 gems!", output);
+        }
+    }
 }

@@ -31,6 +31,7 @@ public class RulesTests
         foreach (MethodInfo check in checks)
             Assert.True((bool)check.Invoke(null, null), check.Name + ": " + string.Join("; ", errors));
         Assert.Empty(errors);
+        Assert.Equal("1M", ((ff)999999).ToString());
     }
 
     [Fact]
