@@ -131,12 +131,11 @@ public class StateCreateMonster : StateProcess
 	}
 
 	/// <summary>
-	/// The selected part takes a preset; its drawn files, if any, are removed first.
+	/// The selected part takes a preset; its drawn files stay, so that a cancelled edit keeps them.
 	/// </summary>
 	public void OnClick_Shape(int index)
 	{
 		DYM_Member member = this.monster.body.FindMember(this.selectedType);
-		member.RemoveCacheFile();
 		member.assetFilename = GetTextureName(this.selectedType, index);
 		member.mesh = null;
 		this.monster.avatar = null;

@@ -311,17 +311,21 @@ public class CreationTests
     {
         using (var run = new GameRun())
         {
-            run.Play(toDraw.Concat(new[] { "click StateCreateMonster.OnClick_Save" }).ToArray());
-            string save = Path.Combine(MonsterFolder(run, 0), "monster.json");
-            Func<string> head = () => JsonNode.Parse(File.ReadAllText(save))["body"]["members"].AsArray().Single(m => m["_type"].GetValue<int>() == 1)["assetFilename"].GetValue<string>();
+            run.Play(Script(toDraw, "click StateCreateMonster.OnClick_Member 1", "click StateCreateMonster.OnClick_Draw",
+                "click StateDraw.OnClickDraw", Sheet(30, 30), Sheet(60, 60), "release", "click StateDraw.OnClickCompute", "click StateCreateMonster.OnClick_Save"));
+            string folder = MonsterFolder(run, 0);
+            Func<string> head = () => (string)JsonNode.Parse(File.ReadAllText(Path.Combine(folder, "monster.json")))["body"]["members"].AsArray().Single(m => m["_type"].GetValue<int>() == 1)["assetFilename"];
             string saved = head();
-            int other = saved == "shapes/HEAD/2" ? 1 : 2;
+            byte[] drawn = File.ReadAllBytes(Path.Combine(folder, "HEAD.png"));
+            // The drawn head is swapped for a preset, then the edit is cancelled.
             string output = run.Play("click StateMenu.OnClick_Play", "click StateDetailMonster.OnClick_Edit", "click StateSelectCreationMethod.OnClick_InApp",
-                "click StateCreateMonster.OnClick_Member 1", "click StateCreateMonster.OnClick_Shape " + other, "click StateCreateMonster.OnClick_Back",
+                "click StateCreateMonster.OnClick_Member 1", "click StateCreateMonster.OnClick_Shape 1", "click StateCreateMonster.OnClick_Back",
                 "click StateSelectCreationMethod.OnClickCancel", "screen", "click DialogUI.OnClick_Yes", "click StateDetailMonster.OnClick_Play", "wait 0.5");
             Assert.Contains("[message] Cancel your changes?", output);
             Assert.Contains("screen: StatePlay", output);
+            Assert.DoesNotContain("Cannot load texture", output);
             Assert.Equal(saved, head());
+            Assert.Equal(drawn, File.ReadAllBytes(Path.Combine(folder, "HEAD.png")));
         }
     }
 }

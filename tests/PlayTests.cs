@@ -230,7 +230,7 @@ public class PlayTests
             Edit(save, m => { m["maxZone"] = 60; m["powerDeck"] = new JsonArray(Power("P_DAMAGES")); });
             // The same press after the sale finds no card to sell again.
             run.Play(Script(play, "click UpgradeMenuController.OnClickUpgradeMenu 4", "wait 1",
-                Drag(540, 460, 990, 1260), Drag(540, 460, 990, 1260), "click StatePlay.OnClickClose"));
+                Drag(70, 560, 990, 1260), Drag(70, 560, 990, 1260), "click StatePlay.OnClickClose"));
             JsonNode user = JsonNode.Parse(File.ReadAllText(Path.Combine(run.settings["GAME_DATA"], "user.json")));
             Assert.Equal(4, user["gems"].GetValue<int>());
             Assert.Empty(JsonNode.Parse(File.ReadAllText(save))["powerDeck"].AsArray());
