@@ -78,7 +78,7 @@ public class PlayTests
     }
 
     [Fact]
-    public void AutoTapKillsAndAnActivePowerSpendsMana()
+    public void AutoTapKillsAndAPowerSwappedInTheDrawerSpendsManaFromItsNewSlot()
     {
         using (var run = new GameRun())
         {
@@ -88,11 +88,15 @@ public class PlayTests
             {
                 m["maxZone"] = 20;
                 m["unlockedPowers"] = 2;
-                m["powerDeck"] = new JsonArray(Power("P_AUTOTAP", 6, 0), Power("A_DAMAGES", 1, 1));
+                m["powerDeck"] = new JsonArray(Power("A_DAMAGES", 1, 0), Power("P_AUTOTAP", 6, 1));
             });
-            string output = run.Play(Script(play, "screen", "click StatePlay.OnClickActivePower 1", "screen", "wait 3", "screen"));
+            string output = run.Play(Script(play, "screen", "click UpgradeMenuController.OnClickUpgradeMenu 4", "wait 1",
+                Drag(90, 1260, 270, 1260), "click UpgradeMenuController.OnClickUpgradeMenu 4", "wait 0.5",
+                "click StatePlay.OnClickActivePower 1", "screen", "wait 3", "screen"));
             Assert.Contains("[textMana] 20/20", output);
             Assert.Contains("[textMana] 10/20", output);
+            // One card under each of the two slots: none piled up while the drawer hid them.
+            Assert.Equal(2, output.Split("> screen")[2].Split("[textPowerName]").Length - 1);
             Assert.Contains("KO(True)", output);
             Assert.DoesNotContain("Exception", output);
         }
@@ -234,28 +238,6 @@ public class PlayTests
             JsonNode user = JsonNode.Parse(File.ReadAllText(Path.Combine(run.settings["GAME_DATA"], "user.json")));
             Assert.Equal(4, user["gems"].GetValue<int>());
             Assert.Empty(JsonNode.Parse(File.ReadAllText(save))["powerDeck"].AsArray());
-        }
-    }
-
-    [Fact]
-    public void PowersSwappedInTheDrawerAreFiredFromTheirNewSlotsInTheSameFight()
-    {
-        using (var run = new GameRun())
-        {
-            run.StartServer();
-            string save = MakeMonster(run);
-            Edit(save, m =>
-            {
-                m["maxZone"] = 20;
-                m["unlockedPowers"] = 2;
-                m["powerDeck"] = new JsonArray(Power("A_DAMAGES", 1, 0), Power("P_LIFE", 1, 1));
-            });
-            string output = run.Play(Script(play, "click UpgradeMenuController.OnClickUpgradeMenu 4", "wait 1",
-                Drag(90, 1260, 270, 1260), "click UpgradeMenuController.OnClickUpgradeMenu 4", "wait 0.5",
-                "click StatePlay.OnClickActivePower 1", "screen"));
-            Assert.Contains("[textMana] 10/20", output);
-            // One card under each of the two slots: none piled up while the drawer hid them.
-            Assert.Equal(2, output.Split("> screen")[1].Split("[textPowerName]").Length - 1);
         }
     }
 
