@@ -145,7 +145,7 @@ public class ServiceTests
             string server = run.StartServer();
             ReturningPlayer(run);
             string output = run.Play(NewMonsterAndFight);
-            Assert.Contains("Log: Increment Achievement CgkIhJz4m6sIEAIQBg / NB_CREATED_MONSTERS", output);
+            Assert.Contains("Log: Increment ID CgkIhJz4m6sIEAIQBg success ? : True", output);
             Assert.Contains("Log: Post Score success : True", output);
             string posted = "\"playerId\":\"g42\",\"name\":\"Ann\",\"score\":1";
             Assert.Contains(posted, File.ReadAllText(Path.Combine(server, "leaderboard", "CgkIhJz4m6sIEAIQAw.txt")));
