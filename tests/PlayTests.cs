@@ -115,7 +115,7 @@ public class PlayTests
             run.settings["GAME_LANGUAGE"] = "French";
             string save = MakeMonster(run);
             Edit(save, m => { m["_currentZone"] = 526; m["maxZone"] = 526; });
-            string output = run.Play(Script("click StateMenu.OnClick_Play", "screen", "click StateDetailMonster.OnClick_Play", "wait 0.5", "screen"));
+            string output = run.Play("click StateMenu.OnClick_Play", "screen", "click StateDetailMonster.OnClick_Play", "wait 0.5", "screen");
             Assert.Contains("[textZone] Zone 526 (best 526)", output);
             string fight = output.Substring(output.LastIndexOf("> screen"));
             foreach (string layer in new[] { "[imageBackground] picture B01-0", "[imageMiddleground] picture B01-1", "[imageForeground] picture B01-2" })
