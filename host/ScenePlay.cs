@@ -51,8 +51,7 @@ public static partial class Scene
         // Equipment: the stored list at the bottom, the six worn slots (head, body, two arms, two legs)
         // and the sell zone above it.
         UpgradeMenuEquipment equipments = play.upgradeMenuEquipments;
-        Place(equipments.viewPort, 0, -500, 1080, 400);
-        Grid(equipments.rectTransformParentEquipmentZone);
+        Grid(equipments.scrollRect, equipments.rectTransformParentEquipmentZone, equipments.viewPort);
         equipments.activeEquipmentCardsParents = Children(equipments.transform, "slot", 7, t => t.gameObject.AddComponent<Image>());
         for (int i = 0; i < 7; i++) Place(equipments.activeEquipmentCardsParents[i].rectTransform, -450 + 150 * i, 300, 133, 200);
         equipments.textSetBonus = Children(equipments.transform, "textSetBonus", 6, t => t.gameObject.AddComponent<Text>());
@@ -61,9 +60,7 @@ public static partial class Scene
 
         // Powers: the deck list at the bottom, five active slots and the sell zone above it.
         UpgradeMenuPowers powers = play.upgradeMenuPowers;
-        Place(powers.viewPort, 0, -500, 1080, 400);
-        RectTransform powerCards = (RectTransform)Private(powers, "powerCardsParent");
-        Grid(powerCards);
+        Grid(powers.scrollRect, (RectTransform)Private(powers, "powerCardsParent"), powers.viewPort);
         Image[] powerSlots = Children(powers.transform, "slot", 6, t => t.gameObject.AddComponent<Image>());
         for (int i = 0; i < 6; i++) Place(powerSlots[i].rectTransform, -450 + 180 * i, 300, 133, 200);
         typeof(UpgradeMenuPowers).GetField("activePowerCardsParents", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(powers, powerSlots);
@@ -72,13 +69,19 @@ public static partial class Scene
         // Prestige: the forge above the deck list.
         UpgradeMenuPrestige prestige = play.upgradeMenuPrestige;
         prestige.imageMemberButton = Tabs(prestige.transform, "buttonMember", 4);
-        Place(prestige.deckZone, 0, -500, 1080, 400);
-        Grid(prestige.rectTransformParentEquipmentZone);
+        Grid(prestige.scrollRect, prestige.rectTransformParentEquipmentZone, prestige.deckZone);
         Place(prestige.rectTransform_card, 0, 300, 133, 200);
 
-        // Each forge upgrade text sits on its own button, which hides when the upgrade is not offered.
-        foreach (Text text in new[] { prestige.text_force, prestige.text_defense, prestige.text_mana, prestige.text_life })
-            text.transform.SetParent(Children(prestige.transform, "buttonAdd", 1, t => t)[0], false);
+        // Each forge upgrade text and its cost sit on its own button, which hides when the upgrade is
+        // not offered, in the zone that hides with an empty forge.
+        Text[] texts = { prestige.text_force, prestige.text_defense, prestige.text_mana, prestige.text_life };
+        Text[] costs = { prestige.text_forcePts, prestige.text_defensePts, prestige.text_manaPts, prestige.text_lifePts };
+        Transform[] buttons = Children(prestige.zone_Buttons.transform, "buttonAdd", 4, t => t);
+        for (int i = 0; i < 4; i++)
+        {
+            texts[i].transform.SetParent(buttons[i], false);
+            costs[i].transform.SetParent(buttons[i], false);
+        }
 
         // Cards held while dragging are set at run time, not in the inspector.
         Unset(equipments, "movingCard", "movingCardHidden");
@@ -137,11 +140,14 @@ public static partial class Scene
         rect.sizeDelta = new Vector2(width, height);
     }
 
-    /// <summary>A drawer's list over its view: its cards in rows of seven 140 x 200 cells from the top left.</summary>
-    static void Grid(RectTransform content)
+    /// <summary>A drawer's list over its view: its cards in rows of seven 140 x 200 cells from the top left, scrolled in the view.</summary>
+    static void Grid(ScrollRect scroll, RectTransform content, RectTransform view)
     {
+        Place(view, 0, -500, 1080, 400);
         Place(content, 0, -500, 1080, 400);
         content.gameObject.AddComponent<GridLayoutGroup>().cellSize = new Vector2(140, 200);
+        scroll.content = content;
+        scroll.viewport = view;
     }
 
     static void Unset(object target, params string[] fields)

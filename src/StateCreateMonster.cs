@@ -85,7 +85,11 @@ public class StateCreateMonster : StateProcess
 		{
 			this.monster.body.CreateRandomAspect();
 		}
-		this.inputFieldName.text = this.monster.name;
+		// A name typed before drawing a part is kept on the way back.
+		if (this.previousState != typeof(StateDraw))
+		{
+			this.inputFieldName.text = this.monster.name;
+		}
 		this.Refresh();
 	}
 

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.UI: Graphic, MaskableGraphic, Text, Image, RawImage, Selectable, Button, Slider,
-// InputField, ScrollRect and ContentSizeFitter as plain components holding their fields; nothing is drawn.
-// GridLayoutGroup is the only layout computed.
+// InputField and ContentSizeFitter as plain components holding their fields; nothing is drawn.
+// GridLayoutGroup is the only layout computed, and ScrollRect the only drag.
 using System;
 using UnityEngine.Events;
 
@@ -87,10 +87,49 @@ namespace UnityEngine.UI
         public string text { get { return m_Text; } set { m_Text = value ?? ""; } }
     }
 
+    // A finger that goes down inside the view, while the scroll view is on, drags the content up and
+    // down with it; the content's top stays at or above the view's top, and its lowest child's bottom
+    // at or below the view's bottom when the list is taller than the view.
     public class ScrollRect : MonoBehaviour
     {
         public bool vertical = true;
         public Vector2 velocity;
+
+        public RectTransform content { get; set; }
+        public RectTransform viewport { get; set; }
+
+        bool dragging;
+        float lastY;
+
+        void LateUpdate()
+        {
+            if (content == null || viewport == null) return;
+            float move = 0f;
+            if (Input.touchCount == 0 || Input.touches[0].phase == TouchPhase.Ended) dragging = false;
+            else
+            {
+                Touch touch = Input.touches[0];
+                float y = Camera.main.ScreenToWorldPoint(new Vector3(touch.position.x, touch.position.y, 0f)).y;
+                if (touch.phase == TouchPhase.Began) dragging = vertical && RectTransformUtility.RectangleContainsScreenPoint(viewport, touch.position, Camera.main);
+                else if (dragging) move = y - lastY;
+                lastY = y;
+            }
+
+            var corners = new Vector3[4];
+            viewport.GetWorldCorners(corners);
+            float viewBottom = corners[0].y, viewTop = corners[1].y;
+            content.GetWorldCorners(corners);
+            float top = corners[1].y, bottom = top;
+            foreach (RectTransform child in content)
+            {
+                if (!child.gameObject.activeSelf) continue;
+                child.GetWorldCorners(corners);
+                bottom = Math.Min(bottom, corners[0].y);
+            }
+            move = Math.Min(move, Math.Max(viewTop - top, viewBottom - bottom));
+            move = Math.Max(move, viewTop - top);
+            if (move != 0f) content.position = content.position + new Vector3(0f, move, 0f);
+        }
     }
 
     public class ContentSizeFitter : MonoBehaviour
