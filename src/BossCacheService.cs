@@ -150,6 +150,10 @@ public class BossCacheService : MonoBehaviour
     public void LoadBody(int bossIndex) {
 
         DYM_Monster monster = BossCacheService.instance.GetBoss(bossIndex);
+        // No boss list yet (its download still running): nothing to load.
+        if (monster == null) {
+            return;
+        }
         // A positive downloadProgress means a fetch is already running, so a second one is not
         // started.
         if (!monster.IsInCache() && monster.downloadProgress <= 0) {

@@ -110,7 +110,7 @@ public class DownloadService : MonoBehaviour
             GoogleCloudInterface.working++;
 
             Debug.Log("Load request " + url);
-            WWW www = new WWW(url);
+            using WWW www = new WWW(url);
             while (!www.isDone) {
                 if (currentRequest != null && currentRequest.monster != null) {
                     // Files already completed plus the current file's fraction. For example, with
@@ -138,7 +138,7 @@ public class DownloadService : MonoBehaviour
 
             // write data to file.
             byte[] data = www.bytes;
-            BinaryWriter binWriter = new BinaryWriter(new FileStream(filename, FileMode.Create));
+            using BinaryWriter binWriter = new BinaryWriter(new FileStream(filename, FileMode.Create));
             if (binWriter != null) {
                 Debug.Log("Done " + filename);
                 binWriter.Write(data);

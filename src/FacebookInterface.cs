@@ -85,9 +85,8 @@ public class FacebookInterface : MonoBehaviour {
             status = STATUS.CANNOT_INITIALIZE;
             Debug.Log("Failed to Initialize the Facebook SDK");
         }
-        // Throws if the menu state is not running, because the result of GetProcess is not checked
-        // for null.
-        StateMachine.GetProcess<StateMenu>().RefreshFB();
+        // The menu refreshes its Facebook button only when it is the running state.
+        StateMachine.GetProcess<StateMenu>()?.RefreshFB();
     }
 
     /// <summary>
@@ -305,9 +304,9 @@ public class FacebookInterface : MonoBehaviour {
         Debug.Log("GetUsername()");
         FB.API("/me?fields=first_name", HttpMethod.GET, delegate (IGraphResult result) {
             HandleResult(result);
-            if (result != null) {
-                // Throws if the response has no "first_name" key. The name is saved through the
-                // local-save flag and is not saved at once.
+            // An error response (e.g. when logged out) has no "first_name" key and sets no name.
+            if (result != null && result.ResultDictionary != null && result.ResultDictionary.ContainsKey("first_name")) {
+                // The name is saved through the local-save flag and is not saved at once.
                 username = (string)result.ResultDictionary["first_name"];
                 Data.user.name = username;
                 Data.user.localSaveRequest = true;
@@ -326,7 +325,7 @@ public class FacebookInterface : MonoBehaviour {
         // Note the "/" before "?": the path shape differs from the one used in GetUsername().
         FB.API("/" + idFB + "/?fields=first_name", HttpMethod.GET, delegate (IGraphResult result) {
             HandleResult(result);
-            if (result != null) {
+            if (result != null && result.ResultDictionary != null && result.ResultDictionary.ContainsKey("first_name")) {
                 usernameCallback((string)result.ResultDictionary["first_name"]);
             }
         });

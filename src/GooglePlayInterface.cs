@@ -5,6 +5,7 @@ using GooglePlayGames;
 using GooglePlayGames.BasicApi;
 using Firebase.Auth;
 using Firebase.Analytics;
+using Firebase.Extensions;
 
 /// <summary>
 /// Unity component that signs the player in to Play Games and then to Firebase, stores the
@@ -84,9 +85,8 @@ public class GooglePlayInterface : MonoBehaviour
 				Debug.Log("Auth code received");
 				
 				Credential credential = PlayGamesAuthProvider.GetCredential(serverAuth);
-				// ContinueWith may run off Unity's main thread, so messages go through SendLater
-				// rather than Send.
-				auth.SignInWithCredentialAsync(credential).ContinueWith(async task => {
+				// The continuations touch the engine (the user, the dialog), so they run on its thread.
+				auth.SignInWithCredentialAsync(credential).ContinueWithOnMainThread(task => {
 					if (task.IsCanceled) {
 						Debug.LogError("SignInWithCredentialAsync was canceled.");
 						
@@ -117,12 +117,20 @@ public class GooglePlayInterface : MonoBehaviour
 					Data.user.SetGoogleID( newUser.UserId );					
 					
 					// Passing false returns the cached token unless it has expired; the dialog
-					// closes only after this await completes.
-					FirebaseAuthInterface.googleAccessToken = await newUser.TokenAsync(false);
-					Debug.Log("User token received");
-					
-					// close progress UI
-					dialogUIWait?.Close();				
+					// closes only after the token request completes.
+					newUser.TokenAsync(false).ContinueWithOnMainThread(tokenTask => {
+						if (tokenTask.IsCanceled || tokenTask.IsFaulted) {
+							Debug.LogError("TokenAsync failed: " + tokenTask.Exception);
+							DYM_Dialog.SendLater("Failed to sign in", DYM_Dialog.TYPE.MESSAGE);
+							dialogUIWait?.Close();
+							return;
+						}
+						FirebaseAuthInterface.googleAccessToken = tokenTask.Result;
+						Debug.Log("User token received");
+						
+						// close progress UI
+						dialogUIWait?.Close();				
+					});
 				});
 			} else {
 				Debug.LogError("Failed to sign in into Play Games Servcies.");

@@ -25,8 +25,8 @@ public class JSON_CallParam
   // JSONパラメタ用のJSON文字列作成
   public string ToJson()
   {
-    // Serializes only filters, which starts null, so AddFilter must have been called first.
-    return filters.ToJson();
+    // Filters and sort are written as null until set.
+    return "{\"size\":" + size + ",\"page\":" + page + ",\"filters\":" + (filters == null ? "null" : filters.ToJson()) + ",\"sort\":" + (sort == null ? "null" : sort.ToJson()) + "}";
   }
   /// <summary>
   ///　検索条件
@@ -72,7 +72,7 @@ public class JSON_Filters
 
       // String values are quoted unless they start with '{'; those are inserted as raw JSON, for
       // example a nested condition object.
-      if (each.Value.GetType() == typeof(string))
+      if (each.Value != null && each.Value.GetType() == typeof(string))
       {
         qstr = "\"";
         if (each.Value.ToString().Length > 0 && each.Value.ToString()[0] == '{')
@@ -83,7 +83,7 @@ public class JSON_Filters
       }
       else
       {
-        json += (first ? "," : "") + "\"" + each.Key + "\":" + each.Value.ToString();
+        json += (first ? "," : "") + "\"" + each.Key + "\":" + (each.Value == null ? "null" : each.Value.ToString());
       }
       first = true;
     }

@@ -145,8 +145,8 @@ public class LeaderboardService : MonoBehaviour
             return null;
         }
         int myRank = userScores.scores.IndexOf(myScore);
-        if (myRank >= (userScores.scores.Count - 1))
-        { //My are the last
+        if (myRank < 0 || myRank >= (userScores.scores.Count - 1))
+        { //My are the last, or not in the list
             return null;
         }
         return userScores.scores[myRank + 1];
@@ -205,7 +205,6 @@ public class LeaderboardService : MonoBehaviour
             else
             {
                 Debug.LogError("Could not parse PlayerPrefs Last Update");
-                return;
             }
         }
 

@@ -105,7 +105,7 @@ public class PushInterface : MonoBehaviour
 		} else {
 			DYM_Dialog.SendLater(message + ": " + info, DYM_Dialog.TYPE.MESSAGE);
 		}
-		AndroidNativeFunctions.ShowToast(message);
+		AndroidNativeFunctions.ShowToast(string.IsNullOrEmpty(message) ? info : message);
 	}
 
 	private void OnInviteReceived(object sender, InviteReceivedEventArgs e)

@@ -145,6 +145,8 @@ public class ServiceTests
             string server = run.StartServer();
             ReturningPlayer(run);
             string output = run.Play(NewMonsterAndFight);
+            // Facebook's start answers once the player has left the menu.
+            Assert.DoesNotContain("Exception", output);
             Assert.Contains("Log: Increment ID CgkIhJz4m6sIEAIQBg success ? : True", output);
             Assert.Contains("Log: Post Score success : True", output);
             string posted = "\"playerId\":\"g42\",\"name\":\"Ann\",\"score\":1";
@@ -272,11 +274,59 @@ public class ServiceTests
             Assert.Equal(Bob, board.GetNextHighScore().idFB);
             Assert.Null(board.GetPreviousHighScore());
 
+            // A date stored under another locale (day first) cannot be read: the scores are asked for again.
+            PutUser(server, Bob, "Bob", 70);
+            PlayerPrefs.SetString(LeaderboardService.LAST_UPDATE_SCORES, "31/12/2025 10:00:00");
+            board.DownloadScores();
+            FramesUntil(() => board.userScores.scores[0].idFB == Bob);
+
             // After a restart the board is read back with the player's own score.
             Data.user.Save();
             StartScene(game, run.settings["GAME_SERVER"]);
             Assert.Equal(3, LeaderboardService.instance.GetRank(LeaderboardService.instance.myScore));
+
+            // A player who is not in the board read back (the saved game gone) has no neighbour in it.
+            File.Delete(Path.Combine(game, "user.json"));
+            StartScene(game, run.settings["GAME_SERVER"]);
+            Assert.Null(LeaderboardService.instance.GetPreviousHighScore());
         }
+    }
+
+    [Fact]
+    public void AFacebookNameAnsweredWithAnErrorSetsNoName()
+    {
+        using (var run = new GameRun())
+        {
+            string game = run.settings["GAME_DATA"];
+            WriteFacebook(game);
+            run.StartServer();
+            List<string> log = StartScene(game, run.settings["GAME_SERVER"]);
+            Facebook.Unity.FB.Init(null);
+            FramesUntil(() => Facebook.Unity.FB.IsInitialized);
+            // The player's own name asked while logged out, then the name of a user Facebook does not know.
+            FacebookInterface.instance.GetUsername();
+            for (int i = 0; i < 3; i++) EngineLoop.RunFrame();
+            Facebook.Unity.FB.LogInWithReadPermissions(null, null);
+            FramesUntil(() => Facebook.Unity.FB.IsLoggedIn);
+            List<string> names = new List<string>();
+            FacebookInterface.instance.GetUsername(Bob, names.Add);
+            FacebookInterface.instance.GetUsername("1000000000000009", names.Add);
+            for (int i = 0; i < 3; i++) EngineLoop.RunFrame();
+            Assert.Equal(new[] { "Bob" }, names);
+            Assert.Null(FacebookInterface.instance.username);
+            lock (log) Assert.DoesNotContain(log, line => line.Contains("Exception"));
+        }
+    }
+
+    [Fact]
+    public void ServerCallParametersWriteNullForWhatIsNotSet()
+    {
+        JSON_CallParam param = new JSON_CallParam();
+        Assert.Equal("{\"size\":100,\"page\":1,\"filters\":null,\"sort\":null}", param.ToJson());
+        param.AddFilter("deletedAt", null);
+        param.AddFilter("name", "Grumpy");
+        param.SetSortDescending("maxZone");
+        Assert.Equal("{\"size\":100,\"page\":1,\"filters\":{\"deletedAt\":null,\"name\":\"Grumpy\"},\"sort\":{\"maxZone\":-1}}", param.ToJson());
     }
 
     static void WriteBossCache(string game, string updatedAt, params string[] ids)
@@ -294,6 +344,10 @@ public class ServiceTests
             PutMonster(server, "3333333333333333", "Chest");
             PutMonster(server, MonsterId, "Server Boss");
             File.WriteAllText(Path.Combine(server, "bosses.json"), "[\"" + MonsterId + "\"]");
+            // On a first launch the list is still downloading: a boss's body cannot be asked for yet.
+            StartScene(game, run.settings["GAME_SERVER"]);
+            BossCacheService.instance.LoadBody(1);
+
             WriteBossCache(game, DateTime.Now.AddHours(-47).ToString(), "b000000000000001", "b000000000000002");
             StartScene(game, run.settings["GAME_SERVER"]);
             for (int i = 0; i < 30; i++) EngineLoop.RunFrame();

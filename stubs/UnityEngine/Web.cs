@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-    public class WWW
+    public class WWW : IDisposable
     {
         static readonly HttpClient client = new HttpClient();
         volatile bool done;
@@ -67,5 +67,7 @@ namespace UnityEngine
         public string error { get { return done ? errorText : null; } }
         public byte[] bytes { get { return done ? data : new byte[0]; } }
         public string text { get { return done ? Encoding.UTF8.GetString(data) : ""; } }
+        /// <summary>The engine frees the request's native buffers; here there are none to free.</summary>
+        public void Dispose() { }
     }
 }
