@@ -183,7 +183,7 @@ public class DYM_Member
             GameObject newGameObject = new GameObject("Generated" + type.ToString() + "_L");
             Create(newGameObject, unityMesh, mesh, animate, true);
             UnityEngine.Mesh unityMesh2 = mesh.ComputeMesh(0.1f);
-            GameObject newGameObject2 = new GameObject("Generated" + type.ToString() + "_L");
+            GameObject newGameObject2 = new GameObject("Generated" + type.ToString() + "_R");
             Create(newGameObject2, unityMesh2, mesh, animate, false);
         }
         else

@@ -172,6 +172,7 @@ public class Draw {
             c.X = v3.x;
             c.Y = v3.y;
             c.Z = v3.z;
+            pixels[i] = c.GetColor();
         }
         texture.SetPixels32(pixels); //ピクセル情報をセット
         return texture;
@@ -232,6 +233,7 @@ public class Draw {
             whiteMean += new Vector3(hsvc.X, hsvc.Y, hsvc.Z);
         }
         whiteMean /= wc.Count;
+        whitest = new PW_Color(whitest);
         whitest.X = whiteMean.x;
         whitest.Y = whiteMean.y;
         whitest.Z = whiteMean.z;

@@ -70,7 +70,7 @@ public class StateCropPhoto : StateProcess
         texture2D = new Texture2D(4, 4);
         if (!string.IsNullOrEmpty(filename))
         {
-            var array = System.IO.File.ReadAllBytes(Data.cacheDirectory + filename);
+            var array = System.IO.File.Exists(Data.cacheDirectory + filename) ? System.IO.File.ReadAllBytes(Data.cacheDirectory + filename) : null;
             if (array == null)
             {
                 Debug.LogError("Cannot load file: " + filename);

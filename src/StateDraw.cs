@@ -263,9 +263,9 @@ public class StateDraw : StateProcess
         Vector2 position = InputInterface.position();
 
         // Outside the sheet, stroke state is reset so the next stroke does not join the last
-        // point, and no tool runs. As a result, zoom and pan can only start with the pointer over
-        // the sheet.
-        if (!rectMove.Contains(position))
+        // point, and no tool runs, except to finish a shape drag released there. As a result,
+        // zoom and pan can only start with the pointer over the sheet.
+        if (!rectMove.Contains(position) && (InputInterface.Clic() || !actionInProgress))
         {
             beginLine = true;
             prev_x = -1;
@@ -616,10 +616,14 @@ public class StateDraw : StateProcess
                 {
                     sheet.transform.localScale = Vector3.one;
                     sheet.transform.localPosition = Vector3.zero;
+                    rectMove = Utility.GetScreenRect(sheet);
+                    Remap();
                 }
                 if (sheet.transform.localScale.x > 8.0f)
                 {
                     sheet.transform.localScale = Vector3.one * 8.0f;
+                    rectMove = Utility.GetScreenRect(sheet);
+                    Remap();
                 }
                 previousDistance = d;
             }
@@ -873,11 +877,10 @@ public class StateDraw : StateProcess
             buffer = texture2D.GetPixels();
         }
 
-        // Bounds check on the flat index, not on each axis. In selection mode aX and aY are
-        // relative to the selection corner, so a click left of or below the selection can still
-        // land on a valid index. Example: sizeX 100 and aX -5, aY 3 gives index 295, which passes
-        // this check.
-        if (aX + aY * sizeX < 0 || aX + aY * sizeX >= buffer.Length)
+        // Bounds check on each axis. In selection mode aX and aY are relative to the selection
+        // corner, so a click beside the selection falls outside 0..sizeX or 0..sizeY and fills
+        // nothing.
+        if (aX < 0 || aY < 0 || aX >= sizeX || aY >= sizeY)
         {
             return;
         }
@@ -1210,6 +1213,7 @@ public class StateDraw : StateProcess
         if (currentUndo != null)
         {
             currentUndo = null;
+            actionInProgress = false;
         }
         if (undoList.Count > 0)
         {

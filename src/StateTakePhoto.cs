@@ -103,6 +103,7 @@ public class StateTakePhoto : StateProcess {
 		);
 
 		byte[] pngData = texture.EncodeToPNG();
+		Destroy(texture);
 		string filename = "photo.png";
 
 		BinaryWriter binary = new BinaryWriter(new FileStream(Data.cacheDirectory + filename, FileMode.Create));
@@ -259,9 +260,10 @@ public class StateTakePhoto : StateProcess {
 	}
 
 	public void OnGetFilename ( bool success, string filename ) {
+		if(!success) return;
 
 		// Move the file personnal file system...
-		int lastSep = filename.LastIndexOf('\\');
+		int lastSep = filename.LastIndexOfAny(new char[] { '\\', '/' });
 		string cleanFilename = filename.Substring(lastSep+1);
 		if(!File.Exists(Data.cacheDirectory + cleanFilename))
 			File.Copy(filename, Data.cacheDirectory + cleanFilename);

@@ -117,6 +117,51 @@ public class CreationTests
         }
     }
 
+    /// <summary>
+    /// A rectangle released off the sheet is kept, and the next starts where it is pressed; a bucket
+    /// tapped beside the selection fills nothing.
+    /// </summary>
+    [Fact]
+    public void AShapeReleasedOffTheSheetIsKeptAndABucketBesideTheSelectionFillsNothing()
+    {
+        using (var run = new GameRun())
+        {
+            string output = run.Play(Script(toDraw, "click StateCreateMonster.OnClick_Draw", "click StateDraw.OnClickClearYES", "click StateDraw.OnClickRectangle",
+                Sheet(20, 20), Sheet(40, 40), "touch 540 1700", "release", "wait 0.1", Sheet(80, 80), Sheet(100, 100), "release",
+                "click StateDraw.OnClickSelection", Sheet(60, 30), Sheet(90, 60), "release", "click StateDraw.OnClickPaint", Sheet(50, 45), "release",
+                "wait 0.1", "click StateDraw.OnClickCompute", "click StateCreateMonster.OnClick_Save"));
+            ImageResult body = Image(Path.Combine(MonsterFolder(run, 0), "BODY.png"));
+            byte[] green = { 0, 255, 0, 255 }, white = { 255, 255, 255, 255 };
+            Assert.Equal(green, Texel(body, 40, 30));
+            Assert.Equal(green, Texel(body, 100, 90));
+            Assert.Equal(white, Texel(body, 60, 100));
+            Assert.Equal(white, Texel(body, 75, 45));
+            Assert.DoesNotContain("at StateDraw", output);
+        }
+    }
+
+    /// <summary>
+    /// White balance brings the picture's whitest to white and keeps a dark pixel dark; white has no
+    /// HSL saturation; the two diagonals of a square cross, two of its sides do not.
+    /// </summary>
+    [Fact]
+    public void WhiteBalanceHslOfWhiteAndCrossingSegments()
+    {
+        var texture = new UnityEngine.Texture2D(4, 4, UnityEngine.TextureFormat.RGBA32, false);
+        var pixels = Enumerable.Repeat(new UnityEngine.Color32(200, 200, 200, 255), 16).ToArray();
+        pixels[15] = new UnityEngine.Color32(50, 50, 50, 255);
+        texture.SetPixels32(pixels);
+        UnityEngine.Color32[] balanced = Draw.ExtendBalanceBlanc(texture).GetPixels32();
+        Assert.InRange((int)balanced[0].b, 251, 255);
+        Assert.InRange((int)balanced[15].b, 0, 99);
+
+        Assert.Equal(0f, new PW_Color(1f, 1f, 1f).S);
+
+        UnityEngine.Vector2 a = new UnityEngine.Vector2(0, 0), b = new UnityEngine.Vector2(1, 0), c = new UnityEngine.Vector2(1, 1), d = new UnityEngine.Vector2(0, 1);
+        Assert.True(Utility.AreLineSegmentsIntersectingDotProduct(a, c, d, b));
+        Assert.False(Utility.AreLineSegmentsIntersectingDotProduct(a, b, d, c));
+    }
+
     [Fact]
     public void PhotoMonsterIsCroppedMaskedSkinnedAndLoadsAfterARestart()
     {
