@@ -64,7 +64,7 @@ public class DailyReward : MonoBehaviour
             {
                 show = CELL_SHOW.CLAIM;
             }
-            else if (num == 100)
+            else if (num == offset + 100)
             {
                 show = CELL_SHOW.C100;
             }
@@ -94,13 +94,13 @@ public class DailyReward : MonoBehaviour
 
     public static void Check()
     {
-        var today = System.DateTime.Today.DayOfYear;
+        var today = (System.DateTime.Today - System.DateTime.MinValue).Days;
         // In debug this picks a random day, so a claim is almost always ready.
         if (Game.debug) today = UnityEngine.Random.Range(1, 10000);
 
         var lastDay = PlayerPrefs.GetInt(LAST_PLAYED_DAY_KEY, -1);
-        // On first run the stored value is -1, so a claim is always ready then. Only the day of
-        // the year is compared, not the year.
+        // On first run the stored value is -1, so a claim is always ready then. Days are counted
+        // from year 1, so the same day of another year differs.
         if (lastDay != today)
         {
             readyToClaim = true;
@@ -111,7 +111,7 @@ public class DailyReward : MonoBehaviour
     {
         if (readyToClaim && Player.currentPlayer != null)
         {
-            var today = System.DateTime.Today.DayOfYear;
+            var today = (System.DateTime.Today - System.DateTime.MinValue).Days;
             if (nbDays % 100 == 99)
             {
                 foreach (var r in rewardList) WinReward(r);

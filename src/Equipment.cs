@@ -75,6 +75,7 @@ public class Equipment : Item
 	{		
 		attributes = new Attributes(equipment.attributes);
 		this._type = equipment._type;
+		this.member = equipment.member;
 	}
 
 	public void SetType(EQUIPMENT_TYPE type)

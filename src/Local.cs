@@ -134,6 +134,10 @@ public class Local
 			// Example: "%s beats %s" with "A", "B" gives "A beats B"; any further %s also gets
 			// "B".
 			int i = str.IndexOf("%s");
+			// A text without %s has nothing to replace
+			if( i < 0 ) {
+				return str;
+			}
 			// Remove the %s in the string
 			str = str.Remove(i, 2);
 			// Insert our value

@@ -21,10 +21,10 @@ public class MonsterBar : OpponentBar {
 	}
 
 	public void Refresh() {
+		xpDest = player.monster.attributes.GetPercentXP();
 		// Large jumps skip the animation rather than counting through many levels.
 		if (Mathf.Abs(xpDest - xpCurrent) > 5.0f)
 			xpCurrent = xpDest;
-		xpDest = player.monster.attributes.GetPercentXP();
 
 		imageBarMana.fillAmount = (float)player.currentMana / (float)player.GetMaxMana();
 		textMana.text = player.currentMana + "/" + player.GetMaxMana();

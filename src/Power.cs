@@ -223,14 +223,13 @@ public class Power : Item
                 return (POWER_TYPE)UnityEngine.Random.Range(0, (int)POWER_TYPE.A_DAMAGES);
 
             case ITEM_CATEGORY.RARE:
-                // The +1 skips A_DAMAGES itself, and the same holds for A_FIRE_BALL in the next
-                // range. Those two are reachable only through a type that is set directly.
-                return (POWER_TYPE)UnityEngine.Random.Range((int)POWER_TYPE.A_DAMAGES + 1, (int)POWER_TYPE.A_FIRE_BALL);
+                // From A_DAMAGES up to just before A_FIRE_BALL, the first LEGENDARY type.
+                return (POWER_TYPE)UnityEngine.Random.Range((int)POWER_TYPE.A_DAMAGES, (int)POWER_TYPE.A_FIRE_BALL);
 
             case ITEM_CATEGORY.LEGENDARY:
             case ITEM_CATEGORY.NORRIS:
             case ITEM_CATEGORY.UNIQUE:
-                return (POWER_TYPE)UnityEngine.Random.Range((int)POWER_TYPE.A_FIRE_BALL + 1, (int)POWER_TYPE.INVALID);
+                return (POWER_TYPE)UnityEngine.Random.Range((int)POWER_TYPE.A_FIRE_BALL, (int)POWER_TYPE.INVALID);
         }
 
 
@@ -476,9 +475,9 @@ public class Power : Item
             case POWER_TYPE.A_FRENZY:
             case POWER_TYPE.A_INVICIBLE:
             case POWER_TYPE.A_FREEZE:
-                // For these types the description shows the duration (value times 20), which
-                // matches only the invincible and freeze durations.
-                valStr = (value * 20).ToString("0.00");
+                // For these types the description shows the duration as GetDuration counts it:
+                // value times 30 for frenzy, 20 for invincible and freeze.
+                valStr = (value * (type == POWER_TYPE.A_FRENZY ? 30 : 20)).ToString("0.00");
                 break;
 
 

@@ -166,12 +166,13 @@ public class StateMachine : MonoBehaviour
         instance.backgroundPlay.SetActive(stateProcess.backgroundPlay);
         instance.backgroundMenu.SetActive(!stateProcess.backgroundPlay);
 
+        // Recorded before Init, so a screen that switches on in its Init is recorded after it.
+        FirebaseAnalytics.SetCurrentScreen(newState.ToString(), newState.ToString());
+
         // Extras must be set before Init so the state can read them there.
         stateProcess.SetExtra(extra, extra2, previousState);
         stateProcess.Initialize();
         stateProcess.Init();
-
-        FirebaseAnalytics.SetCurrentScreen(newState.ToString(), newState.ToString());
     }
 
     void OnGUI()

@@ -327,6 +327,12 @@ public class StateMenu : StateProcess
 			iTween.MoveTo(gameObject, gameObject.gameObject.transform.position + (this.originDirectionRight ? Vector3.right : Vector3.left) * 4.5f, 0.5f);
 			UnityEngine.Object.Destroy(gameObject, 0.5f);
 		}
+		// An index past the add slot, for example after monsters were removed, wraps back to the
+		// first monster.
+		if (this.selectedMonsterIndex > Data.user.GetNumberOfMonsters())
+		{
+			this.selectedMonsterIndex = 0;
+		}
 		if (this.selectedMonsterIndex == 0)
 		{
 			this.leftArrow.color = new Color(1f, 1f, 1f, 0.3f);
@@ -334,12 +340,6 @@ public class StateMenu : StateProcess
 		else
 		{
 			this.leftArrow.color = Color.white;
-		}
-		// An index past the add slot, for example after monsters were removed, wraps back to the
-		// first monster.
-		if (this.selectedMonsterIndex > Data.user.GetNumberOfMonsters())
-		{
-			this.selectedMonsterIndex = 0;
 		}
 		if (this.selectedMonsterIndex >= Data.user.GetNumberOfMonsters())
 		{

@@ -621,14 +621,15 @@ public class UpgradeMenuPowers : UpgradeMenu
                         }
                     }
 
-                    // Assumes the first deck power has a card in the current tab or in a slot;
-                    // FindPowerCard returns null otherwise.
+                    // The first deck power has a card only in its own tab, so the hint waits
+                    // until that tab is shown.
                     if (ok && monster.powerDeck.Count >= 1)
                     {
                         Power power = monster.powerDeck[0];
                         PowerCard card = FindPowerCard(power);
 
-                        HandMoveTo.Create(0, card.transform.position, activePowerCardsParents[0].transform.position, "Activate your power now!");
+                        if (card != null)
+                            HandMoveTo.Create(0, card.transform.position, activePowerCardsParents[0].transform.position, "Activate your power now!");
                     }
                 }
                 else if (Tutorial.instance.IsAvailable(Tutorial.TUTORIAL_TYPE.FUSION) && monster.powerDeck.Count >= 2)
@@ -637,12 +638,11 @@ public class UpgradeMenuPowers : UpgradeMenu
                     Power power0 = monster.powerDeck[0];
 
                     // The merge hint uses only the first two deck entries, so it shows only when
-                    // those two can be merged.
-                    if (power1.IsMergeable(power0))
+                    // those two can be merged, and only once both cards are shown.
+                    PowerCard card1 = FindPowerCard(power1);
+                    PowerCard card0 = FindPowerCard(power0);
+                    if (power1.IsMergeable(power0) && card1 != null && card0 != null)
                     {
-                        PowerCard card1 = FindPowerCard(power1);
-                        PowerCard card0 = FindPowerCard(power0);
-
                         Vector3 pos1 = card1.transform.position;
                         Vector3 pos0 = card0.transform.position;
 

@@ -69,8 +69,8 @@ public class UpgradeMenuShop : UpgradeMenu {
 
    public override void Refresh() {
       timeBeforeRefresh = shop.GetRemainingTime();
-      // Offers are generated automatically only when time ran out and the list is empty.
-      if (timeBeforeRefresh < 0 && (shop.offers == null || shop.offers.Count <= 0)) {
+      // Offers are generated automatically once the time ran out.
+      if (timeBeforeRefresh < 0) {
          GenerateDailyOffers(true);
       } else {
          RefreshDailyOffers(false);

@@ -241,6 +241,39 @@ public class PlayTests
         }
     }
 
+    /// <summary>
+    /// A monster of level 10 shows its experience from the fight's start; the power hints point at
+    /// cards of the first deck powers, which wait for their tab; the shop redraws offers whose hour
+    /// ran out.
+    /// </summary>
+    [Fact]
+    public void XpShowsFromTheStartPowerHintsWaitForTheirTabAndExpiredShopOffersAreRedrawn()
+    {
+        using (var run = new GameRun())
+        {
+            run.StartServer();
+            string save = MakeMonster(run);
+            Edit(save, m =>
+            {
+                m["maxZone"] = 60;
+                m["attributes"]["_level"] = 10;
+                m["attributes"]["xp"] = JsonNode.Parse("{\"mantissa\":1.3,\"exponent\":2}");
+                m["powerDeck"] = new JsonArray(Power("P_LIFE"), Power("P_LIFE"));
+            });
+            string shop = Path.Combine(run.settings["GAME_DATA"], "shop_" + Path.GetFileName(Path.GetDirectoryName(save)) + ".json");
+            File.WriteAllText(shop, "{\"refreshDate\":\"2020-01-01T00:00:00Z\",\"equipments\":[],\"powers\":[{\"category\":0,\"active\":-1,\"_typeStr\":\"P_XP\",\"_level\":1}]}");
+            string output = run.Play(Script(play, "screen", "click UpgradeMenuController.OnClickUpgradeMenu 0", "wait 1",
+                "click UpgradeMenuController.OnClickUpgradeMenu 4", "wait 1", "click UpgradeMenuPowers.OnClickSelectSection 1", "wait 1", "screen",
+                Drag(70, 560, 90, 1260), "wait 1", "click UpgradeMenuPowers.OnClickSelectSection 0", "wait 1", "click UpgradeMenuPowers.OnClickSelectSection 2", "wait 1",
+                "click UpgradeMenuPowers.OnClickSelectSection 1", "wait 1", "screen"));
+            Assert.Contains("[textXPPercent]", output.Split("> screen")[1]);
+            Assert.DoesNotContain("Exception", output);
+            Assert.Contains("[text] Activate your power now!", output);
+            Assert.Contains("[text] Put a card on top of another one to merge them", output);
+            Assert.DoesNotContain("2020", File.ReadAllText(shop));
+        }
+    }
+
     [Fact]
     public void AnotherOfTheUsersMonstersIsFoughtAsACopyAndKeepsItsZonesAndDecks()
     {
