@@ -185,12 +185,16 @@ public class StatePlay : StateProcess
     }
 
     /// <summary>
-    /// Returns null while the boss or its body is still downloading, so the caller falls back to
-    /// another opponent and a later fight can use the boss once cached.
+    /// Returns null while the boss list, the boss or its body is still downloading, so the caller
+    /// falls back to another opponent and a later fight can use the boss once cached.
     /// </summary>
     DYM_Monster DownloadBoss(int bossIndex)
     {
         DYM_Monster monster = BossCacheService.instance.GetBoss(bossIndex);
+        if (monster == null)
+        {
+            return null;
+        }
         if (!monster.IsInCache())
         {
             monster.Download(false);

@@ -75,6 +75,15 @@ public class PlayTests
             Assert.Contains("[text_zone] Zone 21", output);
             Assert.Contains("[text_previousBossFight] 1", output);
         }
+
+        // With no boss list yet (no server), a mini-boss zone fights another opponent.
+        using (var offline = new GameRun())
+        {
+            Edit(MakeMonster(offline), m => { m["_currentZone"] = 5; m["maxZone"] = 5; });
+            string output = offline.Play(Script(play, "screen"));
+            Assert.Contains("[text_zone] Zone 5", output);
+            Assert.DoesNotContain("NullReferenceException", output);
+        }
     }
 
     [Fact]
