@@ -216,20 +216,20 @@ public class UpgradeMenuEquipment : UpgradeMenu
             }
             // Every worn item was counted in the first loop, so the dictionary always holds its
             // type here.
-            int va = bonus[equipment.type];
-            if (va > 1)
+            int setCount = bonus[equipment.type];
+            if (setCount > 1)
             {
                 // The set bonus label is chosen by the item's slot index, so textSetBonus must
                 // have at least one entry per body slot.
-                textSetBonus[(int)equipment.active].text = "Bonus x" + va.ToString();
+                textSetBonus[equipment.active].text = "Bonus x" + setCount.ToString();
                 // Each set piece adds a share of its own attribute total to the set's bonus
                 // attribute. The share is one fifth per extra matching piece worn. Three pieces of
                 // one type give each piece (3-1)/5 = 0.4 of its total.
-                att.Add(Equipment.GetBonus(equipment.type), (equipment.attributes.Somme() * (float)(va - 1) / 5f));
+                att.Add(Equipment.GetBonus(equipment.type), (equipment.attributes.Somme() * (setCount - 1) / 5f));
             }
             else
             {
-                textSetBonus[(int)equipment.active].text = string.Empty;
+                textSetBonus[equipment.active].text = string.Empty;
             }
         }
 
@@ -293,7 +293,7 @@ public class UpgradeMenuEquipment : UpgradeMenu
             // Dans le container ?
             if (RectTransformUtility.RectangleContainsScreenPoint(viewPort, mousePosition, Camera.main))
             {
-                int nbOfChild = (int)rectTransformParentEquipmentZone.childCount;
+                int nbOfChild = rectTransformParentEquipmentZone.childCount;
                 for (int index = 0; index < nbOfChild; index++)
                 {
                     RectTransform rt = rectTransformParentEquipmentZone.GetChild(index) as RectTransform;
@@ -301,11 +301,11 @@ public class UpgradeMenuEquipment : UpgradeMenu
                     if (RectTransformUtility.RectangleContainsScreenPoint(rt, mousePosition, Camera.main))
                     {
                         // Cree un clone
-                        RectTransform gameObject = Instantiate(rt, rt.position, Quaternion.identity, rectTransformFrontCanvas);
+                        RectTransform clone = Instantiate(rt, rt.position, Quaternion.identity, rectTransformFrontCanvas);
                         // The clone is resized to a fixed card size, because a card inside a
                         // layout group may have a different size.
-                        gameObject.sizeDelta = new Vector2(133.0f, 200.0f);
-                        movingCard = gameObject.GetComponent<EquipmentCard>();
+                        clone.sizeDelta = new Vector2(133.0f, 200.0f);
+                        movingCard = clone.GetComponent<EquipmentCard>();
                         movingCardHidden = rt.GetComponent<EquipmentCard>();
                         movingCard.Set(movingCardHidden.equipment);
                         movingCard.equipment.isNew = false;
@@ -337,9 +337,9 @@ public class UpgradeMenuEquipment : UpgradeMenu
                     if (RectTransformUtility.RectangleContainsScreenPoint(rt, mousePosition, Camera.main))
                     {
                         // Cree un clone
-                        RectTransform gameObject = Instantiate(rt, rt.position, Quaternion.identity, rectTransformFrontCanvas);
-                        gameObject.sizeDelta = new Vector2(133.0f, 200.0f);
-                        movingCard = gameObject.GetComponent<EquipmentCard>();
+                        RectTransform clone = Instantiate(rt, rt.position, Quaternion.identity, rectTransformFrontCanvas);
+                        clone.sizeDelta = new Vector2(133.0f, 200.0f);
+                        movingCard = clone.GetComponent<EquipmentCard>();
                         movingCardHidden = rt.GetComponent<EquipmentCard>();
                         movingCard.Set(movingCardHidden.equipment);
                         movingCard.equipment.isNew = false;
@@ -358,9 +358,9 @@ public class UpgradeMenuEquipment : UpgradeMenu
             if (movingCard != null)
             {
                 // Recuperer le point dans le monde
-                Vector3 vet = Camera.main.ScreenToWorldPoint(InputInterface.position());
-                vet.z = rectTransformFrontCanvas.position.z;
-                movingCard.transform.position = vet;
+                Vector3 worldPoint = Camera.main.ScreenToWorldPoint(InputInterface.position());
+                worldPoint.z = rectTransformFrontCanvas.position.z;
+                movingCard.transform.position = worldPoint;
 
                 // On applique la couleur
                 movingCardIndex = -1;
@@ -398,11 +398,11 @@ public class UpgradeMenuEquipment : UpgradeMenu
                 if (movingCardIndex == 6)
                 {
                     // Items above NORMAL ask for confirmation first. Removal and payment happen
-                    // only in the Yes callback, so tmp keeps a reference to the equipment after
-                    // the dragged clone is destroyed below.
+                    // only in the Yes callback, so soldEquipment keeps a reference to the equipment
+                    // after the dragged clone is destroyed below.
                     if (movingCard.equipment.category > ITEM_CATEGORY.NORMAL)
                     {
-                        Equipment tmp = movingCard.equipment;
+                        Equipment soldEquipment = movingCard.equipment;
                         // An item sells for a tenth of its price, with integer division. Prices
                         // under 10 give no gems.
                         int winGems = movingCard.equipment.GetPrice() / 10;
@@ -410,7 +410,7 @@ public class UpgradeMenuEquipment : UpgradeMenu
                         DYM_Dialog.Send(Local.Get("SELL_RARE", winGems.ToString()), DYM_Dialog.TYPE.YES_NO,
                             () =>
                             {
-                                player.monster.Remove(tmp);
+                                player.monster.Remove(soldEquipment);
                                 Data.user.Earn(winGems);
                                 upgradeMenuController.RefreshGems(true);
                                 refreshRequest = true;
