@@ -403,9 +403,9 @@ public class UpgradeMenuEquipment : UpgradeMenu
                     if (movingCard.equipment.category > ITEM_CATEGORY.NORMAL)
                     {
                         Equipment soldEquipment = movingCard.equipment;
-                        // An item sells for a tenth of its price, with integer division. Prices
-                        // under 10 give no gems.
-                        int winGems = movingCard.equipment.GetPrice() / 10;
+                        // An item sells for a tenth of its price (RATIO_BUY_SOLD), with integer
+                        // division. Prices under 10 give no gems.
+                        int winGems = movingCard.equipment.GetPrice() / Item.RATIO_BUY_SOLD;
 
                         DYM_Dialog.Send(Local.Get("SELL_RARE", winGems.ToString()), DYM_Dialog.TYPE.YES_NO,
                             () =>
@@ -418,7 +418,7 @@ public class UpgradeMenuEquipment : UpgradeMenu
                     }
                     else
                     {
-                        Data.user.Earn(movingCard.equipment.GetPrice() / 10);
+                        Data.user.Earn(movingCard.equipment.GetPrice() / Item.RATIO_BUY_SOLD);
                         player.monster.Remove(movingCard.equipment);
                         upgradeMenuController.RefreshGems(true);
                     }
@@ -624,7 +624,7 @@ public class UpgradeMenuEquipment : UpgradeMenu
         {
             if ((item.active < 0) && (item.category == ITEM_CATEGORY.NORMAL))
             {
-                winGem += item.GetPrice() / 10;
+                winGem += item.GetPrice() / Item.RATIO_BUY_SOLD;
             }
         }
         DYM_Dialog.Send(Local.Get("SELL_NORMAL", winGem.ToString()), DYM_Dialog.TYPE.YES_NO, OnClickDeleteYes);
@@ -639,7 +639,7 @@ public class UpgradeMenuEquipment : UpgradeMenu
         {
             if ((item.active < 0) && (item.category == ITEM_CATEGORY.NORMAL))
             {
-                winGem += item.GetPrice() / 10;
+                winGem += item.GetPrice() / Item.RATIO_BUY_SOLD;
             }
         }
         player.monster.RemoveEquipments(ITEM_CATEGORY.NORMAL);
@@ -651,8 +651,8 @@ public class UpgradeMenuEquipment : UpgradeMenu
     public void OnClickAddEquipment()
     {
         Equipment equiment = Equipment.GetRandom(player.monster.currentZone, 1.0f, ITEM_CATEGORY.INVALID);
-        // Only types below 16 are forced onto the current tab's body part.
-        if ((int)equiment.type < 16)
+        // Only the non-unique types, below INVALID, are forced onto the current tab's body part.
+        if (equiment.type < EQUIPMENT_TYPE.INVALID)
         {
             equiment.member = memberType;
         }
@@ -665,7 +665,7 @@ public class UpgradeMenuEquipment : UpgradeMenu
     public void OnClickAddEquipmentUnique()
     {
         Equipment equiment = Equipment.GetRandom(player.monster.currentZone, 1.0f, ITEM_CATEGORY.UNIQUE);
-        if ((int)equiment.type < 16)
+        if (equiment.type < EQUIPMENT_TYPE.INVALID)
         {
             equiment.member = memberType;
         }
