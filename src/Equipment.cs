@@ -114,7 +114,7 @@ public class Equipment : Item
 			equipment.category = category;
 		}
 		equipment.member = (global::MEMBERS_TYPE)UnityEngine.Random.Range(0, 4); 
-		EQUIPMENT_TYPE objectArray = (EQUIPMENT_TYPE)0;
+		EQUIPMENT_TYPE chosenType = (EQUIPMENT_TYPE)0;
 
 		// For a category with no case below, the type stays 0, no flag is set and every stat is 0.
 		float minRange = 0.25f; 
@@ -123,53 +123,53 @@ public class Equipment : Item
 		switch (equipment.category)
 		{
 		case ITEM_CATEGORY.NORMAL:
-			objectArray = NORMAL_OBJECTIF[UnityEngine.Random.Range(0, NORMAL_OBJECTIF.Length)];
+			chosenType = NORMAL_OBJECTIF[UnityEngine.Random.Range(0, NORMAL_OBJECTIF.Length)];
 			minRange = 0.1f;
 			maxRange = 0.6f;
 			break;
 		case ITEM_CATEGORY.RARE:
-			objectArray = RARE_OBJECTIF[UnityEngine.Random.Range(0, RARE_OBJECTIF.Length)];
+			chosenType = RARE_OBJECTIF[UnityEngine.Random.Range(0, RARE_OBJECTIF.Length)];
 			minRange = 0.2f;
 			maxRange = 0.3f;
 			break;
 		case ITEM_CATEGORY.LEGENDARY:
-			objectArray = LEGENDARY_OBJECTIF[UnityEngine.Random.Range(0, LEGENDARY_OBJECTIF.Length)];
+			chosenType = LEGENDARY_OBJECTIF[UnityEngine.Random.Range(0, LEGENDARY_OBJECTIF.Length)];
 			minRange = 0.3f;
 			maxRange = 0.5f;
 			break;
 		case ITEM_CATEGORY.UNIQUE:
 			// Integer Range excludes 37; SetUnique fixes stats and member, and the early return
 			// skips the random stats.
-			objectArray = (EQUIPMENT_TYPE)UnityEngine.Random.Range(17, 37);
-			equipment.SetUnique(objectArray);
+			chosenType = (EQUIPMENT_TYPE)UnityEngine.Random.Range(17, 37);
+			equipment.SetUnique(chosenType);
 			return equipment;
 		case ITEM_CATEGORY.NORRIS:
-			objectArray = EQUIPMENT_TYPE.CHUCK_NORRIS;
+			chosenType = EQUIPMENT_TYPE.CHUCK_NORRIS;
 			minRange = 0.5f;
 			maxRange = 1.0f;
 			break;
 		}
-		equipment.SetType(objectArray);
+		equipment.SetType(chosenType);
 		
 		// Used only as four zeroed floats, not a rotation; stats whose flag is missing stay 0.
 		Quaternion multiplicatorValue = new Quaternion();
 
-		if ((objectArray & EQUIPMENT_TYPE.BRUTE) != 0) {
+		if ((chosenType & EQUIPMENT_TYPE.BRUTE) != 0) {
 			// Integer Range excludes the max: zone 30 becomes 10, NORMAL gives Range(2, 7), so 2
 			// to 6; zones 0-2 always give 1.
-			multiplicatorValue.x = UnityEngine.Random.Range((int)(zone * minRange) + 1, (int)((float)zone * maxRange) + 1);
+			multiplicatorValue.x = UnityEngine.Random.Range((int)(zone * minRange) + 1, (int)(zone * maxRange) + 1);
 		}
-		if ((objectArray & EQUIPMENT_TYPE.MAGICIAN) != 0) {
-			multiplicatorValue.y = UnityEngine.Random.Range((int)(zone * minRange) + 1, (int)((float)zone * maxRange) + 1);
+		if ((chosenType & EQUIPMENT_TYPE.MAGICIAN) != 0) {
+			multiplicatorValue.y = UnityEngine.Random.Range((int)(zone * minRange) + 1, (int)(zone * maxRange) + 1);
 		}
-		if ((objectArray & EQUIPMENT_TYPE.PROTECTOR) != 0) {
-			multiplicatorValue.z = UnityEngine.Random.Range((int)(zone * minRange) + 1, (int)((float)zone * maxRange) + 1);
+		if ((chosenType & EQUIPMENT_TYPE.PROTECTOR) != 0) {
+			multiplicatorValue.z = UnityEngine.Random.Range((int)(zone * minRange) + 1, (int)(zone * maxRange) + 1);
 		}
-		if ((objectArray & EQUIPMENT_TYPE.FARMER) != 0) {
-			multiplicatorValue.w = UnityEngine.Random.Range((int)(zone * minRange) + 1, (int)((float)zone * maxRange) + 1);
+		if ((chosenType & EQUIPMENT_TYPE.FARMER) != 0) {
+			multiplicatorValue.w = UnityEngine.Random.Range((int)(zone * minRange) + 1, (int)(zone * maxRange) + 1);
 		}
 		
-		equipment.attributes.Set((float)multiplicatorValue.x, (float)multiplicatorValue.y, (float)multiplicatorValue.z, (float)multiplicatorValue.w);
+		equipment.attributes.Set(multiplicatorValue.x, multiplicatorValue.y, multiplicatorValue.z, multiplicatorValue.w);
 
 		return equipment;
 	}
@@ -385,42 +385,42 @@ public class Equipment : Item
 
 	public override string GetDescription()
 	{
-		string attrArray = string.Empty;
+		string description = string.Empty;
 		if (this.IsUnique())
 		{
 			// Unique stats are multipliers: only those above 1 are listed, as percentages, so 2.2
 			// shows "220%".
 			if (this.attributes.strength > 1f)
 			{
-				if (attrArray.Length > 0)
+				if (description.Length > 0)
 				{
-					attrArray = attrArray + "\n";
+					description = description + "\n";
 				}
-				attrArray = attrArray + "<color=#8e7308>" + this.attributes.strength.ToString("0%") + " STR</color>";
+				description = description + "<color=#8e7308>" + this.attributes.strength.ToString("0%") + " STR</color>";
 			}
 			if (this.attributes.mana > 1f)
 			{
-				if (attrArray.Length > 0)
+				if (description.Length > 0)
 				{
-					attrArray = attrArray + "\n";
+					description = description + "\n";
 				}
-				attrArray = attrArray + "<color=#1b0863>" + this.attributes.mana.ToString("0%") + " MANA</color>";
+				description = description + "<color=#1b0863>" + this.attributes.mana.ToString("0%") + " MANA</color>";
 			}
 			if (this.attributes.defense > 1f)
 			{
-				if (attrArray.Length > 0)
+				if (description.Length > 0)
 				{
-					attrArray = attrArray + "\n";
+					description = description + "\n";
 				}
-				attrArray = attrArray + "<color=#388012>" + this.attributes.defense.ToString("0%") + " DEF</color>";
+				description = description + "<color=#388012>" + this.attributes.defense.ToString("0%") + " DEF</color>";
 			}
 			if (this.attributes.life > 1f)
 			{
-				if (attrArray.Length > 0)
+				if (description.Length > 0)
 				{
-					attrArray = attrArray + "\n";
+					description = description + "\n";
 				}
-				attrArray = attrArray + "<color=#80001b>" + this.attributes.life.ToString("0%") + " LIFE</color>";
+				description = description + "<color=#80001b>" + this.attributes.life.ToString("0%") + " LIFE</color>";
 			}
 		}
 		else
@@ -428,37 +428,37 @@ public class Equipment : Item
 			// Other items list every positive stat as a flat bonus, e.g. "+3 STR".
 			if (this.attributes.strength > 0f)
 			{
-				if (attrArray.Length > 0)
+				if (description.Length > 0)
 				{
-					attrArray = attrArray + "\n";
+					description = description + "\n";
 				}
-				attrArray = attrArray + "<color=#8e7308>+" + this.attributes.strength + " STR</color>";
+				description = description + "<color=#8e7308>+" + this.attributes.strength + " STR</color>";
 			}
 			if (this.attributes.mana > 0f)
 			{
-				if (attrArray.Length > 0)
+				if (description.Length > 0)
 				{
-					attrArray = attrArray + "\n";
+					description = description + "\n";
 				}
-				attrArray = attrArray + "<color=#1b0863>+" + this.attributes.mana + " MANA</color>";
+				description = description + "<color=#1b0863>+" + this.attributes.mana + " MANA</color>";
 			}
 			if (this.attributes.defense > 0f)
 			{
-				if (attrArray.Length > 0)
+				if (description.Length > 0)
 				{
-					attrArray = attrArray + "\n";
+					description = description + "\n";
 				}
-				attrArray = attrArray + "<color=#388012>+" + this.attributes.defense + " DEF</color>";
+				description = description + "<color=#388012>+" + this.attributes.defense + " DEF</color>";
 			}
 			if (this.attributes.life > 0f)
 			{
-				if (attrArray.Length > 0)
+				if (description.Length > 0)
 				{
-					attrArray = attrArray + "\n";
+					description = description + "\n";
 				}
-				attrArray = attrArray + "<color=#80001b>+" + this.attributes.life + " LIFE</color>";
+				description = description + "<color=#80001b>+" + this.attributes.life + " LIFE</color>";
 			}
 		}
-		return attrArray;
+		return description;
 	}
 }
