@@ -90,10 +90,10 @@ public class EquipmentCard : ItemCard {
 				glowUnique.SetActive(false);
 				// Categories 4 and up share the background at index 3, so cardEquBG needs at least
 				// four entries.
-				int nbCategories = (int)equipment.category;
-				if (nbCategories >= 4)
-					nbCategories = 3;
-				imageContour.sprite = Game.instance.cardEquBG[nbCategories];
+				int backgroundIndex = (int)equipment.category;
+				if (backgroundIndex >= 4)
+					backgroundIndex = 3;
+				imageContour.sprite = Game.instance.cardEquBG[backgroundIndex];
 
 				string titleString = equipment.type.ToString();
 				// Strips the seven-character prefix, e.g. UNIQUE_SWORD shows as SWORD.
