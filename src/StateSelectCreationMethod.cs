@@ -22,24 +22,24 @@ public class StateSelectCreationMethod : StateProcess
 
 	public void OnClick_Photo()
 	{
-		Scenario instance = Scenario.instance;
+		Scenario scenario = Scenario.instance;
 		// The photo path drops a body built without a FULL_BODY member.
-		if (instance.monster != null && instance.monster.body != null && instance.monster.body.FindMember(MEMBERS_TYPE.FULL_BODY) == null)
+		if (scenario.monster != null && scenario.monster.body != null && scenario.monster.body.FindMember(MEMBERS_TYPE.FULL_BODY) == null)
 		{
-			instance.monster.body.Reset();
-			instance.monster.avatar = null;
+			scenario.monster.body.Reset();
+			scenario.monster.avatar = null;
 		}
 		StateMachine.SetState(typeof(StateTakePhoto));
 	}
 
 	public void OnClick_InApp()
 	{
-		Scenario instance = Scenario.instance;
+		Scenario scenario = Scenario.instance;
 		// The in-app path drops a photo body, which has a FULL_BODY member.
-		if (instance.monster != null && instance.monster.body != null && instance.monster.body.FindMember(MEMBERS_TYPE.FULL_BODY) != null)
+		if (scenario.monster != null && scenario.monster.body != null && scenario.monster.body.FindMember(MEMBERS_TYPE.FULL_BODY) != null)
 		{
-			instance.monster.body.Reset();
-			instance.monster.avatar = null;
+			scenario.monster.body.Reset();
+			scenario.monster.avatar = null;
 		}
 		StateMachine.SetState(typeof(StateCreateMonster));
 	}
@@ -52,7 +52,7 @@ public class StateSelectCreationMethod : StateProcess
 		}
 		else
 		{
-			DYM_Dialog.Send((Scenario.instance.previousState != typeof(StateDetailMonster)) ? Local.Get("Cancel your monster?", null, null) : Local.Get("Cancel your edition?", null, null), DYM_Dialog.TYPE.YES_NO, delegate()
+			DYM_Dialog.Send((Scenario.instance.previousState != typeof(StateDetailMonster)) ? Local.Get("Cancel your monster?") : Local.Get("Cancel your edition?"), DYM_Dialog.TYPE.YES_NO, delegate()
 			{
 				if (Scenario.instance.previousState == typeof(StateDetailMonster))
 				{
@@ -61,7 +61,7 @@ public class StateSelectCreationMethod : StateProcess
 				}
 				StateMachine.SetState(Scenario.instance.previousState);
 				Scenario.instance.Clear();
-			}, null);
+			});
 		}
 	}
 
