@@ -40,16 +40,16 @@ public class Point3D
     public bool PointInTriangle (Point3D v1, Point3D v2, Point3D v3)
     {
         float d1, d2, d3;
-        bool has_neg, has_pos;
+        bool allPositive, allNegative;
 
         d1 = sign (v1.pt, v2.pt, this.pt);
         d2 = sign (v2.pt, v3.pt, this.pt);
         d3 = sign (v3.pt, v1.pt, this.pt);
 
-        has_neg = (d1 > 0) && (d2 > 0) && (d3 > 0);
-        has_pos = (d1 < 0) && (d2 < 0) && (d3 < 0);
+        allPositive = (d1 > 0) && (d2 > 0) && (d3 > 0);
+        allNegative = (d1 < 0) && (d2 < 0) && (d3 < 0);
 
-        return has_neg || has_pos;
+        return allPositive || allNegative;
     }
 
     /// <summary>
