@@ -171,13 +171,13 @@ public class StateDraw : StateProcess
         }
         gameObjects_excludeRect = new Rect[gameObjects_exclude.Length];
         int i = 0;
-        foreach (var obj in gameObjects_exclude)
+        foreach (var excludeTransform in gameObjects_exclude)
         {
-            if (obj == null)
+            if (excludeTransform == null)
             {
                 continue;
             }
-            gameObjects_excludeRect[i++] = Utility.GetScreenRect(obj);
+            gameObjects_excludeRect[i++] = Utility.GetScreenRect(excludeTransform);
         }
         gameObjects_slideExcludeRect = Utility.GetScreenRect(sliderDialog.GetComponent<RectTransform>());
         if (!Directory.Exists(Data.cacheDirectory + monster.id))
@@ -222,7 +222,7 @@ public class StateDraw : StateProcess
         rectScreen = Utility.GetScreenRect(GetComponent<RectTransform>());
         undoList = new List<UndoDesc>();
         currentUndo = null;
-        sizeSlider.value = (float)size;
+        sizeSlider.value = size;
         textSlider.text = size.ToString();
         sliderDialog.SetActive(false);
         dialogColorPicker.gameObject.SetActive(false);
@@ -805,7 +805,7 @@ public class StateDraw : StateProcess
                 x0 += incx; traceerreur += dy;
                 if (dotted)
                 {
-                    if (((float)x0 + 16.0f * Time.time) % 32 > 16)
+                    if ((x0 + 16.0f * Time.time) % 32 > 16)
                     {
                         continue;
                     }
@@ -823,7 +823,7 @@ public class StateDraw : StateProcess
                 y0 += incy; traceerreur += dx;
                 if (dotted)
                 {
-                    if (((float)y0 + 16.0f * Time.time) % 32 > 16)
+                    if ((y0 + 16.0f * Time.time) % 32 > 16)
                     {
                         continue;
                     }
@@ -868,7 +868,7 @@ public class StateDraw : StateProcess
             sizeY = endSelection.y - startSelection.y;
             // The fill works on a copy of just the selection area, so it can never leak outside
             // the selection. Indices below use sizeX as the row stride of this smaller buffer.
-            buffer = texture2D.GetPixels((int)startSelection.x, (int)startSelection.y, sizeX, sizeY);
+            buffer = texture2D.GetPixels(startSelection.x, startSelection.y, sizeX, sizeY);
             aX -= startSelection.x;
             aY -= startSelection.y;
         }
@@ -947,7 +947,7 @@ public class StateDraw : StateProcess
 
         if (selection)
         {
-            texture2D.SetPixels((int)startSelection.x, (int)startSelection.y, sizeX, sizeY, buffer);
+            texture2D.SetPixels(startSelection.x, startSelection.y, sizeX, sizeY, buffer);
         }
         else
         {
@@ -1074,7 +1074,7 @@ public class StateDraw : StateProcess
             bufferCopySizeY = (short)(endSelection.y - startSelection.y);
             // The copy keeps its own width and height because the paste code indexes it with
             // bufferCopySizeX as the row stride.
-            bufferCopy = texture2D.GetPixels((int)startSelection.x, (int)startSelection.y, (int)bufferCopySizeX, (int)bufferCopySizeY);
+            bufferCopy = texture2D.GetPixels(startSelection.x, startSelection.y, bufferCopySizeX, bufferCopySizeY);
         }
         else
         {
@@ -1267,7 +1267,7 @@ public class StateDraw : StateProcess
             color.v = hsvList[i].z;
             sum += new Vector3(color.X, color.Y, color.Z);
         }
-        sum /= (float)hsvList.Count;
+        sum /= hsvList.Count;
         curColor.X = sum.x;
         curColor.Y = sum.y;
         curColor.Z = sum.z;
