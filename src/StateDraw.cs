@@ -643,10 +643,10 @@ public class StateDraw : StateProcess
                 // Pan by the world-space difference between this frame's pointer and last frame's
                 // pointer, so the sheet follows the finger. Here prev_x is only used as a "pointer
                 // was already down" flag.
-                Vector3 d = Game.instance.myCamera.ScreenToWorldPoint(InputInterface.position() - InputInterface.deltaPosition());
-                Vector3 d2 = Game.instance.myCamera.ScreenToWorldPoint(InputInterface.position());
-                Vector3 d3 = d - d2;
-                sheet.transform.Translate(-d3);
+                Vector3 previousWorldPosition = Game.instance.myCamera.ScreenToWorldPoint(InputInterface.position() - InputInterface.deltaPosition());
+                Vector3 worldPosition = Game.instance.myCamera.ScreenToWorldPoint(InputInterface.position());
+                Vector3 delta = previousWorldPosition - worldPosition;
+                sheet.transform.Translate(-delta);
                 rectMove = Utility.GetScreenRect(sheet);
                 Remap();
             }
@@ -884,63 +884,63 @@ public class StateDraw : StateProcess
         {
             return;
         }
-        Color otherColor = buffer[aX + aY * sizeX];
+        Color seedColor = buffer[aX + aY * sizeX];
         Queue<Point> pixels = new Queue<Point>();
         pixels.Enqueue(new Point(aX, aY));
         while (pixels.Count > 0)
         {
-            Point a = pixels.Dequeue();
-            for (int xRight = a.x; xRight < sizeX; xRight++)
+            Point point = pixels.Dequeue();
+            for (int xRight = point.x; xRight < sizeX; xRight++)
             {
                 // Scanline fill. It walks right from the seed until the colour differs from the
                 // seed colour by more than threshold, or already equals the fill colour. The
                 // second test stops pixels already filled from being queued again forever.
-                Color color_ = buffer[xRight + a.y * sizeX];
+                Color color_ = buffer[xRight + point.y * sizeX];
                 // The stop test uses "> threshold" while the enqueue tests below use "<
                 // threshold". A pixel exactly at threshold is still painted when reached along a
                 // row, but is never queued from the row above or below.
-                if (PW_Color.DistanceSqrt(color_, otherColor) > threshold || color_ == this.color)
+                if (PW_Color.DistanceSqrt(color_, seedColor) > threshold || color_ == this.color)
                     break;
                 else
-                    buffer[xRight + a.y * sizeX] = this.color;
+                    buffer[xRight + point.y * sizeX] = this.color;
 
                 // Only the rows directly above and below are queued. A point can be enqueued many
                 // times, but once its pixel is painted the colour equality test stops its row walk
                 // at once.
-                if (a.y + 1 < sizeY)
+                if (point.y + 1 < sizeY)
                 {
-                    color_ = buffer[xRight + a.y * sizeX + sizeX];
-                    if (PW_Color.DistanceSqrt(color_, otherColor) < threshold && color_ != this.color)
-                        pixels.Enqueue(new Point(xRight, a.y + 1));
+                    color_ = buffer[xRight + point.y * sizeX + sizeX];
+                    if (PW_Color.DistanceSqrt(color_, seedColor) < threshold && color_ != this.color)
+                        pixels.Enqueue(new Point(xRight, point.y + 1));
                 }
 
-                if (a.y - 1 >= 0)
+                if (point.y - 1 >= 0)
                 {
-                    color_ = buffer[xRight + a.y * sizeX - sizeX];
-                    if (PW_Color.DistanceSqrt(color_, otherColor) < threshold && color_ != this.color)
-                        pixels.Enqueue(new Point(xRight, a.y - 1));
+                    color_ = buffer[xRight + point.y * sizeX - sizeX];
+                    if (PW_Color.DistanceSqrt(color_, seedColor) < threshold && color_ != this.color)
+                        pixels.Enqueue(new Point(xRight, point.y - 1));
                 }
             }
-            for (int xLeft = a.x - 1; xLeft >= 0; xLeft--)
+            for (int xLeft = point.x - 1; xLeft >= 0; xLeft--)
             {
-                Color color_ = buffer[xLeft + a.y * sizeX];
-                if (PW_Color.DistanceSqrt(color_, otherColor) > threshold || color_ == this.color)
+                Color color_ = buffer[xLeft + point.y * sizeX];
+                if (PW_Color.DistanceSqrt(color_, seedColor) > threshold || color_ == this.color)
                     break;
                 else
-                    buffer[xLeft + a.y * sizeX] = this.color;
+                    buffer[xLeft + point.y * sizeX] = this.color;
 
-                if (a.y + 1 < sizeY)
+                if (point.y + 1 < sizeY)
                 {
-                    color_ = buffer[xLeft + a.y * sizeX + sizeX];
-                    if (PW_Color.DistanceSqrt(color_, otherColor) < threshold && color_ != this.color)
-                        pixels.Enqueue(new Point(xLeft, a.y + 1));
+                    color_ = buffer[xLeft + point.y * sizeX + sizeX];
+                    if (PW_Color.DistanceSqrt(color_, seedColor) < threshold && color_ != this.color)
+                        pixels.Enqueue(new Point(xLeft, point.y + 1));
                 }
 
-                if (a.y - 1 >= 0)
+                if (point.y - 1 >= 0)
                 {
-                    color_ = buffer[xLeft + a.y * sizeX - sizeX];
-                    if (PW_Color.DistanceSqrt(color_, otherColor) < threshold && color_ != this.color)
-                        pixels.Enqueue(new Point(xLeft, a.y - 1));
+                    color_ = buffer[xLeft + point.y * sizeX - sizeX];
+                    if (PW_Color.DistanceSqrt(color_, seedColor) < threshold && color_ != this.color)
+                        pixels.Enqueue(new Point(xLeft, point.y - 1));
                 }
             }
         }
@@ -1225,17 +1225,16 @@ public class StateDraw : StateProcess
     }
 
     /// <summary>
-    /// Keeps the a entries with the highest value minus saturation, where a is at least 10 or
-    /// 0.005% of the pixels, and averages them in XYZ. hsvList is seeded with pixel 0 and the loop
-    /// visits pixel 0 again, so it can be counted twice. Sorting after every insert makes this
-    /// O(pixels * a log a).
+    /// Keeps the keepCount entries with the highest value minus saturation, where keepCount is at
+    /// least 10 or 0.005% of the pixels, and averages them in XYZ. hsvList is seeded with pixel 0
+    /// and the loop visits pixel 0 again, so it can be counted twice. Sorting after every insert
+    /// makes this O(pixels * keepCount log keepCount).
     /// </summary>
     PW_Color GetWhitestPoint_MeanV(Color[] buffer, int width, int height) // get average brightness of brightest pixels
     {
         float ratioDemiVMax = 0.00005f;
-        int a = Mathf.Max(10, (int)((float)width * height * ratioDemiVMax));
-        List<Vector3> hsvList;
-        hsvList = new List<Vector3>();
+        int keepCount = Mathf.Max(10, (int)((float)width * height * ratioDemiVMax));
+        List<Vector3> hsvList = new List<Vector3>();
         PW_Color curColor = new PW_Color(buffer[0]);
         Vector3 lastColor = new Vector3(curColor.h, curColor.s, curColor.v);
         CompareColorZ compareColorZ = new CompareColorZ();
@@ -1247,11 +1246,11 @@ public class StateDraw : StateProcess
                 curColor = new PW_Color(buffer[x + y * width]);
                 Vector3 color = new Vector3(curColor.h, curColor.s, curColor.v);
                 lastColor = hsvList[0];
-                if (color.z - color.y > lastColor.z - lastColor.y || hsvList.Count < a)
+                if (color.z - color.y > lastColor.z - lastColor.y || hsvList.Count < keepCount)
                 {
                     hsvList.Add(color);
                     hsvList.Sort(compareColorZ);
-                    if (hsvList.Count == a + 1)
+                    if (hsvList.Count == keepCount + 1)
                     {
                         hsvList.RemoveAt(0);
                     }
