@@ -70,14 +70,14 @@ public class StateCropPhoto : StateProcess
         texture2D = new Texture2D(4, 4);
         if (!string.IsNullOrEmpty(filename))
         {
-            var array = System.IO.File.Exists(Data.cacheDirectory + filename) ? System.IO.File.ReadAllBytes(Data.cacheDirectory + filename) : null;
-            if (array == null)
+            var bytes = System.IO.File.Exists(Data.cacheDirectory + filename) ? System.IO.File.ReadAllBytes(Data.cacheDirectory + filename) : null;
+            if (bytes == null)
             {
                 Debug.LogError("Cannot load file: " + filename);
                 StateMachine.SetState(previousState);
                 return;
             }
-            texture2D.LoadImage(array);
+            texture2D.LoadImage(bytes);
         }
         rawImage_sheet.texture = texture2D;
         currentDot = null;
@@ -145,9 +145,9 @@ public class StateCropPhoto : StateProcess
             Vector3 deltaPos = InputInterface.deltaPosition();
 			if (moveAll)
             {
-                Vector2 worldMousePosBefore = mousePos - deltaPos;
-                Vector2 worldMousePosNow = mousePos;
-                Vector2 worldDeltapos = mainCamera.ScreenToWorldPoint(worldMousePosBefore) - mainCamera.ScreenToWorldPoint(worldMousePosNow);
+                Vector2 mousePosBefore = mousePos - deltaPos;
+                Vector2 mousePosNow = mousePos;
+                Vector2 worldDeltapos = mainCamera.ScreenToWorldPoint(mousePosBefore) - mainCamera.ScreenToWorldPoint(mousePosNow);
 
                 foreach (var dot in dots)
                 {
@@ -161,19 +161,19 @@ public class StateCropPhoto : StateProcess
                 // Touches on the on-screen buttons are ignored so tapping them does not grab a
                 // handle or the frame.
                 if (rectButtonRight.Contains(mouse) || rectButtonLeft.Contains(mouse) || rectButtonBack.Contains(mouse) || rectButtonOK.Contains(mouse)) return;
-                float maxDistance = float.MaxValue;
+                float nearestDistance = float.MaxValue;
                 foreach (var dot in dots)
                 {
                     var dist = Vector2.Distance(mouse, mainCamera.WorldToScreenPoint(dot.position));
-                    if(dist < maxDistance)
+                    if(dist < nearestDistance)
                     {
-                        maxDistance = dist;
+                        nearestDistance = dist;
                         currentDot = dot;
                     }
                 }
                 // A touch farther than a tenth of the screen width from every handle drags the
                 // whole frame instead of a handle.
-                if (maxDistance > Screen.width / 10f)
+                if (nearestDistance > Screen.width / 10f)
                 {
                     moveAll = true;
                     currentDot = null;
@@ -193,9 +193,9 @@ public class StateCropPhoto : StateProcess
                 bool isCorner = nb % 2 == 0;
                 if (isCorner)
                 {
-                    Vector2 worldMousePosBefore = mousePos - deltaPos;
-                    Vector2 worldMousePosNow = mousePos;
-                    Vector2 worldDeltapos = mainCamera.ScreenToWorldPoint(worldMousePosBefore) - mainCamera.ScreenToWorldPoint(worldMousePosNow);
+                    Vector2 mousePosBefore = mousePos - deltaPos;
+                    Vector2 mousePosNow = mousePos;
+                    Vector2 worldDeltapos = mainCamera.ScreenToWorldPoint(mousePosBefore) - mainCamera.ScreenToWorldPoint(mousePosNow);
                     currentDot.transform.Translate(-worldDeltapos);
                     LockEdges(nb);
 
@@ -219,9 +219,9 @@ public class StateCropPhoto : StateProcess
                 }
                 else
                 {
-                    Vector2 worldMousePosBefore = mousePos - deltaPos;
-                    Vector2 worldMousePosNow = mousePos;
-                    Vector2 worldDeltapos = mainCamera.ScreenToWorldPoint(worldMousePosBefore) - mainCamera.ScreenToWorldPoint(worldMousePosNow);
+                    Vector2 mousePosBefore = mousePos - deltaPos;
+                    Vector2 mousePosNow = mousePos;
+                    Vector2 worldDeltapos = mainCamera.ScreenToWorldPoint(mousePosBefore) - mainCamera.ScreenToWorldPoint(mousePosNow);
                     Vector2 dirWidth = currentDot.position - dots[(nb+4)%dots.Length].position;
                     // Projects the drag onto the axis from this edge handle to the opposite one:
                     // coefDirWidth is the new length over the old one along that axis. Dragging a
