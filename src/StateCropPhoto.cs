@@ -437,7 +437,6 @@ public class StateCropPhoto : StateProcess
             var rect = new Rect(rawImage_sheet.rectTransform.offsetMin, rawImage_sheet.rectTransform.sizeDelta);
             // Corners are normalized to 0..1 over the sheet rect with y flipped, so (0,0) is the
             // top-left of the displayed image; dot 0 at rect.xMin, rect.yMax gives (0,0).
-            Vector2 startPos = new Vector2((dots[0].anchoredPosition.x - rect.x) / rect.width, 1 - ((dots[0].anchoredPosition.y - rect.y) / rect.height));
             Vector2 CornerA = new Vector2((dots[0].anchoredPosition.x - rect.x) / rect.width, 1 - ((dots[0].anchoredPosition.y - rect.y) / rect.height));
             Vector2 CornerB = new Vector2((dots[2].anchoredPosition.x - rect.x) / rect.width, 1 - ((dots[2].anchoredPosition.y - rect.y) / rect.height));
             Vector2 CornerC = new Vector2((dots[4].anchoredPosition.x - rect.x) / rect.width, 1 - ((dots[4].anchoredPosition.y - rect.y) / rect.height));
@@ -449,8 +448,8 @@ public class StateCropPhoto : StateProcess
 
             Tutorial.instance.Use(Tutorial.TUTORIAL_TYPE.DO_CROP);
 
-            Vector2 transformedYAxis = (CornerD - CornerA);
-            Vector2 transformedXAxis = (CornerC - CornerB);
+            Vector2 leftEdge = (CornerD - CornerA);
+            Vector2 rightEdge = (CornerC - CornerB);
             int nX = 1024;
             int nY = 1024;
             Color32[] crop = new Color32[nX * nY];
@@ -460,19 +459,19 @@ public class StateCropPhoto : StateProcess
                 for (int y = 0; y < nY; y++)
                 {
                     // Map x, y to a position in the original image
-                    float valX = ((float)x / (float)nX);
-                    float valY = ((float)y / (float)nY);
+                    float valX = ((float)x / nX);
+                    float valY = ((float)y / nY);
 
-                    Vector2 bottomLine = valY * transformedYAxis + CornerA;
-                    Vector2 topLine = valY * transformedXAxis + CornerB;
+                    Vector2 leftPoint = valY * leftEdge + CornerA;
+                    Vector2 rightPoint = valY * rightEdge + CornerB;
 
                     // Bilinear map from the crop square to the source image: valY moves down the
                     // two side edges (0->6 and 2->4) and valX blends across between them, so the
                     // four corners need not form an axis-aligned rectangle. At valX = 0.5, valY =
                     // 0.5 the sample lands at the average of the four corners.
-                    Vector2 findSmtg = (topLine - bottomLine) * valX + bottomLine;
-                    int nPixelX = (int)(findSmtg.x * width);
-                    int nPixelY = (int)((1 - findSmtg.y) * height);
+                    Vector2 samplePoint = (rightPoint - leftPoint) * valX + leftPoint;
+                    int nPixelX = (int)(samplePoint.x * width);
+                    int nPixelY = (int)((1 - samplePoint.y) * height);
                     // Samples that fall outside the source texture stay at the default Color32, so
                     // a frame pulled past the image edge leaves transparent black in the output.
                     if (nPixelX >= 0 && nPixelY >= 0 && nPixelX < width && nPixelY < height)
