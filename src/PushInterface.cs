@@ -98,14 +98,14 @@ public class PushInterface : MonoBehaviour
 
 		UnityEngine.Debug.Log("Received a new message Title : " + e.Message.Notification.Title);
 		UnityEngine.Debug.Log("Received a new message Body : " + e.Message.Notification.Body);
-		string message = e.Message.Notification.Title;
-		string info = e.Message.Notification.Body;
-		if (string.IsNullOrEmpty(message)) {
-			DYM_Dialog.SendLater(info, DYM_Dialog.TYPE.MESSAGE);
+		string title = e.Message.Notification.Title;
+		string body = e.Message.Notification.Body;
+		if (string.IsNullOrEmpty(title)) {
+			DYM_Dialog.SendLater(body, DYM_Dialog.TYPE.MESSAGE);
 		} else {
-			DYM_Dialog.SendLater(message + ": " + info, DYM_Dialog.TYPE.MESSAGE);
+			DYM_Dialog.SendLater(title + ": " + body, DYM_Dialog.TYPE.MESSAGE);
 		}
-		AndroidNativeFunctions.ShowToast(string.IsNullOrEmpty(message) ? info : message);
+		AndroidNativeFunctions.ShowToast(string.IsNullOrEmpty(title) ? body : title);
 	}
 
 	private void OnInviteReceived(object sender, InviteReceivedEventArgs e)
