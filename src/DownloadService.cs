@@ -14,8 +14,8 @@ public class DownloadService : MonoBehaviour
 
     public static DownloadService instance;
 
-    float max = 0;
-    float parcec = 0;
+    float fileCount = 0;
+    float progressPerFile = 0;
 
     public class SubRequest {
         public string url;
@@ -53,10 +53,10 @@ public class DownloadService : MonoBehaviour
         if (currentRequest == null) {
             if (requests.Count > 0) {
                 currentRequest = requests.Dequeue();
-                max = currentRequest.subRequests.Count;
+                fileCount = currentRequest.subRequests.Count;
                 // Each sub-request gives an equal share of the progress. For example, with 4 files
                 // each is worth 0.25.
-                parcec = (1f) / max;
+                progressPerFile = 1f / fileCount;
             }
         }
         else {
@@ -116,7 +116,7 @@ public class DownloadService : MonoBehaviour
                     // Files already completed plus the current file's fraction. For example, with
                     // 4 files, 2 left in the queue and progress 0.5, this gives (4-2-1+0.5)*0.25 =
                     // 0.375.
-                    currentRequest.monster.downloadProgress = ((max - currentRequest.subRequests.Count -1) + www.progress) * parcec;
+                    currentRequest.monster.downloadProgress = ((fileCount - currentRequest.subRequests.Count -1) + www.progress) * progressPerFile;
                 }
                 yield return null;
             }
