@@ -26,9 +26,9 @@ public class StateSuccess : StateProcess
 
 	private void Refresh()
 	{
-		foreach (object obj in this.content)
+		foreach (Transform child in this.content)
 		{
-			UnityEngine.Object.Destroy(((Transform)obj).gameObject);
+			UnityEngine.Object.Destroy(child.gameObject);
 		}
 		foreach (Achievement.TYPE type in Enum.GetValues(typeof(Achievement.TYPE)))
 		{
