@@ -26,7 +26,7 @@ public class MonsterBar : OpponentBar {
 		if (Mathf.Abs(xpDest - xpCurrent) > 5.0f)
 			xpCurrent = xpDest;
 
-		imageBarMana.fillAmount = (float)player.currentMana / (float)player.GetMaxMana();
+		imageBarMana.fillAmount = (float)player.currentMana / player.GetMaxMana();
 		textMana.text = player.currentMana + "/" + player.GetMaxMana();
 
 		base.Refresh();
