@@ -22,7 +22,7 @@ public class AttributesPlayer :Attributes
         _life = 1;
         level=1;
         pointsToDistribute = 0;
-        xp=(ff)0;
+        xp=0;
     }
     public AttributesPlayer(float strength, float mana, float defense, float life)
     {
@@ -32,7 +32,7 @@ public class AttributesPlayer :Attributes
         _life = life;
         pointsToDistribute = 0;
         level = (int)Somme() - 3;
-        xp = (ff)0;
+        xp = 0;
     }
     public AttributesPlayer(float distribute, bool random=true)
     {
