@@ -15,9 +15,8 @@ public class OpponentBar : MonoBehaviour {
 	}
 
 	public void Refresh() {
-		// The division runs before the float cast, so the fill depends on the operand types of
-		// currentLife and maxLife.
-		imageBarLife.fillAmount = (float)(player.currentLife / player.maxLife);
+		// The life ratio is divided in ff, then converted to float.
+		imageBarLife.fillAmount = player.currentLife / player.maxLife;
         if (player.currentLife.IsPositive())
             textLife.text = player.currentLife.ToString();
         else
