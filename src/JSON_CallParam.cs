@@ -97,7 +97,8 @@ public class JSON_Filters
 public class JSON_Sort
 {
   /// <summary>
-  /// Same writer as JSON_Filters, but every string is quoted. SetSort stores only the ints 1 or -1.
+  /// Same writer as JSON_Filters, but every string is quoted. SetSortAscending and
+  /// SetSortDescending store only the ints 1 or -1.
   /// </summary>
   public Dictionary<string, object> lists = new Dictionary<string, object>();
   public string ToJson()
