@@ -110,11 +110,11 @@ public class StateMaskPhoto : StateProcess
 				this.screenMove = Utility.GetScreenRect(this.imageMove);
 				if (Tutorial.instance.IsAvailable(Tutorial.TUTORIAL_TYPE.BRIGHTNESS))
 				{
-					Vector3 vector = this.handleSliderBrightness.position;
+					Vector3 start = this.handleSliderBrightness.position;
 					// The hint points toward the middle: right when the threshold is at or below
 					// 0.5, left otherwise.
 					Vector3 target = this.handleSliderBrightness.position + ((StateMaskPhoto.threshold_brightness <= 0.5f) ? Vector3.right : Vector3.left);
-					HandMoveTo.Create(-1f, vector, target, "Modify brightness");
+					HandMoveTo.Create(-1f, start, target, "Modify brightness");
 				}
 			}
 		}
@@ -154,25 +154,25 @@ public class StateMaskPhoto : StateProcess
 			{
 				if (this.screenMask.Contains(InputInterface.position()))
 				{
-					Vector3 vector = InputInterface.position();
-					Vector2 vector2;
+					Vector3 touch = InputInterface.position();
+					Vector2 texel;
 					// Screen position to texel. For example, with screenMove x 100 and width 400,
 					// a 800-texel texture and a touch at x 300, the texel is (200/400)*800 = 400.
-					vector2.x = (vector.x - this.screenMove.x) / this.screenMove.width * (float)this.finalTexture.width;
-					vector2.y = (vector.y - this.screenMove.y) / this.screenMove.height * (float)this.finalTexture.height;
-					int num = (int)vector2.x;
-					int num2 = (int)vector2.y;
+					texel.x = (touch.x - this.screenMove.x) / this.screenMove.width * this.finalTexture.width;
+					texel.y = (touch.y - this.screenMove.y) / this.screenMove.height * this.finalTexture.height;
+					int x = (int)texel.x;
+					int y = (int)texel.y;
 					// prev_x of -1 marks the start of a stroke. The first sample is only recorded,
 					// and drawing starts with the second.
 					if (this.prev_x != -1)
 					{
-						this.DrawLine(this.finalTexture, num, num2, this.prev_x, this.prev_y, brushColor);
+						this.DrawLine(this.finalTexture, x, y, this.prev_x, this.prev_y, brushColor);
 						// The upload to the GPU waits for FixedUpdate, so several segments are
 						// sent in one Apply.
 						this.needChange = true;
 					}
-					this.prev_x = num;
-					this.prev_y = num2;
+					this.prev_x = x;
+					this.prev_y = y;
 				}
 			}
 			else
@@ -204,24 +204,24 @@ public class StateMaskPhoto : StateProcess
 	/// </summary>
 	public void Remap()
 	{
-		Vector2 zero = Vector2.zero;
+		Vector2 shift = Vector2.zero;
 		if (this.screenMove.xMin > this.screenMask.xMin)
 		{
-			zero.x += (this.screenMask.xMin - this.screenMove.xMin) / 190f;
+			shift.x += (this.screenMask.xMin - this.screenMove.xMin) / 190f;
 		}
 		if (this.screenMove.xMax < this.screenMask.xMax)
 		{
-			zero.x += (this.screenMask.xMax - this.screenMove.xMax) / 190f;
+			shift.x += (this.screenMask.xMax - this.screenMove.xMax) / 190f;
 		}
 		if (this.screenMove.yMin > this.screenMask.yMin)
 		{
-			zero.y += (this.screenMask.yMin - this.screenMove.yMin) / 190f;
+			shift.y += (this.screenMask.yMin - this.screenMove.yMin) / 190f;
 		}
 		if (this.screenMove.yMax < this.screenMask.yMax)
 		{
-			zero.y += (this.screenMask.yMax - this.screenMove.yMax) / 190f;
+			shift.y += (this.screenMask.yMax - this.screenMove.yMax) / 190f;
 		}
-		this.imageMove.Translate(zero);
+		this.imageMove.Translate(shift);
 		this.screenMove = Utility.GetScreenRect(this.imageMove);
 	}
 
@@ -313,26 +313,20 @@ public class StateMaskPhoto : StateProcess
 	public void OnClickGO()
 	{
 		Color[] pixels = this.croppedTexture.GetPixels();
-		Color[] pixels2 = this.finalTexture.GetPixels();
-		int num = pixels.Length;
-		for (int i = 0; i < num; i++)
+		Color[] maskPixels = this.finalTexture.GetPixels();
+		for (int i = 0; i < pixels.Length; i++)
 		{
-			if (pixels2[i] == Color.white || pixels2[i].a < 0.5f)
+			if (maskPixels[i] == Color.white || maskPixels[i].a < 0.5f)
 			{
-				Color[] array = pixels;
-				int num2 = i;
-				array[num2].a = 0f;
+				pixels[i].a = 0f;
 			}
 			else
 			{
-				Color[] array2 = pixels;
-				int num3 = i;
-				array2[num3].a = 1f;
+				pixels[i].a = 1f;
 			}
 		}
 		this.croppedTexture.SetPixels(pixels);
 		this.croppedTexture.Apply();
-		ImageConversion.EncodeToPNG(this.croppedTexture);
 		byte[] bytes = ImageConversion.EncodeToPNG(this.croppedTexture);
 		Scenario.instance.filenameFinal = "final.png";
 		File.Delete(Data.cacheDirectory + Scenario.instance.filenameFinal);
@@ -457,61 +451,61 @@ public class StateMaskPhoto : StateProcess
 	/// </summary>
 	private void DrawLine(Texture2D texture, int x0, int y0, int x1, int y1, Color color)
 	{
-		int num = y1 - y0;
-		int num2 = x1 - x0;
-		int num3;
-		int num4;
-		if (num < 0)
+		int dy = y1 - y0;
+		int dx = x1 - x0;
+		int stepX;
+		int stepY;
+		if (dy < 0)
 		{
-			num = -num;
-			num4 = -1;
+			dy = -dy;
+			stepY = -1;
 		}
 		else
 		{
-			num4 = 1;
+			stepY = 1;
 		}
-		if (num2 < 0)
+		if (dx < 0)
 		{
-			num2 = -num2;
-			num3 = -1;
+			dx = -dx;
+			stepX = -1;
 		}
 		else
 		{
-			num3 = 1;
+			stepX = 1;
 		}
-		num <<= 1;
-		num2 <<= 1;
-		float num5 = 0f;
+		dy <<= 1;
+		dx <<= 1;
+		float error = 0f;
 		// The brush shrinks as zoom grows: zoom 1 gives 16 texels and zoom 2 gives 11.
 		int sizePoint = (int)(21f - 5f * this.sliderZoom.value);
 		this.DrawPointInLine(texture, x0, y0, color, sizePoint);
-		if (num2 > num)
+		if (dx > dy)
 		{
-			num5 = (float)(num - (num2 >> 1));
+			error = dy - (dx >> 1);
 			while (Mathf.Abs(x0 - x1) > 1)
 			{
-				if (num5 >= 0f)
+				if (error >= 0f)
 				{
-					y0 += num4;
-					num5 -= (float)num2;
+					y0 += stepY;
+					error -= dx;
 				}
-				x0 += num3;
-				num5 += (float)num;
+				x0 += stepX;
+				error += dy;
 				this.DrawPointInLine(texture, x0, y0, color, sizePoint);
 			}
 		}
 		else
 		{
-			num5 = (float)(num2 - (num >> 1));
+			error = dx - (dy >> 1);
 			while (Mathf.Abs(y0 - y1) > 1)
 			{
-				if (num5 >= 0f)
+				if (error >= 0f)
 				{
-					x0 += num3;
-					num5 -= (float)num;
+					x0 += stepX;
+					error -= dy;
 				}
-				y0 += num4;
-				num5 += (float)num2;
+				y0 += stepY;
+				error += dx;
 				this.DrawPointInLine(texture, x0, y0, color, sizePoint);
 			}
 		}
@@ -537,8 +531,8 @@ public class StateMaskPhoto : StateProcess
 				// brush strokes locally.
 				if (this.brushMode == StateMaskPhoto.BRUSH_MODE.RESTORE)
 				{
-					PW_Color color2 = new PW_Color(this.croppedTexture.GetPixel(i, j));
-					if (StateMaskPhoto.IsScanColorOK(color2))
+					PW_Color photoColor = new PW_Color(this.croppedTexture.GetPixel(i, j));
+					if (StateMaskPhoto.IsScanColorOK(photoColor))
 					{
 						texture.SetPixel(i, j, Color.white);
 					}
