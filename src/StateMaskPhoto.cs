@@ -13,7 +13,7 @@ public class StateMaskPhoto : StateProcess
 
 	public static float threshold_hue;
 
-	public static float threshold_brightness = 0.5f;
+	public static float threshold_brightness = DEFAULT_BRIGHTNESS;
 
 	private const float DEFAULT_BRIGHTNESS = 0.5f;
 
@@ -126,8 +126,8 @@ public class StateMaskPhoto : StateProcess
 		{
 			this.OnClickCancel();
 		}
-		// Debounce for the brightness slider. OnSliderChange sets the timer 0.5 s ahead, and -1
-		// means no rebuild is pending.
+		// Debounce for the brightness slider. OnSliderChange sets the timer DELAY (0.5 s) ahead,
+		// and -1 means no rebuild is pending.
 		if (this.timer > 0f && this.timer < Time.time)
 		{
 			this.ShowImage();
@@ -302,7 +302,7 @@ public class StateMaskPhoto : StateProcess
 
 	public void OnClickDefault()
 	{
-		this.sliderBrightness.value = 0.5f;
+		this.sliderBrightness.value = StateMaskPhoto.DEFAULT_BRIGHTNESS;
 	}
 
 	/// <summary>
@@ -360,7 +360,7 @@ public class StateMaskPhoto : StateProcess
 		// 0.5.
 		if (StateMaskPhoto.threshold_brightness != this.sliderBrightness.value)
 		{
-			this.timer = Time.time + 0.5f;
+			this.timer = Time.time + StateMaskPhoto.DELAY;
 			StateMaskPhoto.threshold_brightness = this.sliderBrightness.value;
 		}
 		else
