@@ -288,7 +288,7 @@ public class StateMaskPhoto : StateProcess
 
 	public void OnClickCancel()
 	{
-		DYM_Dialog.Send((Scenario.instance.previousState != typeof(StateDetailMonster)) ? Local.Get("Cancel your monster?", null, null) : Local.Get("Cancel your edition?", null, null), DYM_Dialog.TYPE.YES_NO, delegate()
+		DYM_Dialog.Send((Scenario.instance.previousState != typeof(StateDetailMonster)) ? Local.Get("Cancel your monster?") : Local.Get("Cancel your edition?"), DYM_Dialog.TYPE.YES_NO, delegate()
 		{
 			if (Scenario.instance.previousState == typeof(StateDetailMonster))
 			{
@@ -297,7 +297,7 @@ public class StateMaskPhoto : StateProcess
 			}
 			StateMachine.SetState(Scenario.instance.previousState, Scenario.instance.monster);
 			Scenario.instance.Clear();
-		}, null);
+		});
 	}
 
 	public void OnClickDefault()
