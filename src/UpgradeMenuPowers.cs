@@ -52,7 +52,7 @@ public class UpgradeMenuPowers : UpgradeMenu
 
     private SORT_POWER sortType;
 
-    readonly private int[] tabNumbers = new int[4];
+    readonly private int[] tabNumbers = new int[(int)POWER_TAB.COUNT];
 
     override public void Init(UpgradeMenuController upgradeMenuController)
     {
@@ -214,7 +214,7 @@ public class UpgradeMenuPowers : UpgradeMenu
     /// </summary>
     static int UnlockedPowerprice(int level)
     {
-        return (int)(2f * Mathf.Pow(3.4f, (float)level));
+        return (int)(2f * Mathf.Pow(3.4f, level));
     }
 
     public void OnClickAddPowerActiveSlot()
@@ -437,12 +437,12 @@ public class UpgradeMenuPowers : UpgradeMenu
                         {
                             // The power is copied to a local because movingCard is destroyed and
                             // cleared later in this same frame, before the dialog callback runs.
-                            Power tmp = movingCard.power;
+                            Power soldPower = movingCard.power;
 
                             int winGems = movingCard.power.GetPrice() / 10;
                             DYM_Dialog.Send(Local.Get("SELL_RARE", winGems.ToString()), DYM_Dialog.TYPE.YES_NO,
                                 delegate () {
-                                    player.monster.Remove(tmp);
+                                    player.monster.Remove(soldPower);
                                     Data.user.Earn(winGems);
                                     upgradeMenuController.RefreshGems(true);
                                     // Both dialog answers ask for a rebuild on a later frame, so
@@ -685,35 +685,35 @@ public class UpgradeMenuPowers : UpgradeMenu
 
     public void OnClickDelete()
     {
-        int g = 0;
+        int gems = 0;
         foreach (Power power in player.monster.powerDeck)
         {
             if (power.active >= 0) continue;
             if (power.category == ITEM_CATEGORY.NORMAL)
             {
-                g += power.GetPrice() / 10;
+                gems += power.GetPrice() / 10;
             }
         }
 
-        DYM_Dialog.Send(Local.Get("SELL_NORMAL", g.ToString()), DYM_Dialog.TYPE.YES_NO, OnClickDeleteYes);
+        DYM_Dialog.Send(Local.Get("SELL_NORMAL", gems.ToString()), DYM_Dialog.TYPE.YES_NO, OnClickDeleteYes);
     }
 
     public void OnClickDeleteYes()
     {
         // The total is counted again here because the deck may have changed while the dialog was
         // open, so the payout matches what is actually removed.
-        int g = 0;
+        int gems = 0;
         foreach (Power power in player.monster.powerDeck)
         {
             if (power.active >= 0) continue;
             if (power.category == ITEM_CATEGORY.NORMAL)
             {
-                g += power.GetPrice() / 10;
+                gems += power.GetPrice() / 10;
             }
         }
 
         player.monster.RemovePowers(ITEM_CATEGORY.NORMAL);
-        Data.user.Earn(g);
+        Data.user.Earn(gems);
         refreshRequest = true;
         upgradeMenuController.RefreshGems(true);
     }
