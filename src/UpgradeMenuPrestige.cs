@@ -34,7 +34,7 @@ public class UpgradeMenuPrestige : UpgradeMenu {
    /// -1 never equals a prestige win, so the first RefreshPrestigePts always plays the punch
    /// animation.
    /// </summary>
-   private int oldPrestigePoints = -1;
+   private int oldPrestigeWin = -1;
 
    public override void Init(UpgradeMenuController upgradeMenuController) {
       base.Init(upgradeMenuController);
@@ -139,8 +139,8 @@ public class UpgradeMenuPrestige : UpgradeMenu {
       text_prestigePrice.text = "+" + monster.GetPrestigeWin().ToString();
 
       // Animates only when the prestige win value changes, not on every refresh.
-      if(oldPrestigePoints != monster.GetPrestigeWin()) {
-         oldPrestigePoints = monster.GetPrestigeWin();
+      if(oldPrestigeWin != monster.GetPrestigeWin()) {
+         oldPrestigeWin = monster.GetPrestigeWin();
          // Scale is reset first so a new punch does not stack on an unfinished one.
          text_prestigePrice.transform.localScale = Vector3.one;
          iTween.PunchScale(text_prestigePrice.gameObject, Vector3.one, 0.5f);
@@ -154,10 +154,7 @@ public class UpgradeMenuPrestige : UpgradeMenu {
       if(equipment == null) {
          Debug.LogError("NULL Param");
       }
-      RectTransform rectTransformParent = null;
-      rectTransformParent = rectTransformParentEquipmentZone;
-
-      EquipmentCard newEquipmentCard = Instantiate(equipmentCardPrefab, rectTransformParent);
+      EquipmentCard newEquipmentCard = Instantiate(equipmentCardPrefab, rectTransformParentEquipmentZone);
       newEquipmentCard.transform.localPosition = Vector3.zero;
       newEquipmentCard.Set(equipment);
       newEquipmentCard.Refresh();
@@ -266,7 +263,7 @@ public class UpgradeMenuPrestige : UpgradeMenu {
       if (player.monster.currentZone < PRESTIGE_LOCK_ZONE) {
          DYM_Dialog.Send(Local.Get("Zone " + PRESTIGE_LOCK_ZONE + " requiered"), DYM_Dialog.TYPE.MESSAGE);
       } else {
-         DYM_Dialog.Send("Revive and gain " + monster.GetPrestigeWin().ToString() + " pts?", DYM_Dialog.TYPE.YES_NO, new DYM_Dialog.DelegateButton(OnClickPrestige));
+         DYM_Dialog.Send("Revive and gain " + monster.GetPrestigeWin().ToString() + " pts?", DYM_Dialog.TYPE.YES_NO, OnClickPrestige);
       }
    }
 
