@@ -30,9 +30,9 @@ public class RewardScreen : MonoBehaviour {
 		RefreshStorage();
 		DYM_Monster monster = Player.currentPlayer.monster;
 		// Check deck not full
-		if ((newItem as Power) != null && monster.powerDeck.Count >= monster.maxPowers)
+		if (newItem is Power && monster.powerDeck.Count >= monster.maxPowers)
 			return;
-		if ((newItem as Equipment) != null && monster.equipmentDeck.Count >= monster.maxEquipments)
+		if (newItem is Equipment && monster.equipmentDeck.Count >= monster.maxEquipments)
 			return;
 
 		background.SetActive(true);
@@ -40,11 +40,11 @@ public class RewardScreen : MonoBehaviour {
 		timeReady = Time.time + 0.5f;
 
 		ItemCard itemCard = null;
-		if ((newItem as Equipment) != null) {
+		if (newItem is Equipment) {
 			EquipmentCard equipmentCard = Instantiate(equipmentCardPrefab, parent);
 			equipmentCard.Set(newItem as Equipment);
 			itemCard = equipmentCard;
-		} else if ((newItem as Power) != null) {
+		} else if (newItem is Power) {
 			PowerCard powerCard = Instantiate(powerCardPrefab, parent);
 			powerCard.Set(newItem as Power);
 			itemCard = powerCard;
