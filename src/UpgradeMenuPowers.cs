@@ -439,7 +439,7 @@ public class UpgradeMenuPowers : UpgradeMenu
                             // cleared later in this same frame, before the dialog callback runs.
                             Power soldPower = movingCard.power;
 
-                            int winGems = movingCard.power.GetPrice() / 10;
+                            int winGems = movingCard.power.GetPrice() / Item.RATIO_BUY_SOLD;
                             DYM_Dialog.Send(Local.Get("SELL_RARE", winGems.ToString()), DYM_Dialog.TYPE.YES_NO,
                                 delegate () {
                                     player.monster.Remove(soldPower);
@@ -458,7 +458,7 @@ public class UpgradeMenuPowers : UpgradeMenu
                         }
                         else
                         {
-                            Data.user.Earn(movingCard.power.GetPrice() / 10);
+                            Data.user.Earn(movingCard.power.GetPrice() / Item.RATIO_BUY_SOLD);
                             upgradeMenuController.RefreshGems(true);
                             player.monster.Remove(movingCard.power);
                             needRefresh = true;
@@ -691,7 +691,7 @@ public class UpgradeMenuPowers : UpgradeMenu
             if (power.active >= 0) continue;
             if (power.category == ITEM_CATEGORY.NORMAL)
             {
-                gems += power.GetPrice() / 10;
+                gems += power.GetPrice() / Item.RATIO_BUY_SOLD;
             }
         }
 
@@ -708,7 +708,7 @@ public class UpgradeMenuPowers : UpgradeMenu
             if (power.active >= 0) continue;
             if (power.category == ITEM_CATEGORY.NORMAL)
             {
-                gems += power.GetPrice() / 10;
+                gems += power.GetPrice() / Item.RATIO_BUY_SOLD;
             }
         }
 
