@@ -109,32 +109,32 @@ public class PW_Color {
 		Set(hex);
 	}
 	
-	public PW_Color(PW_Color _t)
+	public PW_Color(PW_Color other)
 	{
-		rgb = _t.rgb;
+		rgb = other.rgb;
 		// rgb values
-		_r = _t._r;
-		_g = _t._g;
-		_b = _t._b;
-		_a = _t._a;
+		_r = other._r;
+		_g = other._g;
+		_b = other._b;
+		_a = other._a;
 
 		// hsv values
-		hsv = _t.hsv;
-		_h = _t._h;
-		_s = _t._s;
-		_v = _t._v;
+		hsv = other.hsv;
+		_h = other._h;
+		_s = other._s;
+		_v = other._v;
 
 		// hsl values
-		hsl = _t.hsl;
-		_H = _t._H;
-		_S = _t._S;
-		_L = _t._L;
+		hsl = other.hsl;
+		_H = other._H;
+		_S = other._S;
+		_L = other._L;
 		
 		// xyz values
-		xyz = _t.xyz;
-		_X = _t._X;
-		_Y = _t._Y;
-		_Z = _t._Z;
+		xyz = other.xyz;
+		_X = other._X;
+		_Y = other._Y;
+		_Z = other._Z;
 
 		cieLab = false;
 	}
@@ -565,8 +565,7 @@ public class PW_Color {
 	{
 		ComputeCieLab ();
 		color.ComputeCieLab();
-		float con = Mathf.Sqrt((_CieL - color._CieL) * (_CieL - color._CieL) + (_Ciea - color._Ciea) * (_Ciea - color._Ciea) + (_Cieb - color._Cieb) * (_Cieb - color._Cieb));
-		return con;
+		return Mathf.Sqrt((_CieL - color._CieL) * (_CieL - color._CieL) + (_Ciea - color._Ciea) * (_Ciea - color._Ciea) + (_Cieb - color._Cieb) * (_Cieb - color._Cieb));
 	}
 
 	/// <summary>
