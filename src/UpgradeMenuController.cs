@@ -225,7 +225,7 @@ public class UpgradeMenuController : MonoBehaviour {
             }
             // Only Attributes is a short drawer: it keeps the powers bar visible and no dark zone,
             // so the HUD is moved above it.
-            currentMenu = (UpgradeMenuType)type;
+            currentMenu = mtype;
             button_DarkZone.SetActive(currentMenu != UpgradeMenuType.Attributes);
             upgradeMenus[type].Init(this);
 
