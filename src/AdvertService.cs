@@ -120,8 +120,8 @@ public class AdvertService : MonoBehaviour
             }
             else
             {
-                // About a 20% chance of category 2, otherwise category 1.
-                Player.currentPlayer.GenerateNewEquipment((ITEM_CATEGORY)(Random.value > 0.8f ? 2 : 1));
+                // About a 20% chance of a legendary item, otherwise a rare one.
+                Player.currentPlayer.GenerateNewEquipment(Random.value > 0.8f ? ITEM_CATEGORY.LEGENDARY : ITEM_CATEGORY.RARE);
             }
         }
     }
