@@ -52,27 +52,27 @@ public class DailyReward : MonoBehaviour
         int offset = nbDays / 100 * 100;
         // Start of the current strip within the block, rounded down to a multiple of
         // rewardList.Length. With 15 rewards and nbDays 237, 37 / 15 * 15 = 30.
-        int i = (nbDays % 100 / rewardList.Length) * rewardList.Length;
+        int stripStart = (nbDays % 100 / rewardList.Length) * rewardList.Length;
         // Every hundredth day (nbDays % 100 == 99) is a completion day. Every cell then shows as
         // claimable and numbered 100, and Claim grants the whole rewardList at once.
         bool isCompleted = nbDays % 100 == 99;
-        for (int k = 0; k < (isCompleted ? 15 : 15); k++)
+        for (int k = 0; k < 15; k++)
         {
-            int num = i + k + 1 + offset;
+            int day = stripStart + k + 1 + offset;
             CELL_SHOW show;
             if (isCompleted)
             {
                 show = CELL_SHOW.CLAIM;
             }
-            else if (num == offset + 100)
+            else if (day == offset + 100)
             {
                 show = CELL_SHOW.C100;
             }
-            else if ((offset / 100) != (num / 100))
+            else if ((offset / 100) != (day / 100))
             {
                 show = CELL_SHOW.NO_CARD;
             }
-            else if (num == 1 + nbDays && readyToClaim)
+            else if (day == 1 + nbDays && readyToClaim)
             {
                 show = CELL_SHOW.CLAIM;
             }
@@ -85,9 +85,9 @@ public class DailyReward : MonoBehaviour
                 show = CELL_SHOW.SHOW;
             }
             var cell = Instantiate<CellDailyReward>(prefabCellDailyReward, transformContent);
-            // The reward comes from rewardList[k], not from num, so rewardList needs at least 15
+            // The reward comes from rewardList[k], not from day, so rewardList needs at least 15
             // entries. Otherwise this index goes out of range.
-            cell.Set(isCompleted ? 100 : num, rewardList[k].rewardType, rewardList[k].amount, show);
+            cell.Set(isCompleted ? 100 : day, rewardList[k].rewardType, rewardList[k].amount, show);
         }
     }
 
@@ -118,10 +118,10 @@ public class DailyReward : MonoBehaviour
             }
             else
             {
-                int i = (nbDays % 100 / rewardList.Length) * rewardList.Length;
-                // nbDays % 100 - i always falls between 0 and rewardList.Length - 1, matching the
-                // cell Refresh shows as claimable.
-                Reward reward = rewardList[nbDays % 100 - i];
+                int stripStart = (nbDays % 100 / rewardList.Length) * rewardList.Length;
+                // nbDays % 100 - stripStart always falls between 0 and rewardList.Length - 1, matching
+                // the cell Refresh shows as claimable.
+                Reward reward = rewardList[nbDays % 100 - stripStart];
                 WinReward(reward);
             }
             readyToClaim = false;
