@@ -99,13 +99,6 @@ public class Local
 			if (traductions.ContainsKey(textComponent.text))
 			{
 				textComponent.text = traductions[textComponent.text];
-			} else
-			{
-				string hierarchy = string.Empty;
-				for (Transform t = textComponent.transform; t != null; t = t.parent )
-				{
-					hierarchy = t.name + "/" + hierarchy;
-				}
 			}
 		}
 	}
