@@ -20,17 +20,17 @@ public class ArianeZone : MonoBehaviour
 
 	public void Refresh()
 	{
-		string str = Local.Get((Scenario.instance.previousState == typeof(StateDetailMonster)) ? "ARIANE_EDIT" : "ARIANE_NEW");
+		string trail = Local.Get((Scenario.instance.previousState == typeof(StateDetailMonster)) ? "ARIANE_EDIT" : "ARIANE_NEW");
 		for (int i = 0; i < steps.Length; i++)
 		{
 			string name = Local.Get("ARIANE_" + steps[i].Name);
 			if (steps[i] == StateMachine.state)
 			{
-				this.textAriane.text = str + " > <b>" + name + "</b>";
+				this.textAriane.text = trail + " > <b>" + name + "</b>";
 				return;
 			}
-			str += " > " + name;
+			trail += " > " + name;
 		}
-		this.textAriane.text = str;
+		this.textAriane.text = trail;
 	}
 }
