@@ -17,10 +17,10 @@ public abstract class StateProcess : MonoBehaviour
     public abstract void Exit();
     public abstract void Init();
 
-    public void SetExtra(object obj, object obj2, Type _previousState)
+    public void SetExtra(object _extra, object _extra2, Type _previousState)
     {
-        extra = obj;
-        extra2 = obj2;
+        extra = _extra;
+        extra2 = _extra2;
         previousState = _previousState;
     }
 
