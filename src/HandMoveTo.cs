@@ -50,19 +50,19 @@ public class HandMoveTo : MonoBehaviour {
   {
     if (current != null)
       return null;
-    HandMoveTo newObj = Instantiate<HandMoveTo>(Game.instance.handMoveToPrefab, Game.instance.frontCanvas.transform);
-    newObj.type = HandMoveTo.TUTO_TYPE.CLIC_BUTTON;
-    newObj.origin = origin;
-    newObj.image.transform.position = origin;
-    newObj.startTime = Time.time;
-    newObj.text.text = text;
-    newObj.text.transform.parent.position += up * Vector3.up;
-    newObj.transform.localScale = Vector3.one;
+    HandMoveTo hand = Instantiate<HandMoveTo>(Game.instance.handMoveToPrefab, Game.instance.frontCanvas.transform);
+    hand.type = HandMoveTo.TUTO_TYPE.CLIC_BUTTON;
+    hand.origin = origin;
+    hand.image.transform.position = origin;
+    hand.startTime = Time.time;
+    hand.text.text = text;
+    hand.text.transform.parent.position += up * Vector3.up;
+    hand.transform.localScale = Vector3.one;
     // The hand shrinks from 5x scale and rises from 4 units below, both over 1 second.
-    iTween.ScaleFrom(newObj.image.gameObject, Vector3.one * 5.0f, 1.0f);
-    iTween.MoveFrom(newObj.image.gameObject, newObj.image.transform.position + Vector3.down * 4.0f, 1.0f);
-    current = newObj;
-    return newObj;
+    iTween.ScaleFrom(hand.image.gameObject, Vector3.one * 5.0f, 1.0f);
+    iTween.MoveFrom(hand.image.gameObject, hand.image.transform.position + Vector3.down * 4.0f, 1.0f);
+    current = hand;
+    return hand;
   }
 
   /// <summary>
@@ -72,16 +72,16 @@ public class HandMoveTo : MonoBehaviour {
   {
     if (current != null)
       return null;
-    HandMoveTo newObj = Instantiate<HandMoveTo>(Game.instance.handMoveToPrefab, Game.instance.frontCanvas.transform);
-    newObj.type = TUTO_TYPE.MOVE_HAND;
-    newObj.origin = origin;
-    newObj.destination = destination;
-    newObj.startTime = Time.time;
-    newObj.text.text = text;
-    newObj.text.transform.parent.position += up * Vector3.up;
-    iTween.ScaleFrom(newObj.image.gameObject, Vector3.one * 5.0f, 1.0f);
-    current = newObj;
-    return newObj;
+    HandMoveTo hand = Instantiate<HandMoveTo>(Game.instance.handMoveToPrefab, Game.instance.frontCanvas.transform);
+    hand.type = TUTO_TYPE.MOVE_HAND;
+    hand.origin = origin;
+    hand.destination = destination;
+    hand.startTime = Time.time;
+    hand.text.text = text;
+    hand.text.transform.parent.position += up * Vector3.up;
+    iTween.ScaleFrom(hand.image.gameObject, Vector3.one * 5.0f, 1.0f);
+    current = hand;
+    return hand;
   }
 
   // Update is called once per frame
