@@ -86,12 +86,12 @@ public class Attributes
         _defense *= coef;
         _life *= coef;
     }
-    public void Add(float coef)
+    public void Add(float amount)
     {
-        _strength += coef;
-        _mana += coef;
-        _defense += coef;
-        _life += coef;
+        _strength += amount;
+        _mana += amount;
+        _defense += amount;
+        _life += amount;
     }
     public void Add(ATTRIBUTES type, float value)
     {
