@@ -227,9 +227,9 @@ public class StateMenu : StateProcess
 	public void RefreshFB()
 	{
 		// Old score cells are cleared before rebuilding, so repeated refreshes don't stack rows.
-		foreach (object obj in this.scoresRectParent)
+		foreach (Transform oldCell in this.scoresRectParent)
 		{
-			UnityEngine.Object.Destroy(((Transform)obj).gameObject);
+			UnityEngine.Object.Destroy(oldCell.gameObject);
 		}
 		this.facebookButtonDeco.SetActive(!FacebookInterface.instance.IsInitialized);
 		this.facebookButton.SetActive(!FacebookInterface.instance.LoggedIn);
@@ -242,19 +242,19 @@ public class StateMenu : StateProcess
 		{
 			if (LeaderboardService.instance.userScores != null)
 			{
-				foreach (JSON_Score json_Score in LeaderboardService.instance.userScores.scores)
+				foreach (JSON_Score score in LeaderboardService.instance.userScores.scores)
 				{
 					// The local player's row shows at least the local maxZone. This writes into
 					// the shared score list.
-					if (json_Score.idFB == Data.user.idFB && json_Score.maxZone < Data.user.maxZone)
+					if (score.idFB == Data.user.idFB && score.maxZone < Data.user.maxZone)
 					{
-						json_Score.maxZone = Data.user.maxZone;
+						score.maxZone = Data.user.maxZone;
 					}
 					// Scores without a profile picture get no cell.
-					if (json_Score.profilePic != null)
+					if (score.profilePic != null)
 					{
 						ScoreCell scoreCell = UnityEngine.Object.Instantiate<ScoreCell>(this.scoreCellPrefab, this.scoresRectParent);
-						scoreCell.Set(json_Score);
+						scoreCell.Set(score);
 					}
 				}
 				// Scrolling is enabled only for more than 4 scores.
@@ -320,12 +320,12 @@ public class StateMenu : StateProcess
 
 	public void RefreshMonster()
 	{
-		foreach (object obj in this.monsterStartPos)
+		foreach (Transform child in this.monsterStartPos)
 		{
-			GameObject gameObject = ((Transform)obj).gameObject;
+			GameObject oldMonster = child.gameObject;
 			// The old monster slides out and is destroyed when its 0.5 s move ends.
-			iTween.MoveTo(gameObject, gameObject.gameObject.transform.position + (this.originDirectionRight ? Vector3.right : Vector3.left) * 4.5f, 0.5f);
-			UnityEngine.Object.Destroy(gameObject, 0.5f);
+			iTween.MoveTo(oldMonster, oldMonster.transform.position + (this.originDirectionRight ? Vector3.right : Vector3.left) * 4.5f, 0.5f);
+			UnityEngine.Object.Destroy(oldMonster, 0.5f);
 		}
 		// An index past the add slot, for example after monsters were removed, wraps back to the
 		// first monster.
