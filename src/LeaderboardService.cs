@@ -312,16 +312,16 @@ public class LeaderboardService : MonoBehaviour
         });
 
         StringBuilder stb = new StringBuilder();
-        bool first = false;
+        bool needsSeparator = false;
         foreach (JSON_Score score in LeaderboardService.instance.userScores.scores)
         {
-            if (first)
+            if (needsSeparator)
             {
                 stb.Append(", ");
             }
             else
             {
-                first = true;
+                needsSeparator = true;
             }
             stb.Append(score.idFB);
         }
