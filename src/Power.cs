@@ -459,9 +459,8 @@ public class Power : Item
         switch (type)
         {
             case POWER_TYPE.P_AUTOTAP:
-                // Shown as taps per second, using the same 15 as MAX_AUTOTAP_PER_SECOND in
-                // Parameters.
-                valStr = (value * 15).ToString("0.00");
+                // Shown as taps per second.
+                valStr = (value * Parameters.MAX_AUTOTAP_PER_SECOND).ToString("0.00");
                 break;
 
             case POWER_TYPE.A_DAMAGES:
