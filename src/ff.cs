@@ -59,7 +59,7 @@ public struct ff
 
     public bool Compare(float mantissa, int exponent)
     {
-        return Compare(new ff(mantissa, (float)exponent));
+        return Compare(new ff(mantissa, exponent));
     }
 
     /// <summary>
@@ -114,7 +114,7 @@ public struct ff
         }
         if (a.exponent - b.exponent > MAX_DIGITS)
             return a;
-        return new ff(a.mantissa + b.mantissa * Math.Pow(10, b.exponent - a.exponent), (double)a.exponent);
+        return new ff(a.mantissa + b.mantissa * Math.Pow(10, b.exponent - a.exponent), a.exponent);
     }
 
     public static ff operator -(ff a, ff b)
