@@ -192,7 +192,7 @@ public class Draw {
     {
         // Keeps the top minI candidates by v minus s, never fewer than 10. For example, 1,000,000
         // pixels at 0.00005 gives 50.
-        int minI = Mathf.Max(10, (int)(((float)colors.Length) * percent));
+        int minI = Mathf.Max(10, (int)(colors.Length * percent));
 
         List<Vector3> wc = new List<Vector3>();
 
