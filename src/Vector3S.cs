@@ -33,8 +33,7 @@ public struct Vector3S
 
         public static implicit operator Vector3S(Vector3 v3)
         {
-            Vector3S nv3 = new Vector3S(v3);
-            return nv3;
+            return new Vector3S(v3);
         }
 
         public static implicit operator Vector3(Vector3S point)
