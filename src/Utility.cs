@@ -32,13 +32,13 @@ public class Utility {
 
     private static bool IsPointsOnDifferentSides(Vector3 p1, Vector3 p2, Vector3 p3, Vector3 p4) {
         bool sides = false;
-        Vector3 norm = p2 - p1;
+        Vector3 direction = p2 - p1;
         // Vector2 inputs widen with z = 0, so this normal is (-dy, dx, 0) and the dot product is
         // the cross product dx * vy - dy * vx.
-        Vector3 normal = new Vector3(-norm.y, norm.x, norm.z);
-        float p33Val = Vector3.Dot(normal, p3 - p1);
-        float p44Val = Vector3.Dot(normal, p4 - p1);
-        if (p33Val * p44Val < 0) {  sides = true;   }
+        Vector3 normal = new Vector3(-direction.y, direction.x, direction.z);
+        float sideP3 = Vector3.Dot(normal, p3 - p1);
+        float sideP4 = Vector3.Dot(normal, p4 - p1);
+        if (sideP3 * sideP4 < 0) {  sides = true;   }
         return sides;
     }
 
