@@ -24,7 +24,7 @@ public class UpgradeMenuAttributes : UpgradeMenu {
     public GameObject buttonMana;
     public RectTransform tab100Attributes;
 
-    float previousTimeUpgrade1 = -1;
+    float tab100HideTime = -1;
     int previousAttributeUpgrade1 = -1;
 
 
@@ -122,7 +122,7 @@ public class UpgradeMenuAttributes : UpgradeMenu {
             // A second click on the same attribute with at least 10 points left shows the
             // multi-step frame for 4 seconds; each further click pushes the deadline back.
             if (previousAttributeUpgrade1 == attribute && player.monster.attributes.pointsToDistribute >= 10) {
-                previousTimeUpgrade1 = Time.time + 4;
+                tab100HideTime = Time.time + 4;
                 if (!tab100Attributes.gameObject.activeInHierarchy) {
                     // show frame 100
                     tab100Attributes.gameObject.SetActive(true);
@@ -141,7 +141,7 @@ public class UpgradeMenuAttributes : UpgradeMenu {
                 // A click on a different attribute only records it, so the frame needs two clicks
                 // on the same attribute.
                 previousAttributeUpgrade1 = attribute;
-                previousTimeUpgrade1 = -1;
+                tab100HideTime = -1;
             }
 
         } else {
@@ -158,10 +158,10 @@ public class UpgradeMenuAttributes : UpgradeMenu {
     private void Update() {
         // A value of -1 means no pending timeout; the frame hides once Time.time passes the
         // deadline.
-        if (previousTimeUpgrade1 > 0 && previousTimeUpgrade1 < Time.time) {
+        if (tab100HideTime > 0 && tab100HideTime < Time.time) {
             // hide frame 100
             tab100Attributes.gameObject.SetActive(false);
-            previousTimeUpgrade1 = -1;
+            tab100HideTime = -1;
         }
     }
 }
