@@ -344,7 +344,7 @@ public class StatePlay : StateProcess
         {
             text_nbKill.gameObject.SetActive(true);
             // Win rate shows NaN before the first fight ends, since 0/0 in float is NaN.
-            text_nbKill.text = nbWin + "/" + nbLost + " = " + ((float)nbWin / (float)(nbWin + nbLost)).ToString("0.00%");
+            text_nbKill.text = nbWin + "/" + nbLost + " = " + ((float)nbWin / (nbWin + nbLost)).ToString("0.00%");
         }
         else
             text_nbKill.gameObject.SetActive(false);
