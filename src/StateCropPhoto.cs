@@ -380,7 +380,7 @@ public class StateCropPhoto : StateProcess
 
     public void OnClickCancel()
     {
-        DYM_Dialog.Send(Local.Get(Scenario.instance.previousState == typeof(StateDetailMonster) ? "Cancel your edition?" : "Cancel your monster?", null, null), DYM_Dialog.TYPE.YES_NO,
+        DYM_Dialog.Send(Local.Get(Scenario.instance.previousState == typeof(StateDetailMonster) ? "Cancel your edition?" : "Cancel your monster?"), DYM_Dialog.TYPE.YES_NO,
                  () =>
                  {
                      if (Scenario.instance.previousState == typeof(StateDetailMonster) && Scenario.instance.monster != null)
@@ -392,7 +392,7 @@ public class StateCropPhoto : StateProcess
                      // Scenario is cleared after switching state so the next state still receives
                      // the monster.
                      Scenario.instance.Clear();
-                 }, null);
+                 });
     }
 
     public void OnClickSquare()

@@ -132,7 +132,7 @@ public class StateMenu : StateProcess
 		// INVALID. In that case the player is offered removal instead of the detail screen.
 		if (this.monster.gameObject == null && this.monster.downloadProgress <= -1f)
 		{
-			DYM_Dialog.Send("Remove Monster?", DYM_Dialog.TYPE.YES_NO, new DYM_Dialog.DelegateButton(this.RemoveMonster), null);
+			DYM_Dialog.Send("Remove Monster?", DYM_Dialog.TYPE.YES_NO, this.RemoveMonster);
 		}
 		else
 		{
@@ -152,7 +152,7 @@ public class StateMenu : StateProcess
 	public void OnClickMail_OK()
 	{
 		this.dialogLoginMail.SetActive(false);
-		DialogUI dialog = DYM_Dialog.Send("Authenticate with Google Account.", DYM_Dialog.TYPE.WAIT, null, null);
+		DialogUI dialog = DYM_Dialog.Send("Authenticate with Google Account.", DYM_Dialog.TYPE.WAIT);
 		FirebaseAuthInterface.instance.SignInWithGoogleAccount(this.inputFieldMail.text, this.inputFieldPassword.text, dialog);
 	}
 
@@ -165,25 +165,25 @@ public class StateMenu : StateProcess
 			if (Time.time - this.previousSignIn > 5f)
 			{
 				this.previousSignIn = Time.time;
-				DialogUI dialog = DYM_Dialog.Send("Try to sign in with Google Play. Please wait...", DYM_Dialog.TYPE.WAIT, null, null);
+				DialogUI dialog = DYM_Dialog.Send("Try to sign in with Google Play. Please wait...", DYM_Dialog.TYPE.WAIT);
 				GooglePlayInterface.instance.SignInWithPlayGames(dialog);
 			}
 			else
 			{
-				DYM_Dialog.Send("Google Play is not initialized yet. Please try again in a moment.", DYM_Dialog.TYPE.MESSAGE, null, null);
+				DYM_Dialog.Send("Google Play is not initialized yet. Please try again in a moment.", DYM_Dialog.TYPE.MESSAGE);
 			}
 		}
 		else if (!FacebookInterface.instance.IsInitialized)
 		{
-			DYM_Dialog.Send("Facebook is not initialized yet. Please try again in a moment.", DYM_Dialog.TYPE.MESSAGE, null, null);
+			DYM_Dialog.Send("Facebook is not initialized yet. Please try again in a moment.", DYM_Dialog.TYPE.MESSAGE);
 		}
 		else if (!FacebookInterface.instance.LoggedIn)
 		{
-			DYM_Dialog.Send("Do you want to login with Facebook?", DYM_Dialog.TYPE.YES_NO, new DYM_Dialog.DelegateButton(this.OnClick_YesLoginFB), null);
+			DYM_Dialog.Send("Do you want to login with Facebook?", DYM_Dialog.TYPE.YES_NO, this.OnClick_YesLoginFB);
 		}
 		else
 		{
-			DYM_Dialog.Send("Do you want to logout from Facebook?", DYM_Dialog.TYPE.YES_NO, new DYM_Dialog.DelegateButton(this.LogoutFB), null);
+			DYM_Dialog.Send("Do you want to logout from Facebook?", DYM_Dialog.TYPE.YES_NO, this.LogoutFB);
 		}
 	}
 

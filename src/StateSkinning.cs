@@ -60,7 +60,7 @@ public class StateSkinning : StateProcess
 		this.generated = member.Generate(animate, this) && member.mesh.subMeshList.Count > 0;
 		if (!this.generated)
 		{
-			DYM_Dialog.Send(Local.Get("Cannot make a monster of this picture."), DYM_Dialog.TYPE.MESSAGE, null, null);
+			DYM_Dialog.Send(Local.Get("Cannot make a monster of this picture."), DYM_Dialog.TYPE.MESSAGE);
 		}
 	}
 
